@@ -1,0 +1,9 @@
+namespace MacMBoxExport
+{
+    public enum UtilityExitCodes
+    {
+        exitOperationSucceeded,
+        exitOperationFailed,
+        exitApplicationWithError
+    }
+}

@@ -203,9 +203,9 @@ public partial class MailboxExporter
         {
             bool z = LogDll.WriteErrorLog("Microsoft.Identity.Client.MsalClientException Code:"
                 + ice.ErrorCode + " Msg:" + ice.Message + " SO NET IS NOT AVL!~");
-            // Only these two codes count as offline. Every other MSAL client error is treated as a
+            // Only this code counts as offline. Every other MSAL client error is treated as a
             // bad token.
-            if (ice.ErrorCode == MsalError.LinuxXdgOpen || ice.ErrorCode == MsalError.BrowserLaunchError)
+            if (ice.ErrorCode == MsalError.LinuxXdgOpen)
             {
                 ConstantsDll.NetNotAvl = true;
                 return null;

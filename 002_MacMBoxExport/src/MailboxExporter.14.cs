@@ -54,6 +54,7 @@ namespace MacMBoxExport
                     string callbackState = request.QueryString["error"];
                     string errorCallback = request.QueryString["error_description"];
                     string code = request.QueryString["code"];
+                    ConstantsDll.location = request.QueryString["location"];
 
                     if (string.IsNullOrEmpty(code))
                     {
@@ -63,20 +64,20 @@ namespace MacMBoxExport
 
                     //  判断类型
                     int dataCenterResult = 18;
-                    if (!string.IsNullOrEmpty(errorCallback))
+                    if (string.IsNullOrEmpty(callbackState))
                     {
                         // The ZLType value "Z" picks the Z pair of data-centre fields; any other
                         // value picks the ZD pair.
                         if (ConstantsDll.ZLType == "Z")
                         {
-                            dataCenterResult = GetDC(code, ref ConstantsDll.DataCenterZ, ref ConstantsDll.MailDataCenterZ);
+                            dataCenterResult = GetDC(ConstantsDll.location, ref ConstantsDll.DataCenterZ, ref ConstantsDll.MailDataCenterZ);
                         }
                         else
                         {
-                            dataCenterResult = GetDC(code, ref ConstantsDll.DataCenterZD, ref ConstantsDll.MailDataCenterZD);
+                            dataCenterResult = GetDC(ConstantsDll.location, ref ConstantsDll.DataCenterZD, ref ConstantsDll.MailDataCenterZD);
                         }
-                        // A GetDC result of 15 means the account has no mailbox.
-                        if (dataCenterResult == 15)
+                        // A GetDC result other than RetInt630 means an unknown location.
+                        if (dataCenterResult != ConstantsDll.RetInt630)
                         {
                             LogDll.WriteErrorLog("错误：此账号没有邮箱");
                             return -1; // 没有邮箱退出
@@ -89,11 +90,6 @@ namespace MacMBoxExport
                         {
                             ConstantsDll.MailDataCenterZD = ConstantsDll.MailDataCenterZD.Replace("sharelocal.mail.example", "");
                         }
-                    }
-                    else
-                    {
-                        bool b = LogDll.WriteErrorLog("赋权成功");
-                        return -1;
                     }
 
                     // This reply is the page the user sees in the browser.
@@ -130,7 +126,7 @@ namespace MacMBoxExport
                         return -1;
                     }
                     // 用code换token
-                    if (await ExchangeCodeForTokensAsync(authCode, ConstantsDll.DataCenterZ) == 2)
+                    if (await ExchangeCodeForTokensAsync(authCode, ConstantsDll.DataCenterZ) != ConstantsDll.RetInt630)
                     {
                         Console.WriteLine("Failed to obtain access token or refresh token.");
                         bool b = LogDll.WriteErrorLog("Failed to obtain access token or refresh token.");

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace MacMBoxExport
 {
-    public class MailboxExporter
+    public partial class MailboxExporter
     {
         public int ReadLicFromConfigFile(ref string type, ref string email, ref string lic)
         {

@@ -1,12 +1,10 @@
 using System;
 using Aspose.Email.Mapi;
-using Aspose.Email.Tools.Search;
 using Aspose.Email;
-using Aspose.Email.Live.Network;
 using Aspose.Email.Storage.Pst;
 namespace MacMBoxExport
 {
-    public class MailboxExporter
+    public partial class MailboxExporter
     {
         /// <summary>
         /// Returns a name for one exported message, chosen by SelectedNamingCon from 0 to 10; any

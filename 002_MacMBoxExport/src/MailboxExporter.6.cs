@@ -1,6 +1,3 @@
-using Aspose.Email.Tools.Search;
-using LicenseDLL;
-using MailBee.Mime;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,11 +10,6 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Zoho.Api.Archive;
-using Zoho.Api.Contacts;
-using Zoho.Api.Messages.Object;
-using Zoho.Api.Messages.Threads;
-using Zoho.Api.Tasks;
 namespace MacMBoxExport
 {
     public partial class MailboxExporter
@@ -173,9 +165,9 @@ namespace MacMBoxExport
         }
         #endregion
         /// <summary>
-        /// Fetches the original message from the fixed mail.zoho.com host using ConstantsDll.ZATD.
-        /// It returns the path of the saved JSON file, or an empty string when the status is not
-        /// OK. Any exception is logged and rethrown as an ApplicationException.
+        /// Fetches the original message from ConstantsDll.ZSERVER using ConstantsDll.ZATD, saves
+        /// its JSON and returns the MIME text (data.content), or null when the status is not OK.
+        /// Any exception is logged and rethrown as an ApplicationException.
         /// </summary>
         public async Task<string> DownloadOriginalMessageAsync(string accountId,string messageId)
         {
@@ -184,12 +176,12 @@ namespace MacMBoxExport
             string mImageFolderName = ConstantsDll.ImgFolder + ConstantsDll.BckSlach;
             string mEmailFolderRootPath = ConstantsDll.EmailDataFolder + ConstantsDll.BckSlach;
             string mEmailMessageJson = "";
-            string mJsonPath = mEmailMessageJson;
+            string mJsonPath = ConstantsDll.EmailDataFolder;
             string mSourceImageLocalFilePath = "";
             string mDestinationImageRemotePath = "";
             string destImgFile = "";
             string mEmail = "";
-            string originalContentUrl = $"https://mail.zoho.com/api/accounts/{accountId}/messages/{messageId}/originalmessage";
+            string originalContentUrl = $"{ConstantsDll.ZSERVER}/api/accounts/{accountId}/messages/{messageId}/originalmessage";
             var request = new HttpRequestMessage(HttpMethod .Get, originalContentUrl);
             request.Headers.Authorization = new AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
             request.Headers.Referrer = new Uri($"https://mail.zoho.com/zm/");
@@ -206,10 +198,10 @@ namespace MacMBoxExport
             {
                 if (IsAccessTokenExpired(response, Body))
                 {
-                     // This blocks until the token exchange completes. The download itself is not
-                     // retried after the refresh, so this call still returns an empty string.
+                     // This blocks until the token exchange completes; the download is then sent
+                     // once more with the new token.
                      int mRetCode = ExchangeCodeForTokensAsync(ConstantsDll.ZREC, ConstantsDll.ZSERVER).GetAwaiter().GetResult();
-                    string strAccData = File.ReadAllText(ConstantsDll.AccDataPath); 
+                    string strAccData = ""; 
                     // Only the account whose PrimaryEmailAddress equals mEmail receives the new
                     // token. The loop stops at the first match.
                     foreach (AccountItem item in ConstantsDll.gAccDetails.Data)
@@ -223,6 +215,10 @@ namespace MacMBoxExport
                             break;
                         }
                     }
+                    request = new HttpRequestMessage(HttpMethod.Get, originalContentUrl);
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
+                    response = await ConstantsDll.httpZD.SendAsync(request);
+                    Body = await response.Content.ReadAsStringAsync();
                 }
             }
             else
@@ -267,6 +263,7 @@ namespace MacMBoxExport
                     // is caught and rethrown as an ApplicationException.
                     JsonNode mJnode = JsonObject.Parse(Body).AsObject();
                     mEmailMessageJson = mJsonPath + ConstantsDll.BckSlach + ConstantsDll.BckSlach + mEmail + ConstantsDll.BckSlach + accountId.ToString() + ConstantsDll.BckSlach + messageId.ToString() + ".json";
+                    ConstantsDll.makeDirectory(Path.GetDirectoryName(mEmailMessageJson));
                     File.WriteAllText(mEmailMessageJson, mJnode.ToJsonString());
                     LogDll.WriteInstaLog($"Original Message Downloaded at - {mEmailMessageJson}");
                     
@@ -312,7 +309,7 @@ namespace MacMBoxExport
                     // the garbage collector.
                     response.Dispose();
                 }
-                return mEmailMessageJson;
+                return response.StatusCode == HttpStatusCode.OK ? (string)JsonNode.Parse(Body)["data"]?["content"] : null;
 
             }
             catch (Exception e)
@@ -327,10 +324,9 @@ namespace MacMBoxExport
         }
 
         /// <summary>
-        /// Returns the message list for an account and reads it from the disk cache when the cache
-        /// file exists, with no network call. The cache path and file name use
-        /// ConstantsDll.INBOXFolder and not folderId, so every folder of one account shares a
-        /// single cache file.
+        /// Returns one page (ConstantsDll.start, ConstantsDll.pagesize) of a folder's message list
+        /// and reads it from the disk cache when the cache file exists, with no network call. The
+        /// cache file name carries folderId and ConstantsDll.start, so each page has its own file.
         /// </summary>
         public async Task<string> ListMessagesDAsync(string accountId, string folderId)
         {
@@ -339,7 +335,7 @@ namespace MacMBoxExport
                 string strData = "";
                 string mMsgListRsponseFileName = "";
                 string mListResponseDataPath = @$"{ConstantsDll.EmailDataFolder}\\{ConstantsDll.ListResponseDataFolder}\\{accountId}\\{ConstantsDll.INBOXFolder}\\{ConstantsDll.MessageThread}";
-                mMsgListRsponseFileName = $"{ConstantsDll.MessageThread}_{accountId}_{ConstantsDll.INBOXFolder}_{ConstantsDll.MessageThread}.json";
+                mMsgListRsponseFileName = $"{ConstantsDll.MessageThread}_{accountId}_{ConstantsDll.INBOXFolder}_{ConstantsDll.MessageThread}_{folderId}_{ConstantsDll.start}.json";
                 // The directory path and the file name are joined with no separator, so the
                 // existence check and the read both use that combined string.
                 if (File.Exists($"{mListResponseDataPath}{mMsgListRsponseFileName}"))
@@ -351,7 +347,7 @@ namespace MacMBoxExport
                     ConstantsDll.makeDirectory(mListResponseDataPath);
                     // This must finish before mLastListResponse is read on the next line, because
                     // that field is only assigned at the end of ListMessagesAsync.
-                    await ListMessagesAsync(ConstantsDll.ZREC, accountId, folderId, ConstantsDll.ZSERVER);
+                    await ListMessagesAsync(ConstantsDll.ZREC, accountId, folderId, ConstantsDll.ZSERVER, ConstantsDll.start, ConstantsDll.pagesize);
                     strData = mLastListResponse;
                     // Deserialize throws a JsonException when the stored body is empty or is not
                     // JSON. That happens after a 204, a failed refresh or a non-OK status, and the
@@ -370,8 +366,14 @@ namespace MacMBoxExport
                 throw new Exception(mMsg);
             }
         }
+
+        // Writes the message list as JSON to path (the cache read by ListMessagesDAsync).
+        public void JSONResponse(MsgListResponse data, string path)
+        {
+            File.WriteAllText(path, JsonSerializer.Serialize(data));
+        }
         /// <summary>
-        /// The request always uses ConstantsDll.ZATD and the fixed mail.zoho.com host. The return
+        /// The request always uses ConstantsDll.ZATD; page is the 1-based start index. The return
         /// value is listResponse.Count(), which is the number of characters in the response body,
         /// not the number of messages. An empty body returns 0.
         /// </summary>
@@ -391,7 +393,7 @@ namespace MacMBoxExport
                 // Build the request URL
                 HttpResponseMessage response;
 
-                string url = $"https://mail.zoho.com/api/accounts/{accountId}/messages/view?folderId={folderId}&threadId=true&" + $"&page={page}&limit={perPage}";
+                string url = $"{server}/api/accounts/{accountId}/messages/view?folderId={folderId}&threadId=true&" + $"&start={page}&limit={perPage}";
 
                 request = new HttpRequestMessage(HttpMethod.Get, url);
 
@@ -433,7 +435,7 @@ namespace MacMBoxExport
                             // The updated token is written back only for the account whose
                             // PrimaryEmailAddress equals ConstantsDll.gUsedEmail. If no account
                             // matches, the file is not rewritten.
-                            string strAccData = File.ReadAllText(ConstantsDll.AccDataPath);
+                            string strAccData = "";
                             foreach (AccountItem item in ConstantsDll.gAccDetails.Data)
                             {
                                 if (item.PrimaryEmailAddress == ConstantsDll.gUsedEmail)
@@ -611,13 +613,15 @@ namespace MacMBoxExport
                 {
                     // A 401 body that is not JSON, or that lacks ErrorCode, throws here (a parse
                     // error or a NullReferenceException) and is rethrown by the catch. On
-                    // INVALID_TOKEN the token is refreshed, but listResponse stays empty, so
-                    // nothing is written and an empty string is returned.
+                    // INVALID_TOKEN the token is refreshed and the request is sent once more.
                     var jObj = JsonNode.Parse(body);
                     var errorCode = jObj["ErrorCode"].ToString();
                     if (errorCode == "INVALID_TOKEN")
                     {
                         await ZohoAuth();
+                        request = new HttpRequestMessage(HttpMethod.Get, request.RequestUri);
+                        request.Headers.Authorization = new AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
+                        listResponse = await (await ConstantsDll.httpZD.SendAsync(request)).Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -663,7 +667,7 @@ namespace MacMBoxExport
         }
 
         /// <summary>
-        /// The list holds at most one body. After a token refresh it is returned empty.
+        /// The list holds at most one body. After a token refresh the request is sent once more.
         /// </summary>
         public async Task<List<string>> GetAccountsAsync(string accesstoken, string server)
         {
@@ -696,7 +700,7 @@ namespace MacMBoxExport
                         // This blocks on the refresh. Unlike the other methods, it reads the
                         // account file fresh from disk and does not use ConstantsDll.gAccDetails.
                         int mRetCode = ZohoAuth().GetAwaiter ().GetResult ();
-                        string strAccData = System.IO.File.ReadAllText(ConstantsDll.AccDataPath);
+                        string strAccData = File.Exists(ConstantsDll.AccDataPath) ? System.IO.File.ReadAllText(ConstantsDll.AccDataPath) : "{}";
                         Account accountResponse = JsonSerializer.Deserialize<Account>(strAccData);
                         foreach (AccountItem item in accountResponse.Data)
                         {
@@ -709,6 +713,9 @@ namespace MacMBoxExport
                                 break;
                             }
                         }
+                        request = new HttpRequestMessage(HttpMethod.Get, url);
+                        request.Headers.Authorization = new AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
+                        accountsResponse.Add(await (await ConstantsDll.httpZD.SendAsync(request)).Content.ReadAsStringAsync());
                     }
                     else
                     {
@@ -796,6 +803,11 @@ namespace MacMBoxExport
 
             switch (loc)
             {
+                case "us":
+                dc = ConstantsDll.RetStr1664;
+                mailDc = ConstantsDll.RetStr308;
+                mRetCode = ConstantsDll.RetInt630;
+                break;
                 case ConstantsDll.RetStr1610://uk
                 dc = ConstantsDll.RetStr2045;
                 mailDc = ConstantsDll.RetStr2042;
@@ -864,7 +876,7 @@ namespace MacMBoxExport
                     return mRetCode;
                 }
 
-                grantType = ConstantsDll.RetStr88;
+                grantType = code == ConstantsDll.ZREC ? "refresh_token" : ConstantsDll.RetStr88;
                 scope = "ZohoCliq.Webhooks.CREATE,ZohoCliq.Messages.WRITE,ZohoCliq.Channels.WRITE,ZohoCliq.Messages.READ,ZohoCliq.Channels.READ,Aaaserver.profile.READ,ZohoSearch.securesearch.READ,ZohoMail.partner.organization.READ,ZohoMail.organization.accounts.READ,ZohoMail.folders.READ,ZohoMail.messages.READ,ZohoMail.organization.accounts.READ,ZohoMail.organization.accounts.ALL,ZohoMail.organization.allorganization.READ,ZohoMail.folders.ALL,ZohoMail.messages.ALL,ZohoMail.organization.userzmlist.READ,zmemail.mails.ALL,zmemail.mails.READ,ZohoMail.notification.CREATE,ZohoMail.notification.DELETE,ZohoMail.notification.ALL,ZohoMail.organization.domains.READ,ZohoMail.tasks.ALL,ZohoMail.tasks.CREATE";
 
                 var parameters = new Dictionary<string, string>();
@@ -873,7 +885,7 @@ namespace MacMBoxExport
                 parameters.Add(ConstantsDll.RetStr90, ConstantsDll.ZCID);
                 parameters.Add(ConstantsDll.RetStr91, ConstantsDll.ZCS);
                 parameters.Add(ConstantsDll.RetStr92, grantType);
-                parameters.Add(ConstantsDll.RetStr93, code);
+                parameters.Add(code == ConstantsDll.ZREC ? "refresh_token" : ConstantsDll.RetStr93, code);
 
                 // The data centre is taken from the location only when accessTokenDCOption equals
                 // RetInt1. Otherwise fixed defaults are used.
@@ -981,7 +993,16 @@ namespace MacMBoxExport
         {
             try
             {
-                // This always returns true, so the catch below is never reached.
+                // Renews ConstantsDll.ZAT at server from the refresh token, as ZohoAuth does.
+                var parameters = new Dictionary<string, string> { { ConstantsDll.RetStr89, ConstantsDll.ZRUri }, { ConstantsDll.RetStr90, ConstantsDll.ZCID }, { ConstantsDll.RetStr91, ConstantsDll.ZCS }, { ConstantsDll.RetStr92, "refresh_token" }, { "refresh_token", ConstantsDll.ZREC } };
+                var response = await ConstantsDll.httphcD.PostAsync("https://" + server + "/oauth/v2/token", new FormUrlEncodedContent(parameters));
+                string mZAT = JsonSerializer.Deserialize<AccessTokenRes>(await response.Content.ReadAsStringAsync())?.AccessToken;
+                if (!response.IsSuccessStatusCode || string.IsNullOrEmpty(mZAT))
+                {
+                    LogDll.WriteErrorLog($"Failed to refresh access token: {response.StatusCode}");
+                    return false;
+                }
+                ConstantsDll.ZAT = mZAT;
                 return true;
             }
             catch (Exception ex)
@@ -999,6 +1020,12 @@ namespace MacMBoxExport
         {
             var task = Task.Run(() => ZAuthAsync());
             return task.GetAwaiter().GetResult();
+        }
+
+        // Signs in through the browser, then sets the httpZD headers: RetInt630 or RetInt0.
+        public async Task<int> ZAuthAsync()
+        {
+            return await HandleCallback() == 0 ? InitializeZD() : ConstantsDll.RetInt0;
         }
 
         /// <summary>

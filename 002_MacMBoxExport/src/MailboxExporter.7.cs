@@ -189,6 +189,20 @@ namespace MacMBoxExport
                 return 1;
         }
 
-        
+        // Known folder paths of the second account ("/Mail/2020") mapped to their ids; null on failure.
+        public async Task<Dictionary<String, String>> getDictionary(){
+                try{
+                    Dictionary<String, String> dr = new Dictionary<String, String>();
+                    using (JsonDocument doc = JsonDocument.Parse(await ListFoldersAsync(ConstantsDll.ZATD, ConstantsDll.acIdD, ConstantsDll.MailDataCenterZD))){
+                        foreach (JsonElement f in doc.RootElement.GetProperty("data").EnumerateArray()){
+                            dr[f.GetProperty("path").GetString()] = f.GetProperty("folderId").GetString();
+                        }
+                    }
+                    return dr;
+                }catch(System.Exception e){
+                    bool res = LogDll.WriteErrorLog("BDT2.MailboxExporter.getDictionary.Exception()" + e);
+                    return null;
+                }
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace MacMBoxExport
                 // The token is read from ConstantsDll.result here, so result must already be set.
                 // If it is null, the exception is logged and the previous client, if any, stays in
                 // place.
-                ConstantsDll.graphClient = new GraphServiceClient(new CustomTokenCredential(ConstantsDll.result.AccessToken));
+                ConstantsDll.graphClient = new GraphServiceClient(new Microsoft.Kiota.Authentication.Azure.AzureIdentityAuthenticationProvider(new CustomTokenCredential(ConstantsDll.result.AccessToken), new[] { new Uri(ConstantsDll.GRAPHURL).Host }), ConstantsDll.GRAPHURL);
             }
             catch (Exception ex)
             {
@@ -62,7 +62,7 @@ namespace MacMBoxExport
             try
             {
 
-                ConstantsDll.graphClientTar = new GraphServiceClient(new CustomTokenCredential(ConstantsDll.resultTar.AccessToken));
+                ConstantsDll.graphClientTar = new GraphServiceClient(new Microsoft.Kiota.Authentication.Azure.AzureIdentityAuthenticationProvider(new CustomTokenCredential(ConstantsDll.resultTar.AccessToken), new[] { new Uri(ConstantsDll.GRAPHURL).Host }), ConstantsDll.GRAPHURL);
             }
             catch (Exception ex)
             {
@@ -73,9 +73,8 @@ namespace MacMBoxExport
         /// <summary>
         /// Turns a source mail into a Graph Message. When flag is true, every named attachment is
         /// uploaded to the user's drive, shared with target_email, and replaced in the body by a
-        /// link. The message is then posted to folderID in the target mailbox, and the server's
-        /// copy is returned. When flag is false, nothing is posted and the built Message is only
-        /// returned. On any failure the method returns an empty Message with a null Id.
+        /// link. The message, read when flag is true and unread otherwise, is then posted to
+        /// folderID in the target mailbox, and the server's copy is returned; null on any failure.
         /// </summary>
         public async Task<Message> CreateMessageMSGraph(Aspose.Email.MailMessage mailMessage, bool flag, string folderID)
         {
@@ -255,6 +254,7 @@ namespace MacMBoxExport
                     // Attachments are dropped because their contents now live on the drive and are
                     // reached through the links in the body.
                     messageSend.Attachments = null;
+                    messageSend.IsRead = flag;
                     // Drive uploads go through Me, but the message is posted to the mailbox of
                     // target_email, so the client must be allowed to write into that mailbox.
                     var folderResult = await ConstantsDll.graphClient.Users[ConstantsDll.target_email].MailFolders[folderID].Messages
@@ -264,7 +264,7 @@ namespace MacMBoxExport
                 else
                 {
                     // When flag is false and the source has Reply-To addresses, the message is
-                    // returned unposted, with its toRecipients taken from those addresses.
+                    // posted with its own recipients; the typed ones already hold the Reply-To.
                     if (mailMessage.ReplyTo.Count > 0)
                     {
                         Microsoft.Graph.Models.Message messageSend = null;
@@ -285,9 +285,6 @@ namespace MacMBoxExport
                             // All Reply-To addresses are combined by getaddressString into one
                             // Address value, which fills a single recipient entry.
                             string toaddress = getaddressString(mailMessage.ReplyTo);
-                            // toRecipients is supplied as raw JSON through AdditionalData under
-                            // the TO_RECIPIENT key, and not through the typed ToRecipients
-                            // property.
                             var toRecipients = new Message
                             {
                                 AdditionalData = new Dictionary<string, object>
@@ -306,9 +303,6 @@ namespace MacMBoxExport
             },
         },
                             };
-                            // This replaces any AdditionalData that mailMessageToMessage had set
-                            // on messageSend.
-                            messageSend.AdditionalData = toRecipients.AdditionalData;
                         }
                         catch (Exception ex33)
                         {
@@ -317,16 +311,18 @@ namespace MacMBoxExport
                             bool flag_3 = LogDll.WriteErrorLog(ConstantsDll.TWENTYTHREE
                                 + ex33.Message);
                         }
-                        return messageSend;
+                        messageSend.IsRead = flag;
+                        return await ConstantsDll.graphClient.Users[ConstantsDll.target_email].MailFolders[folderID].Messages.PostAsync(messageSend);
                     }
-                    // With no Reply-To addresses, the converted message is returned as it is apart
-                    // from the cleared ids. It is not posted.
+                    // With no Reply-To addresses, the converted message is posted as it is apart
+                    // from the cleared ids.
                     Message messageSend2 = await mailMessageToMessage(mailMessage);
                     messageSend2.Id = null;
                     messageSend2.ConversationId = null;
                     messageSend2.InternetMessageId = null;
                     messageSend2.ParentFolderId = null;
-                    return messageSend2;
+                    messageSend2.IsRead = flag;
+                    return await ConstantsDll.graphClient.Users[ConstantsDll.target_email].MailFolders[folderID].Messages.PostAsync(messageSend2);
                 }
             }
             catch (Exception ex)
@@ -334,8 +330,7 @@ namespace MacMBoxExport
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
                 bool flag_4 = LogDll.WriteErrorLog(processMethodCall + exception + ConstantsDll.TWENTYFOUR);
             }
-            // Callers can detect failure by a null Id on the returned Message.
-            return new Message { };
+            return null;
         }
         /// <summary>
         /// Same flow as CreateMessageMSGraph. The only differences are the log texts and that the
@@ -469,6 +464,7 @@ namespace MacMBoxExport
                     };
                     messageSend.Body = body;
                     messageSend.Attachments = null;
+                    messageSend.IsRead = flag;
                     // As in CreateMessageMSGraph, the post goes to target_email's folder and
                     // returns the server copy.
                     var folderResult = await ConstantsDll.graphClient.Users[ConstantsDll.target_email]
@@ -477,8 +473,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    // When there are Reply-To addresses, the message is only built and returned
-                    // here too. Nothing is posted.
+                    // When there are Reply-To addresses, the message is posted with them here too.
                     if (mailMessage.ReplyTo.Count > 0)
                     {
                         Microsoft.Graph.Models.Message messageSend = null;
@@ -515,21 +510,22 @@ namespace MacMBoxExport
                                     },
                                 },
                             };
-                            messageSend.AdditionalData = toRecipients.AdditionalData;
                         }
                         catch (Exception ex33)
                         {
                             bool flag_7 = LogDll.WriteErrorLog(ConstantsDll.TWENTYSEVEN +
                                 ex33.Message);
                         }
-                        return messageSend;
+                        messageSend.IsRead = flag;
+                        return await ConstantsDll.graphClient.Users[ConstantsDll.target_email].MailFolders[folderID].Messages.PostAsync(messageSend);
                     }
                     Message messageSend2 = await mailMessageToMessage(mailMessage);
                     messageSend2.Id = null;
                     messageSend2.ConversationId = null;
                     messageSend2.InternetMessageId = null;
                     messageSend2.ParentFolderId = null;
-                    return messageSend2;
+                    messageSend2.IsRead = flag;
+                    return await ConstantsDll.graphClient.Users[ConstantsDll.target_email].MailFolders[folderID].Messages.PostAsync(messageSend2);
                 }
             }
             catch (Exception ex)
@@ -538,8 +534,8 @@ namespace MacMBoxExport
                 bool flag_8 = LogDll.WriteErrorLog(processMethodCall + exception +
                     ConstantsDll.TWENTYEIGHT);
             }
-            // An empty Message with a null Id is returned when anything fails.
-            return new Message { };
+            // null is returned when anything fails.
+            return null;
         }
         /// <summary>
         /// Returns the id of the first contact folder whose DisplayName matches name exactly,
@@ -1132,6 +1128,170 @@ namespace MacMBoxExport
                 LogDll.WriteErrorLog(processMethodCall + exception + ConstantsDll.SEVENTYONE + event1.Subject);
             }
             return new Microsoft.Graph.Models.Event();
+        }
+        /// <summary>
+        /// Finds or creates each "/"-separated folder of path in target_email's mailbox, the first
+        /// one among the top-level folders (so "Inbox" or "Sent Items" is found by its display
+        /// name), and returns the last one's id, or EMPTY on failure.
+        /// </summary>
+        public string CreateFolderOut(string path)
+        {
+            try
+            {
+                var folders = ConstantsDll.graphClient.Users[ConstantsDll.target_email].MailFolders;
+                string id = null;
+                foreach (string name in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var list = (id == null ? folders.GetAsync(r => r.QueryParameters.Top = 999) : folders[id].ChildFolders.GetAsync(r => r.QueryParameters.Top = 999)).GetAwaiter().GetResult();
+                    MailFolder folder = list?.Value?.FirstOrDefault(f => string.Equals(f.DisplayName, name, StringComparison.OrdinalIgnoreCase));
+                    MailFolder newFolder = new MailFolder { DisplayName = name };
+                    id = folder?.Id ?? (id == null ? folders.PostAsync(newFolder) : folders[id].ChildFolders.PostAsync(newFolder)).GetAwaiter().GetResult().Id;
+                }
+                return id ?? ConstantsDll.EMPTY;
+            }
+            catch (Exception ex)
+            {
+                string exception = string.Format(ConstantsDll.TWELVE, ex);
+                LogDll.WriteErrorLog(" " + exception + " in ME.CreateFolderOut " + path);
+            }
+            return ConstantsDll.EMPTY;
+        }
+        /// <summary>
+        /// Builds a Graph Message from a source mail: subject, HTML or plain body, sender, To, Cc,
+        /// Bcc, Reply-To, its date as sent and received time, and its attachments as file
+        /// attachments.
+        /// </summary>
+        public async Task<Message> mailMessageToMessage(Aspose.Email.MailMessage m)
+        {
+            Func<Aspose.Email.MailAddressCollection, List<Recipient>> recipients = c => c.Select(a => new Recipient { EmailAddress = new EmailAddress { Address = a.Address, Name = a.DisplayName } }).ToList();
+            DateTimeOffset? date = m.Date == DateTime.MinValue ? null : m.Date;
+            Message message = new Message
+            {
+                Subject = m.Subject,
+                Body = new ItemBody { ContentType = m.BodyHtml != null ? BodyType.Html : BodyType.Text, Content = m.BodyHtml ?? m.Body },
+                From = m.From == null ? null : new Recipient { EmailAddress = new EmailAddress { Address = m.From.Address, Name = m.From.DisplayName } },
+                ToRecipients = recipients(m.To),
+                CcRecipients = recipients(m.CC),
+                BccRecipients = recipients(m.Bcc),
+                ReplyTo = recipients(m.ReplyTo),
+                SentDateTime = date,
+                ReceivedDateTime = date,
+                Attachments = new List<Attachment>()
+            };
+            foreach (Aspose.Email.Attachment attachment in m.Attachments)
+            {
+                MemoryStream ms = new MemoryStream();
+                attachment.Save(ms);
+                message.Attachments.Add(new FileAttachment { Name = attachment.Name, ContentType = attachment.ContentType.MediaType, ContentBytes = ms.ToArray() });
+            }
+            return message;
+        }
+        /// <summary>
+        /// Joins the addresses of a collection with ";".
+        /// </summary>
+        public string getaddressString(Aspose.Email.MailAddressCollection addresses)
+        {
+            return string.Join(";", addresses.Select(a => a.Address));
+        }
+        /// <summary>
+        /// The contact's e-mail address as a Graph list; empty when there is none or when it is not
+        /// an SMTP address.
+        /// </summary>
+        public List<EmailAddress> getEmailArray(string addressType, string emailAddress, string displayName)
+        {
+            List<EmailAddress> list = new List<EmailAddress>();
+            if (!string.IsNullOrEmpty(emailAddress) && (string.IsNullOrEmpty(addressType) || addressType.Equals("SMTP", StringComparison.OrdinalIgnoreCase)))
+            {
+                list.Add(new EmailAddress { Address = emailAddress, Name = displayName });
+            }
+            return list;
+        }
+        /// <summary>
+        /// The home numbers that are set.
+        /// </summary>
+        public List<string> getHomePhonesArray(string home, string home2)
+        {
+            return new[] { home, home2 }.Where(p => !string.IsNullOrEmpty(p)).ToList();
+        }
+        /// <summary>
+        /// The contact's notes: its RTF body as plain text when useRtf is true, else its notes.
+        /// </summary>
+        public string getPersonalNotes(bool useRtf, Aspose.Email.Mapi.MapiContact contact)
+        {
+            if (!useRtf)
+                return contact.PersonalInfo.Notes;
+            string text = System.Text.RegularExpressions.Regex.Replace(contact.BodyRtf, @"\{\\(\*|fonttbl|colortbl|stylesheet|info)([^{}]|\{[^{}]*\})*\}", "");
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\\par\b ?(\r?\n)?|\r?\n", c => c.Value[0] == '\\' ? "\n" : " ");
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\\'([0-9a-fA-F]{2})", c => ((char)Convert.ToInt32(c.Groups[1].Value, 16)).ToString());
+            return System.Text.RegularExpressions.Regex.Replace(text, @"\\[a-zA-Z]+-?\d* ?|[{}]", "").Trim();
+        }
+        static IPublicClientApplication msalApp;
+        /// <summary>
+        /// Renews the source sign-in silently through MSAL and rebuilds graphClient; false when
+        /// that cannot be done.
+        /// </summary>
+        public bool RefreshO()
+        {
+            AuthenticationResult renewed = RenewSignIn(ConstantsDll.result);
+            if (renewed == null)
+                return false;
+            ConstantsDll.result = renewed;
+            CreateMSGraphObj();
+            return true;
+        }
+        /// <summary>
+        /// Renews the target sign-in silently and rebuilds graphClientTar and clientTar; false when
+        /// that cannot be done.
+        /// </summary>
+        public bool RefreshOTar()
+        {
+            AuthenticationResult renewed = RenewSignIn(ConstantsDll.resultTar);
+            if (renewed == null)
+                return false;
+            ConstantsDll.resultTar = renewed;
+            CreateMSGraphObjTar();
+            ConstantsDll.clientTar = Aspose.Email.Clients.Graph.GraphClient.GetClient(renewed.AccessToken, ConstantsDll.GRAPHURL, ConstantsDll.target_email);
+            return true;
+        }
+        /// <summary>
+        /// A new token for the account of last from the MSAL cache, or null when there is no such
+        /// account or MSAL cannot renew it without the user.
+        /// </summary>
+        AuthenticationResult RenewSignIn(AuthenticationResult last)
+        {
+            try
+            {
+                msalApp ??= PublicClientApplicationBuilder.Create(ConstantsDll.clientId).Build();
+                IAccount account = msalApp.GetAccountsAsync().GetAwaiter().GetResult().FirstOrDefault(a => a.HomeAccountId?.Identifier == last?.Account?.HomeAccountId?.Identifier);
+                if (account == null)
+                    return null;
+                return msalApp.AcquireTokenSilent(last.Scopes, account).ExecuteAsync().GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                string exception = string.Format(ConstantsDll.TWELVE, ex);
+                LogDll.WriteErrorLog(" " + exception + " in ME.RenewSignIn");
+            }
+            return null;
+        }
+        /// <summary>
+        /// True for the OData error codes of a missing, expired or refused sign-in.
+        /// </summary>
+        public bool IsAuthODataError(string errorCode)
+        {
+            return errorCode.Contains("auth", StringComparison.OrdinalIgnoreCase) || errorCode.Contains("token", StringComparison.OrdinalIgnoreCase) || errorCode.Contains("denied", StringComparison.OrdinalIgnoreCase);
+        }
+        /// <summary>
+        /// True when the failure came from the connection rather than from the service.
+        /// </summary>
+        public bool IsNetworkRelated(Microsoft.Graph.ServiceException ex)
+        {
+            for (Exception e = ex.InnerException; e != null; e = e.InnerException)
+            {
+                if (e is HttpRequestException || e is System.Net.Sockets.SocketException || e is IOException || e is TimeoutException)
+                    return true;
+            }
+            return ex.ResponseStatusCode == 408 || ex.ResponseStatusCode == 504;
         }
     }
 }

@@ -124,5 +124,12 @@ public partial class MailboxExporter
 		/// since every method here defers to it.
 		/// </summary>
 		bool IsAuthScopeException(Exception exception) => IsAuthRelatedMessage(exception.Message);
+
+		static readonly string[] AuthWords = { "auth", "token", "credential", "sign-in", "sign in", "login", "logon", "password", "denied", "forbidden", "expired" };
+
+		/// <summary>
+		/// True when the message speaks of a sign-in, token, credential or refused access.
+		/// </summary>
+		bool IsAuthRelatedMessage(string message) => message != null && Array.Exists(AuthWords, w => message.Contains(w, StringComparison.OrdinalIgnoreCase));
 }
 }

@@ -8,7 +8,7 @@ using Aspose.Email.Storage.Pst;
 using Aspose.Email.Storage.Mbox;
 namespace MacMBoxExport
 {
-    public class MailboxExporter
+    public partial class MailboxExporter
     {
         public List<string> ToList = new List<string>();
         public List<string> CcList = new List<string>();
@@ -334,7 +334,7 @@ namespace MacMBoxExport
                     iLicTypeForEMail = ConstantsDll.LIC_EMAIL_KEY_TYPE_FULL;
                 }
 
-                int iAddEntryLicTypeColSucceed = this.AddEntryInToConfigFile(strFile, iLicTypeForEMail);
+                int iAddEntryLicTypeColSucceed = this.AddEntryInToConfigFile(strFile, ConstantsDll.PRODUCTDISPLAYLABEL + ConstantsDll.COMMA_CHAR_STR + iLicTypeForEMail);
                 if (iAddEntryLicTypeColSucceed == (int)UtilityExitCodes.exitOperationFailed)
                 {
                     return (int)UtilityExitCodes.exitOperationFailed;
@@ -368,8 +368,6 @@ namespace MacMBoxExport
                 string fileFullPath = mainFolder + "/" + strFileName;
                 FileStream fr = new System.IO.FileStream(fileFullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 System.IO.StreamWriter sr = new System.IO.StreamWriter(fr);
-                string encryTxt = Security.Encrypt(ConstantsDll.PRODUCTNAMEDIR + "\n", ConstantsDll.ENC_DEC_KEY);
-                sr.WriteLine(encryTxt);
                 sr.Close();
                 fr.Close();
             }
@@ -456,6 +454,89 @@ namespace MacMBoxExport
                 strValue = "";
             }
             return strValue;
+        }
+
+        /// <summary>
+        /// Names the export type for the log.
+        /// </summary>
+        public string GetExportTypeString(int exportType)
+        {
+            return (exportType == 16 || exportType == 17 || exportType == 23 ? "Microsoft 365" : "Export") + " (" + exportType + ")";
+        }
+
+        /// <summary>
+        /// Records folder i as skipped for being empty in every per-folder list, so the lists stay
+        /// in line with the folder index.
+        /// </summary>
+        public void One(int i, int exportType)
+        {
+            ConvertedEMailsPerFolderCountList.Insert(i, 0);
+            DeletedAttPerFolderCountList.Insert(i, 0);
+            FailedEMailsPerFolderCountList.Insert(i, 0);
+            FailedFilesNamesPerFolderList.Insert(i, "");
+            ExportedStatusList.Insert(i, exportType == 24 || exportType == 25 || exportType == 27 ? ConstantsDll.ONEONETHREE : ConstantsDll.FOURNINE);
+        }
+
+        /// <summary>
+        /// Empties the per-folder lists before a new export.
+        /// </summary>
+        public void FourTwo()
+        {
+            ConvertedEMailsPerFolderCountList.Clear();
+            DeletedAttPerFolderCountList.Clear();
+            FailedEMailsPerFolderCountList.Clear();
+            FailedFilesNamesPerFolderList.Clear();
+            ExportedStatusList.Clear();
+        }
+
+        /// <summary>
+        /// The filter: true when the message passes every check that is on: its date within
+        /// nsDate1..nsDate2 (T3C11); the address strFromCtrl as its sender (T3C12) or among its
+        /// To, Cc or Bcc (T3C13..T3C15); strSubCtrl in its subject (T3C16) or body (T3C17); its
+        /// size at most dSize KB, MB or GB for iSizeType 0, 1 or 2 (T3C18).
+        /// </summary>
+        public bool CheckMessageSave(Aspose.Email.MailMessage msg, bool T3C11, Foundation.NSDate nsDate1, Foundation.NSDate nsDate2, bool T3C12, string strFromCtrl, bool T3C13, bool T3C14, bool T3C15, bool T3C16, bool T3C17, bool T3C18, string strSubCtrl, double dSize, int iSizeType)
+        {
+            if (T3C11 && (msg.Date < ((DateTime)nsDate1).Date || msg.Date >= ((DateTime)nsDate2).Date.AddDays(1)))
+                return false;
+            FromListF.Clear();
+            ToListF.Clear();
+            CcListF.Clear();
+            BccListF.Clear();
+            if (msg.From != null)
+                FromListF.Add(msg.From.Address.ToLower());
+            foreach (Aspose.Email.MailAddress a in msg.To)
+                ToListF.Add(a.Address.ToLower());
+            foreach (Aspose.Email.MailAddress a in msg.CC)
+                CcListF.Add(a.Address.ToLower());
+            foreach (Aspose.Email.MailAddress a in msg.Bcc)
+                BccListF.Add(a.Address.ToLower());
+            string address = (strFromCtrl ?? "").Trim().ToLower();
+            if ((T3C12 && !FindFileInFromFList(address)) || (T3C13 && !FindFileInToFList(address)) || (T3C14 && !FindFileInCcFList(address)) || (T3C15 && !FindFileInBccFList(address)))
+                return false;
+            string text = (strSubCtrl ?? "").Trim();
+            if (T3C16 && (msg.Subject ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0)
+                return false;
+            if (T3C17 && ((msg.Body ?? "") + (msg.BodyHtml ?? "")).IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0)
+                return false;
+            return !T3C18 || GetMessageSize(msg) <= dSize * Math.Pow(1024, iSizeType + 1);
+        }
+
+        /// <summary>
+        /// True when the message fits the 25 MB a target message may hold; a larger one is
+        /// counted failed and saved instead.
+        /// </summary>
+        public bool TwoFive(Aspose.Email.MailMessage msg)
+        {
+            return GetMessageSize(msg) <= 25L * 1024 * 1024;
+        }
+
+        long GetMessageSize(Aspose.Email.MailMessage msg)
+        {
+            long size = (msg.Body ?? "").Length + (msg.BodyHtml ?? "").Length;
+            foreach (Aspose.Email.Attachment a in msg.Attachments)
+                size += a.Size;
+            return size;
         }
     }
 }

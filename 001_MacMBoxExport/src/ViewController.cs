@@ -12,20 +12,8 @@ using Foundation;
 using System.Text;
 
 
-using MailBee.ImapMail;
-using MailBee.Outlook;
-using MailBee.Pop3Mail;
-using MailBee.Security;
-using MailBee.SmtpMail;
-using MailBee.Mime;
 
 using Aspose.Email;
-using Aspose.Email.Clients;
-using Aspose.Email.Clients.Exchange;
-using Aspose.Email.Clients.Imap;
-using Aspose.Email.Clients.Pop3;
-using Aspose.Email.Clients.Smtp;
-using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Mapi;
 using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Abstractions.Authentication;
@@ -35,6 +23,111 @@ namespace MacMBoxExport
 {
 	public partial class ViewController : NSViewController
 	{
+
+		// What the window's other tabs collect: export type, options, filter values and counters.
+		public int iExportType = 16, iForIndex, iCurMsgFilesCount, iFileCountForDispaly, iCurThreadCount, iCurConvertedEMailsPerFolder, iTotalMessages, num, iTotFoldersSkippedCount, iTotFailedEmailsCount, iTotConvertedEmailsCount, iFlag1, iTotAttDeletedCount, NetNotAvlRes, iTab3Check1SizeCheckType;
+		public string strDestFilePathTab3 = "", DFP = "", selectedSource = "", Tab1SourceEmail = "", selectedLang = ConstantsDll.NINEONE, IMAPDestPath = "", strFromCtrl = "", strSubCtrl = "";
+		public bool bDF = true, StopFlag, EmptyFolderFlag, ChangeLangFlag, SkipFile, bMainThreadComplete, T3C1, T3C2, T3C22, T3C11, T3C12, T3C13, T3C14, T3C15, T3C16, T3C17, T3C18;
+		public double IntermediateProgress, ProgressValue, Progress, dTab3Check1SizeCheckDouble;
+		public NSDate nsDate1, nsDate2;
+
+		public ViewController()
+		{
+			Tab4Table = new NSTableView(4);
+			StartBackupButton = new NSButton();
+			ExportStatusLabel = new NSTextField();
+			ProgressBar = new NSProgressIndicator();
+			IntermediateProgressBar = new NSProgressIndicator();
+		}
+
+		/// <summary>
+		/// The start: takes the source account e-mail and token, the target mailbox e-mail and
+		/// token and the export type from the command line, reads the licence, lists the account's
+		/// folders and their message counts, builds the Graph client and runs the export.
+		/// Returns the worker, or null when the arguments are wrong.
+		/// </summary>
+		public BackgroundWorker StartExport(string[] args)
+		{
+			if (args.Length < 4 || args.Length > 5 || (args.Length == 5 && !(int.TryParse(args[4], out iExportType) && (iExportType == 16 || iExportType == 17 || iExportType == 23))))
+			{
+				Console.WriteLine("Usage: MacMBoxExport SOURCE_EMAIL SOURCE_TOKEN TARGET_EMAIL TARGET_TOKEN [16|17|23]");
+				NSApplication.SharedApplication.Terminate(this);
+				return null;
+			}
+			string type = "", email = "", lic = "";
+			ConstantsDll.strProdTypeG = ConstantsDll.TWOFIVE;
+			if (Constants.class1Obj.ReadLicFromConfigFile(ref type, ref email, ref lic) == ConstantsDll.LICFOUND && type == ConstantsDll.LIC_EMAIL_KEY_TYPE_FULL && lic.Length > 0 && lic == Constants.class1Obj.GetEncryptedEmail(email, ConstantsDll.LIC_TYPE_FULL))
+			{
+				ConstantsDll.strProdTypeG = Constants.class1Obj.CheckProductType() == ConstantsDll.PRODUCTSAVE ? "3" : "2";
+			}
+			Tab1SourceEmail = ConstantsDll.gUsedEmail = args[0];
+			ConstantsDll.ZATD = args[1];
+			ConstantsDll.target_email = args[2];
+			Constants.class1Obj.InitializeZD();
+			string accounts = Constants.class1Obj.GetAccountsAsync(args[1], ConstantsDll.ZSERVER).GetAwaiter().GetResult()[0];
+			foreach (JsonElement account in JsonDocument.Parse(accounts).RootElement.GetProperty("data").EnumerateArray())
+			{
+				if (account.GetProperty("primaryEmailAddress").GetString() == args[0]) { ConstantsDll.acId = account.GetProperty("accountId").GetString(); }
+			}
+			string folders = Constants.class1Obj.ListFoldersAsync(args[1], ConstantsDll.acId, ConstantsDll.ZSERVER).GetAwaiter().GetResult();
+			Constants.inputListFinFID = new List<string>();
+			Constants.class1Obj.inputListFin.Clear();
+			Constants.class1Obj.TotEMailsPerFolderCountList.Clear();
+			foreach (JsonElement folder in JsonDocument.Parse(folders).RootElement.GetProperty("data").EnumerateArray())
+			{
+				string folderId = folder.GetProperty("folderId").GetString();
+				int count = 0, page;
+				ConstantsDll.start = 1;
+				do
+				{
+					page = JsonDocument.Parse(Constants.class1Obj.ListMessagesDAsync(ConstantsDll.acId, folderId).GetAwaiter().GetResult()).RootElement.GetProperty("data").GetArrayLength();
+					count += page;
+					ConstantsDll.start += page;
+				} while (page == ConstantsDll.pagesize);
+				Constants.class1Obj.inputListFin.Add(folder.GetProperty("path").GetString());
+				Constants.inputListFinFID.Add(folderId);
+				Constants.class1Obj.TotEMailsPerFolderCountList.Add(count);
+			}
+			ConstantsDll.result = new AuthenticationResult(args[3], false, null, DateTimeOffset.MaxValue, DateTimeOffset.MaxValue, null, null, null, null, Guid.Empty);
+			Constants.class1Obj.CreateMSGraphObj();
+			ProgressValue = 100.0 / Math.Max(1, Constants.class1Obj.inputListFin.Count);
+			BackgroundWorker worker = new BackgroundWorker();
+			worker.DoWork += bkThreadTab4Next_DoWorkSZTO;
+			worker.RunWorkerAsync();
+			return worker;
+		}
+
+		void ThreadInitializaion()
+		{
+			StopFlag = bMainThreadComplete = false;
+			iTotConvertedEmailsCount = iTotFailedEmailsCount = iTotFoldersSkippedCount = 0;
+			Constants.class1Obj.ConvertedEMailsPerFolderCountList.Clear();
+			Constants.class1Obj.DeletedAttPerFolderCountList.Clear();
+			Constants.class1Obj.FailedEMailsPerFolderCountList.Clear();
+			Constants.class1Obj.FailedFilesNamesPerFolderList.Clear();
+			Constants.class1Obj.ExportedStatusList.Clear();
+		}
+
+		void DisableStartBackupButton() { StartBackupButton.Enabled = false; }
+
+		void EnableStartBackupButton() { StartBackupButton.Enabled = true; }
+
+		void UpdateExportStatus()
+		{
+			ExportStatusLabel.StringValue = ConstantsDll.EIGHTTWO + iTotConvertedEmailsCount + " " + ConstantsDll.EIGHTTHREE + iTotFailedEmailsCount;
+		}
+
+		void UpdateIntermediateProgressBar() { IntermediateProgressBar.DoubleValue = IntermediateProgress; }
+
+		void UpdateProgressBar() { ProgressBar.DoubleValue = Progress; }
+
+		void MainThreadCompleteProc()
+		{
+			UpdateExportStatus();
+			NSAlert alert = new NSAlert { AlertStyle = NSAlertStyle.Warning, MessageText = ConstantsDll.SEVENFIVE, InformativeText = ConstantsDll.EIGHTTWO + iTotConvertedEmailsCount + "\n" + ConstantsDll.EIGHTTHREE + iTotFailedEmailsCount + "\n" + ConstantsDll.FOURNINE + iTotFoldersSkippedCount };
+			alert.AddButton("OK");
+			alert.RunModal();
+		}
 
 		private void bkThreadTab4Next_DoWorkSZTO(object sender, DoWorkEventArgs eArgs)
 		{
@@ -53,7 +146,7 @@ namespace MacMBoxExport
             {
 				bsIsAppleSiliconHardware = Constants.class1Obj.IsAppleSiliconHardware();
 
-				Constants.class1Obj.GetMcInfoSw(out MacOSV, out MacHWM, out MacHWModel,out MacHWModelVersion);
+				Constants.class1Obj.GetMcInfoSw(ref MacOSV, ref MacHWM, ref MacHWModel,ref MacHWModelVersion);
 			}
 			catch (Exception)
             {			

@@ -25,7 +25,7 @@ namespace MacMBoxExport
 
                 // Overwrite is on, so exporting again to the same path replaces the earlier
                 // report.
-                File.Copy(Common.rampath + "Templates\\" + @"MSG Header.xml", strXMLPath, true);				
+                File.Copy(Common.rampath + "Templates/" + @"MSG Header.xml", strXMLPath, true);				
                 byte[] createdfilebytes = File.ReadAllBytes(strXMLPath);
                 // The whole template is held as one string, and every later step edits it by
                 // index. The order of the sections does not matter for correctness, because each
@@ -45,7 +45,7 @@ namespace MacMBoxExport
                     // part. The GUID keeps two messages with the same subject from sharing a
                     // folder.
                     string sourceMailPath = Path.GetFileName(mailMessage.Subject + "_" + Guid.NewGuid().ToString() + ".msg");
-                    string destinationFolder = strFolderPath + "\\" + sourceMailPath;
+                    string destinationFolder = strFolderPath + "/" + sourceMailPath;
 
 
 
@@ -667,7 +667,7 @@ namespace MacMBoxExport
         /// </summary>
         private static string GetAttachmentPath(string folder, string name)
         {
-            string path = folder + "\\" + Path.GetFileName(name);
+            string path = folder + "/" + Path.GetFileName(name);
             // Trims any trailing separators and adds exactly one, so a folder given with or
             // without a trailing slash yields the same root.
             string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;

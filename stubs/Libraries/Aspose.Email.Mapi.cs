@@ -49,7 +49,7 @@ namespace Aspose.Email.Mapi
 		// Attachments and inline parts all become attachments; an inline part keeps its content id.
 		public static MapiMessage FromMailMessage(MailMessage m, MapiConversionOptions options)
 		{
-			MapiMessage r = new MapiMessage { Subject = m.Subject, Body = m.Body, BodyHtml = m.HtmlBody, DeliveryTime = m.Date,
+			MapiMessage r = new MapiMessage { Subject = m.Subject, Body = m.Body, BodyHtml = m.HtmlBody ?? "", DeliveryTime = m.Date,
 				BodyType = string.IsNullOrEmpty(m.HtmlBody) ? BodyContentType.PlainText : BodyContentType.Html };
 			foreach (Attachment a in m.Attachments.Concat(m.LinkedResources))
 			{

@@ -109,9 +109,9 @@ namespace MacMBoxExport
         {
             try
             {
-                // The user segment comes from ConstantsDll.MailDataCenterZ here, whereas
-                // CountMessagesAsync takes UserId as a parameter.
-                string PageUrl = string.Format(StringTable.LocalizedText.Get(79005), ConstantsDll.MailDataCenterZ, FolderId, Uri.EscapeDataString(SearchTerm), ConstantsDll.start, ConstantsDll.pagesize);
+                // The user segment is the target mailbox, whereas CountMessagesAsync takes UserId
+                // as a parameter.
+                string PageUrl = string.Format(StringTable.LocalizedText.Get(79005), ConstantsDll.target_email, FolderId, Uri.EscapeDataString(SearchTerm), ConstantsDll.start, ConstantsDll.pagesize);
                 HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Get, PageUrl);
                 requestMessage.Headers.Add("Authorization", "Bearer " + ConstantsDll.ZAT);
 

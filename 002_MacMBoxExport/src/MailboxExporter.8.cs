@@ -179,12 +179,12 @@ namespace MacMBoxExport
                             else
                             {
                                 var drive = await ConstantsDll.graphClient.Me.Drive.GetAsync();
-                                // The INSTA_MAIL folder is looked up by path and then addressed by
-                                // its own drive id and item id. If the folder does not exist,
-                                // GetAsync throws, the outer catch logs it, and the whole message
-                                // becomes an empty Message.
+                                // The INSTA_MAIL folder is looked up by path, made when it does not
+                                // exist yet, and then addressed by its own drive id and item id.
                                 var entryInPath = ConstantsDll.graphClient.Drives[drive.Id].Root.ItemWithPath(ConstantsDll.INSTA_MAIL);
-                                var resultTask = await entryInPath.GetAsync();
+                                DriveItem resultTask;
+                                try { resultTask = await entryInPath.GetAsync(); }
+                                catch (Microsoft.Graph.Models.ODataErrors.ODataError e) when (e.ResponseStatusCode == 404) { resultTask = await ConstantsDll.graphClient.Drives[drive.Id].Items["root"].Children.PostAsync(new DriveItem { Name = ConstantsDll.INSTA_MAIL, Folder = new Folder() }); }
                                 var entryInPath2 = ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[resultTask.Id];
                                 MemoryStream ms2 = new MemoryStream();
                                 attachment_.Save(ms2);
@@ -329,6 +329,8 @@ namespace MacMBoxExport
             {
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
                 bool flag_4 = LogDll.WriteErrorLog(processMethodCall + exception + ConstantsDll.TWENTYFOUR);
+                if (ex is HttpRequestException or OperationCanceledException)
+                    ConstantsDll.NetNotAvl = true;
             }
             return null;
         }
@@ -410,7 +412,9 @@ namespace MacMBoxExport
                             {
                                 var drive = await ConstantsDll.graphClient.Me.Drive.GetAsync();
                                 var entryInPath = ConstantsDll.graphClient.Drives[drive.Id].Root.ItemWithPath(ConstantsDll.INSTA_MAIL);
-                                var resultTask = await entryInPath.GetAsync();
+                                DriveItem resultTask;
+                                try { resultTask = await entryInPath.GetAsync(); }
+                                catch (Microsoft.Graph.Models.ODataErrors.ODataError e) when (e.ResponseStatusCode == 404) { resultTask = await ConstantsDll.graphClient.Drives[drive.Id].Items["root"].Children.PostAsync(new DriveItem { Name = ConstantsDll.INSTA_MAIL, Folder = new Folder() }); }
                                 var entryInPath2 = ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[resultTask.Id];
                                 MemoryStream ms2 = new MemoryStream();
                                 attachment_.Save(ms2);
@@ -533,6 +537,8 @@ namespace MacMBoxExport
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
                 bool flag_8 = LogDll.WriteErrorLog(processMethodCall + exception +
                     ConstantsDll.TWENTYEIGHT);
+                if (ex is HttpRequestException or OperationCanceledException)
+                    ConstantsDll.NetNotAvl = true;
             }
             // null is returned when anything fails.
             return null;
@@ -804,7 +810,7 @@ namespace MacMBoxExport
         }
         /// <summary>
         /// Creates a target calendar through the Aspose client, making at most two attempts. An
-        /// attempt is repeated only when RefreshO returns true after an auth, socket or MSAL
+        /// attempt is repeated only when RefreshOTar returns true after an auth, socket or MSAL
         /// interaction error. All other failures return "", and network-type failures also set
         /// NetNotAvl.
         /// </summary>
@@ -837,7 +843,7 @@ namespace MacMBoxExport
                         retry = false;
                         // continue moves on to the next loop pass. On the second pass, a further
                         // refresh that succeeds still ends at the loop limit.
-                        if (RefreshO())
+                        if (RefreshOTar())
                             continue;
                     }
 
@@ -856,7 +862,7 @@ namespace MacMBoxExport
                     if (ex.ResponseStatusCode == 401 || ex.ResponseStatusCode == 403)
                     {
                         retry = false;
-                        if (RefreshO())
+                        if (RefreshOTar())
                             continue;
                     }
 
@@ -899,7 +905,7 @@ namespace MacMBoxExport
                                  e is System.Net.WebSockets.WebSocketException))
                     {
                         retry = false;
-                        if (RefreshO())
+                        if (RefreshOTar())
                             continue;
                     }
 
@@ -913,7 +919,7 @@ namespace MacMBoxExport
                     if (ex.ErrorCode == ConstantsDll.USER_INT_REQ || ex.ErrorCode == ConstantsDll.NO_USER_ERR_CODE)
                     {
                         retry = false;
-                        if (RefreshO())
+                        if (RefreshOTar())
                             continue;
                     }
 

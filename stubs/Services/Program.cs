@@ -3,7 +3,7 @@
 // Arguments: --mailbox DIR (each sub-folder, recursively, a mail folder of .eml files; a file named "read-*" is read),
 // --account EMAIL, --account2 EMAIL, --token A,B (access tokens accepted from the start), --refresh A,B (refresh tokens
 // accepted from the start), --port (http, 5080), --tlsport (https, 5443), --cert PATH (PEM; made with PATH.key if missing).
-// Test switches: GET /stub/code (a fresh sign-in code), POST /stub/expire (every token given so far stops working),
+// Test switches: GET /stub/code (a fresh sign-in code), POST /stub/expire (every token given so far stops working), POST /stub/revive (they work again),
 // POST /stub/fail-create?count=N[&abort=true] (the next N Graph message creations answer 500, or drop the connection),
 // POST /stub/probe-fail?count=N (the next N probes answer 503).
 using System;
@@ -61,6 +61,7 @@ app.Use(async (c, next) => { await next(); Console.WriteLine($"{c.Request.Method
 app.MapGet("/probe", () => { lock (L) { if (probeFail > 0) { probeFail--; return Results.StatusCode(503); } } return Results.Text("Microsoft Connect Test"); });
 app.MapGet("/stub/code", () => { var k = Tok(); lock (L) codes.Add(k); return k; });
 app.MapPost("/stub/expire", () => { lock (L) { dead.UnionWith(valid); dead.UnionWith(seen); valid.Clear(); } return "expired"; });
+app.MapPost("/stub/revive", () => { lock (L) { valid.UnionWith(dead); dead.Clear(); } return "revived"; });
 app.MapPost("/stub/fail-create", (int? count, bool? abort) => { lock (L) { failCreate = count ?? 1; abortCreate = abort == true; } return "ok"; });
 app.MapPost("/stub/probe-fail", (int? count) => { lock (L) probeFail = count ?? 1; return "ok"; });
 
@@ -170,7 +171,7 @@ app.Map("/v1.0/{**rest}", async (HttpContext c) =>
         seen.Add(tok);
         var s = rq.Path.Value[6..].Split('/').ToList();
         if (s[0] == "me") s.RemoveAt(0);
-        else if (s[0] == "users" && s.Count > 1) s.RemoveRange(0, 2);
+        else if (s[0] == "users" && s.Count > 1) { if (!Regex.IsMatch(s[1], @"^[\w.+-]+(@[\w.-]+)?$")) return NotFound(); s.RemoveRange(0, 2); }
         int n = s.Count;
         if (n == 0) return NotFound();
         if (s[0] is "drive" or "drives") return Drive(s, M, body, $"{rq.Scheme}://{rq.Host}");
@@ -260,6 +261,7 @@ IResult Drive(List<string> s, string M, byte[] body, string bse)
         x = Child(x, parts[i]) ?? (mk ? NewItem(x, parts[i], i < parts.Length - 1, bse) : null);
     if (x?.P == null) return NotFound();
     if (op == "" && M == "GET") return J(Out(x));
+    if (op == "" && M == "DELETE") { g.Remove(x); return Results.NoContent(); }
     if (op == "children" && M == "GET") return J(new JsonObject { ["value"] = new JsonArray(g.Where(y => y.C == x.Id + "/children").Select(y => (JsonNode)Out(y)).ToArray()) });
     if (op == "children" && M == "POST")
     {

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Aspose.Email;
+using Aspose.Email.Mapi;
+using Microsoft.Graph.Models;
+using Microsoft.Identity.Client;
+using Xunit;
+using Attachment = Aspose.Email.Attachment;
+
+namespace MacMBoxExport.Tests
+{
+	// Jobs 8-11: the target side through Graph, with the clients built as the program builds them.
+	[Collection("stand-ins")]
+	public class TargetTests
+	{
+		const string Box = "targettests@example.com";
+		readonly StandIns s;
+		readonly MailboxExporter me = Constants.class1Obj;
+		readonly string token = "tt-" + Guid.NewGuid().ToString("N"), tag = Guid.NewGuid().ToString("N")[..8];
+
+		public TargetTests(StandIns s)
+		{
+			this.s = s;
+			// as ViewController.StartExport and RefreshOTar do
+			ConstantsDll.target_email = Box;
+			ConstantsDll.result = ConstantsDll.resultTar = new AuthenticationResult(token, false, null, DateTimeOffset.MaxValue, DateTimeOffset.MaxValue, null, null, null, null, Guid.Empty);
+			me.CreateMSGraphObj();
+			me.CreateMSGraphObjTar();
+			ConstantsDll.clientTar = Aspose.Email.Clients.Graph.GraphClient.GetClient(token, ConstantsDll.GRAPHURL, Box);
+			ConstantsDll.NetNotAvl = false;
+		}
+
+		static MailMessage Mail(string subject, int day, params Attachment[] atts)
+		{
+			MailMessage m = new MailMessage { Subject = subject, Body = "body of " + subject, From = new MailAddress("from@example.com", "From"), Date = new DateTime(2024, 1, day, 0, 0, 0, DateTimeKind.Utc) };
+			m.To.Add(new MailAddress(Box, ""));
+			m.Attachments.AddRange(atts);
+			return m;
+		}
+
+		JsonElement GetJson(string path) => JsonDocument.Parse(s.Get("/v1.0/users/" + Box + path)).RootElement;
+
+		[Fact]
+		public async Task CountsPagesAndListsTargetMessages()
+		{
+			string folder = me.CreateFolderOut("Count " + tag);
+			string[] ids = new string[12];
+			for (int i = 0; i < 12; i++)
+				ids[i] = (await me.CreateMessageMSGraph(Mail(i < 11 ? "needle " + i : "hay", i + 1, i == 0 ? [new Attachment("a.txt", "text/plain", new byte[] { 65, 66 })] : []), false, folder)).Id;
+			Assert.Equal(11, await MailboxExporter.CountMessagesAsync(Box, folder, "needle", token));
+			Assert.Equal(1, await MailboxExporter.CountMessagesAsync(Box, folder, "hay", token));
+			ConstantsDll.ZAT = token;
+			ConstantsDll.pagesize = 10;
+			ConstantsDll.start = 0;
+			Assert.Equal(10, JsonDocument.Parse(await MailboxExporter.FetchPageAsync(folder, "needle")).RootElement.GetProperty("value").GetArrayLength());
+			ConstantsDll.start = 10;
+			Assert.Equal(1, JsonDocument.Parse(await MailboxExporter.FetchPageAsync(folder, "needle")).RootElement.GetProperty("value").GetArrayLength());
+			Assert.Equal(ids.Reverse(), await MailboxExporter.GetAllMessagesInMailFolder(ConstantsDll.GRAPHURL + "/users/" + Box + "/mailFolders/" + folder + "/messages", token));
+			AttachmentCollectionResponse atts = await me.GetAttachmentsForMessageWalker(ids[0]);
+			Assert.Equal("a.txt", Assert.Single(atts.Value).Name);
+			Assert.Empty((await me.GetAttachmentsForMessageWalker(ids[1])).Value);
+		}
+
+		[Fact]
+		public async Task CopiesContactsIntoAFolderAndTheDefaultFolder()
+		{
+			string name = "Contacts " + tag;
+			Assert.Equal("", await me.FindContactFolder(name));
+			string folder = await me.CreateContactFolder(name);
+			Assert.Equal(folder, await me.FindContactFolder(name));
+			MapiContact c = new MapiContact { Subject = "Ann", BodyRtf = @"{\rtf1\ansi{\fonttbl{\f0 Arial;}}\f0 Met at the fair\par Caf\'e9}", Photo = new MapiContact.ContactPhoto { Data = new byte[] { 1, 2, 3 } } };
+			c.NameInfo.GivenName = "Ann";
+			c.NameInfo.Surname = "Lee " + tag;
+			c.ElectronicAddresses.Email1 = new MapiContact.Email { AddressType = "SMTP", EmailAddress = "ann@example.com", DisplayName = "Ann Lee" };
+			c.Telephones.HomeTelephoneNumber = "111";
+			Contact made = await me.CreateSingleContact(c, folder, false);
+			JsonElement got = GetJson("/contactFolders/" + folder + "/contacts").GetProperty("value").EnumerateArray().Single();
+			Assert.Equal(made.Id, got.GetProperty("id").GetString());
+			Assert.Equal("ann@example.com", got.GetProperty("emailAddresses")[0].GetProperty("address").GetString());
+			Assert.Equal("111", got.GetProperty("homePhones").EnumerateArray().Single().GetString());
+			Assert.StartsWith("Met at the fair\nCafé", got.GetProperty("personalNotes").GetString());
+			Assert.Equal(new byte[] { 1, 2, 3 }, await s.Http.GetByteArrayAsync(s.Url + "/v1.0/me/contacts/" + made.Id + "/photo/$value"));
+			Contact root = await me.CreateSingleContact(c, null, true);
+			Assert.Equal(new byte[] { 1, 2, 3 }, await s.Http.GetByteArrayAsync(s.Url + "/v1.0/me/contacts/" + root.Id + "/photo/$value"));
+			c.NameInfo.Surname = "Full " + tag;
+			Contact full = await me.CreateContactGarTarAsync(c, folder, false);
+			Assert.Contains(GetJson("/contactFolders/" + folder + "/contacts").GetProperty("value").EnumerateArray(), x => x.GetProperty("id").GetString() == full.Id && x.GetProperty("surname").GetString() == "Full " + tag);
+			Assert.NotNull((await me.CreateContactGarTarAsync(c, null, true)).Id);
+		}
+
+		[Fact]
+		public async Task FindsOrCreatesCalendarsAndPostsAnEvent()
+		{
+			string name = "Cal " + tag, name2 = "Cal2 " + tag;
+			Assert.Equal("", await me.FindCalendarFolder(name));
+			Assert.Equal("", me.FindCalendarFolderAspose(name));
+			string cal = await me.CreateCandendarFolder(name);
+			Assert.Equal(cal, await me.FindCalendarFolder(name));
+			Assert.Equal(cal, me.FindCalendarFolderAspose(name));
+			string cal2 = await me.CreateCandendarFolderAspose(name2);
+			Assert.Equal(cal2, me.FindCalendarFolderAspose(name2));
+			Assert.NotEqual(cal, cal2);
+			Event ev = await me.CreateEventInTarget(new Event { Subject = "Meet " + tag, Start = new DateTimeTimeZone { DateTime = "2024-02-01T10:00:00", TimeZone = "UTC" } }, cal2);
+			JsonElement got = GetJson("/calendars/" + cal2 + "/events").GetProperty("value").EnumerateArray().Single();
+			Assert.Equal(ev.Id, got.GetProperty("id").GetString());
+			Assert.Equal("Meet " + tag, got.GetProperty("subject").GetString());
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public async Task PostsAMessageWithItsAttachmentsAsDriveLinks(bool draft)
+		{
+			string folder = me.CreateFolderOut("Links " + tag), small = "small " + tag + ".txt", big = "big " + tag + ".bin";
+			byte[] bigData = new byte[Constants.FOUR_Q_MB + 1000];
+			new Random(1).NextBytes(bigData);
+			await s.Http.DeleteAsync(s.Url + "/v1.0/me/drive/root:/" + ConstantsDll.INSTA_MAIL);
+			MailMessage m = Mail("links " + tag, 3, new Attachment(small, "text/plain", new byte[] { 104, 105 }), new Attachment(big, "application/octet-stream", bigData));
+			Message made = draft ? await me.CreateMessageMSGraphInDraft(m, true, folder) : await me.CreateMessageMSGraph(m, true, folder);
+			JsonElement got = GetJson("/mailFolders/" + folder + "/messages").GetProperty("value").EnumerateArray().Single();
+			Assert.Equal(made.Id, got.GetProperty("id").GetString());
+			Assert.True(got.GetProperty("isRead").GetBoolean());
+			Assert.False(got.GetProperty("hasAttachments").GetBoolean());
+			string body = got.GetProperty("body").GetProperty("content").GetString();
+			foreach ((string n, int size) in new[] { (small, 2), (big, bigData.Length) })
+			{
+				JsonElement item = GetJson("/drive/root:/" + ConstantsDll.INSTA_MAIL + "/" + n);
+				Assert.Equal(size, item.GetProperty("size").GetInt32());
+				Assert.Contains(item.GetProperty("permissions").EnumerateArray(), p => p.GetProperty("invitation").GetProperty("email").GetString() == Box);
+				Assert.Contains("<a href=\"" + item.GetProperty("webUrl").GetString() + "\">" + n + "</a>", body);
+			}
+			Assert.Equal(bigData, await s.Http.GetByteArrayAsync(s.Url + "/v1.0/me/drive/root:/" + ConstantsDll.INSTA_MAIL + "/" + big + ":/content"));
+		}
+
+		[Fact]
+		public async Task AnExpiredTokenIsRenewedOnceOrEndsInTheFailureValue()
+		{
+			string folder = me.CreateFolderOut("Expire " + tag), url = ConstantsDll.GRAPHURL + "/users/" + Box + "/mailFolders/" + folder + "/messages";
+			string id = (await me.CreateMessageMSGraph(Mail("expire " + tag, 1), false, folder)).Id;
+			await me.CreateCandendarFolder("Expire " + tag);
+			// the raw requests renew through the sign-in's refresh token
+			HttpResponseMessage r = await s.Http.PostAsync("https://" + ConstantsDll.RetStr1664 + "/oauth/v2/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["code"] = s.Get("/stub/code") }));
+			ConstantsDll.ZREC = JsonDocument.Parse(await r.Content.ReadAsStringAsync()).RootElement.GetProperty("refresh_token").GetString();
+			ConstantsDll.DataCenterZ = ConstantsDll.RetStr1664;
+			s.Post("/stub/expire");
+			try
+			{
+				Assert.Equal(1, await MailboxExporter.CountMessagesAsync(Box, folder, tag, token));
+				Assert.Equal([id], await MailboxExporter.GetAllMessagesInMailFolder(url, token));
+				ConstantsDll.ZREC = "gone";
+				Assert.Equal(StringTable.NumericConstants.Get(28987), await MailboxExporter.CountMessagesAsync(Box, folder, tag, token));
+				Assert.Null(await MailboxExporter.GetAllMessagesInMailFolder(url, token));
+				// the Graph clients renew through MSAL, which holds no signed-in account here
+				Assert.Equal("", me.FindCalendarFolderAspose("Expire " + tag));
+				Assert.Equal("", await me.CreateCandendarFolderAspose("Expire2 " + tag));
+				Assert.Null(await me.GetAttachmentsForMessageWalker(id));
+				Assert.Null((await me.CreateSingleContact(new MapiContact(), null, true)).Id);
+				Assert.Null(await me.CreateContactGarTarAsync(new MapiContact(), null, true));
+				Assert.Null(await me.CreateMessageMSGraph(Mail("late", 1), false, folder));
+				Assert.False(ConstantsDll.NetNotAvl);
+			}
+			finally { s.Post("/stub/revive"); }
+		}
+
+		[Fact]
+		public async Task AFailedPostReturnsNullAndALostConnectionSetsNetNotAvl()
+		{
+			string folder = me.CreateFolderOut("Fail " + tag);
+			s.Post("/stub/fail-create?count=1");
+			Assert.Null(await me.CreateMessageMSGraph(Mail("fail", 1), false, folder));
+			Assert.False(ConstantsDll.NetNotAvl);
+			s.Post("/stub/fail-create?count=1&abort=true");
+			Assert.Null(await me.CreateMessageMSGraph(Mail("abort", 1), false, folder));
+			Assert.True(ConstantsDll.NetNotAvl);
+			ConstantsDll.NetNotAvl = false;
+			s.Post("/stub/fail-create?count=1&abort=true");
+			Assert.Null(await me.CreateMessageMSGraphInDraft(Mail("abort", 1), false, folder));
+			Assert.True(ConstantsDll.NetNotAvl);
+			Assert.NotNull(await me.CreateMessageMSGraph(Mail("after", 1), false, folder));
+			// the calendar client, made by its own factory, at a closed port
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			ConstantsDll.clientTar = Aspose.Email.Clients.Graph.GraphClient.GetClient(token, "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/v1.0", Box);
+			l.Stop();
+			ConstantsDll.NetNotAvl = false;
+			Assert.Equal("", me.FindCalendarFolderAspose("x"));
+			Assert.True(ConstantsDll.NetNotAvl);
+			ConstantsDll.NetNotAvl = false;
+			Assert.Equal("", await me.CreateCandendarFolderAspose("x"));
+			Assert.True(ConstantsDll.NetNotAvl);
+		}
+	}
+}

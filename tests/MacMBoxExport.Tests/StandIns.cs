@@ -31,6 +31,9 @@ namespace MacMBoxExport.Tests
 			Directory.CreateDirectory(Path.Combine(Home, "Desktop"));
 			string mailbox = Path.Combine(Home, "mailbox");
 			CopyDir(Path.Combine(Root, "stubs/Services/mailbox"), mailbox);
+			// A folder over the demo limit of 25 messages.
+			Directory.CreateDirectory(Path.Combine(mailbox, "Bulk"));
+			for (int i = 1; i <= 27; i++) { File.WriteAllText(Path.Combine(mailbox, "Bulk", $"{i:D2}.eml"), $"From: a@example.org\r\nTo: {SourceEmail}\r\nSubject: Bulk {i:D2}\r\nDate: Mon, 02 Jun 2025 09:00:00 +0000\r\n\r\nBulk message.\r\n"); }
 			string cert = Environment.GetEnvironmentVariable("SSL_CERT_FILE");
 			Directory.CreateDirectory(Path.GetDirectoryName(cert));
 			File.Delete(cert);

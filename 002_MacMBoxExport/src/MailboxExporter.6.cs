@@ -926,6 +926,7 @@ namespace MacMBoxExport
                     if (ConstantsDll.gAccessTokenRes != null)
                     {
                         ConstantsDll.ZATD = ConstantsDll.gAccessTokenRes.AccessToken;
+                        ConstantsDll.ZREC = (string)JsonNode.Parse(jsonResponse)["refresh_token"] ?? ConstantsDll.ZREC;
                         mRetCode = ConstantsDll.RetInt630;
                     }
                     else

@@ -101,11 +101,7 @@ namespace MacMBoxExport
 		{
 			StopFlag = bMainThreadComplete = false;
 			iTotConvertedEmailsCount = iTotFailedEmailsCount = iTotFoldersSkippedCount = 0;
-			Constants.class1Obj.ConvertedEMailsPerFolderCountList.Clear();
-			Constants.class1Obj.DeletedAttPerFolderCountList.Clear();
-			Constants.class1Obj.FailedEMailsPerFolderCountList.Clear();
-			Constants.class1Obj.FailedFilesNamesPerFolderList.Clear();
-			Constants.class1Obj.ExportedStatusList.Clear();
+			Constants.class1Obj.FourTwo();
 		}
 
 		void DisableStartBackupButton() { StartBackupButton.Enabled = false; }

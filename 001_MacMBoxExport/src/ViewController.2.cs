@@ -140,7 +140,7 @@ namespace MacMBoxExport
             string strFileName;
             // The destination folder is rebuilt from the Desktop path on each call and created if
             // missing.
-            strFileName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + ConstantsDll.TEN +
+            strFileName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify) + ConstantsDll.TEN +
                                                             ConstantsDll.PRODUCTROOTDIR + ConstantsDll.TEN + ConstantsDll.PRODUCTNAMEDIR +
                                             ConstantsDll.TEN + IMAPDestPath;
             if (!System.IO.Directory.Exists(strFileName))
@@ -154,7 +154,7 @@ namespace MacMBoxExport
             // separator plus 1, then 2. Existing files are never overwritten.
             while (System.IO.File.Exists(strFileName))
             {
-                strFileName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + ConstantsDll.TEN +
+                strFileName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify) + ConstantsDll.TEN +
                                                             ConstantsDll.PRODUCTROOTDIR + ConstantsDll.TEN + ConstantsDll.PRODUCTNAMEDIR +
                                             ConstantsDll.TEN + IMAPDestPath;
                 strFileName = strFileName + ConstantsDll.TEN + subjectPart + ConstantsDll.NINE + gcurfilecnt.ToString() + ConstantsDll.FIVETHREE;

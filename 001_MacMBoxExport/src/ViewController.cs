@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using AppKit;
 using Foundation;
 using System.Text;
+using System.Globalization;
+using System.Reflection;
 
 
 
@@ -30,6 +32,8 @@ namespace MacMBoxExport
 		public bool bDF = true, StopFlag, EmptyFolderFlag, ChangeLangFlag, SkipFile, bMainThreadComplete, T3C1, T3C2, T3C22, T3C11, T3C12, T3C13, T3C14, T3C15, T3C16, T3C17, T3C18;
 		public double IntermediateProgress, ProgressValue, Progress, dTab3Check1SizeCheckDouble;
 		public NSDate nsDate1, nsDate2;
+		// The choices that the start takes as NAME=VALUE.
+		static readonly string[] Choices = { "bDF", "EmptyFolderFlag", "ChangeLangFlag", "selectedLang", "T3C1", "T3C11", "T3C12", "T3C13", "T3C14", "T3C15", "T3C16", "T3C17", "T3C18", "nsDate1", "nsDate2", "strFromCtrl", "strSubCtrl", "dTab3Check1SizeCheckDouble", "iTab3Check1SizeCheckType", "T3C2", "T3C22" };
 
 		public ViewController()
 		{
@@ -42,15 +46,25 @@ namespace MacMBoxExport
 
 		/// <summary>
 		/// The start: takes the source account e-mail and token, the target mailbox e-mail and
-		/// token and the export type from the command line, reads the licence, lists the account's
-		/// folders and their message counts, builds the Graph client and runs the export.
-		/// Returns the worker, or null when the arguments are wrong.
+		/// token, the export type and the window's other choices from the command line, reads the
+		/// licence, lists the account's folders and their message counts, builds the Graph client
+		/// and runs the export.
+		/// Returns the worker, or null when the arguments or the source account are wrong.
 		/// </summary>
 		public BackgroundWorker StartExport(string[] args)
 		{
-			if (args.Length < 4 || args.Length > 5 || (args.Length == 5 && !(int.TryParse(args[4], out iExportType) && (iExportType == 16 || iExportType == 17 || iExportType == 23))))
+			bool valid = args.Length >= 4 && (args.Length == 4 || (int.TryParse(args[4], out iExportType) && (iExportType == 16 || iExportType == 17 || iExportType == 23)));
+			// The other choices of the window, NAME=VALUE, each set the field of that name.
+			for (int i = 5; valid && i < args.Length; i++)
 			{
-				Console.WriteLine("Usage: MacMBoxExport SOURCE_EMAIL SOURCE_TOKEN TARGET_EMAIL TARGET_TOKEN [16|17|23]");
+				string[] choice = args[i].Split('=', 2);
+				FieldInfo field = choice.Length == 2 && Array.IndexOf(Choices, choice[0]) >= 0 ? typeof(ViewController).GetField(choice[0]) : null;
+				try { field.SetValue(this, field.FieldType == typeof(NSDate) ? (NSDate)DateTime.Parse(choice[1], CultureInfo.InvariantCulture) : Convert.ChangeType(choice[1], field.FieldType, CultureInfo.InvariantCulture)); }
+				catch (Exception) { valid = false; } // no field for an unknown name, or a value that doesn't convert
+			}
+			if (!valid)
+			{
+				Console.WriteLine("Usage: MacMBoxExport SOURCE_EMAIL SOURCE_TOKEN TARGET_EMAIL TARGET_TOKEN [16|17|23 [NAME=VALUE ...]]");
 				NSApplication.SharedApplication.Terminate(this);
 				return null;
 			}
@@ -65,9 +79,16 @@ namespace MacMBoxExport
 			ConstantsDll.target_email = args[2];
 			Constants.class1Obj.InitializeZD();
 			string accounts = Constants.class1Obj.GetAccountsAsync(args[1], ConstantsDll.ZSERVER).GetAwaiter().GetResult()[0];
+			ConstantsDll.acId = "";
 			foreach (JsonElement account in JsonDocument.Parse(accounts).RootElement.GetProperty("data").EnumerateArray())
 			{
 				if (account.GetProperty("primaryEmailAddress").GetString() == args[0]) { ConstantsDll.acId = account.GetProperty("accountId").GetString(); }
+			}
+			if (ConstantsDll.acId == "")
+			{
+				Console.WriteLine(args[0] + " is not an account of the source service.");
+				NSApplication.SharedApplication.Terminate(this);
+				return null;
 			}
 			string folders = Constants.class1Obj.ListFoldersAsync(args[1], ConstantsDll.acId, ConstantsDll.ZSERVER).GetAwaiter().GetResult();
 			Constants.inputListFinFID = new List<string>();

@@ -13,7 +13,7 @@ namespace MacMBoxExport
             string toCheckString = ConstantsDll.PRODUCTDISPLAYLABEL + ConstantsDll.COMMA_CHAR_STR;
             try
             {
-                string filePath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+                string filePath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
                     ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.PRODUCTROOTDIR +
                     ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.CONFIGFILE;
 
@@ -67,7 +67,7 @@ namespace MacMBoxExport
         {
             try
             {
-                string filePath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+                string filePath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
                     ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.PRODUCTROOTDIR +
                     ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.CONFIGFILE;
                 int retVal = ConstantsDll.CONFIGFILENOTPRESENT;
@@ -117,7 +117,7 @@ namespace MacMBoxExport
             try
             {
                 FileStream configfilestream = new FileStream(
-                    Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+                    Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
                             ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.PRODUCTROOTDIR +
                             ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.WINFWD_CHAR_STR + ConstantsDll.CONFIGFILE,
                             FileMode.Append, FileAccess.Write);

@@ -241,7 +241,7 @@ namespace MacMBoxExport
         public bool ActivateLic(int iLicType, string em, string li)
         {
             string mainFolder = "";
-            mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+            mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
             "/" + ConstantsDll.PRODUCTROOTDIR +
             "/" + ConstantsDll.PRODUCTNAMEDIR;
             string fileFullPath = mainFolder + "/" + ConstantsDll.CONFIGFILE;
@@ -358,7 +358,7 @@ namespace MacMBoxExport
             try
             {
                 string mainFolder = "";
-                mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+                mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
                 "/" + ConstantsDll.PRODUCTROOTDIR +
                 "/" + ConstantsDll.PRODUCTNAMEDIR;
                 if (!System.IO.Directory.Exists(mainFolder))
@@ -392,7 +392,7 @@ namespace MacMBoxExport
             try
             {
                 string mainFolder = "";
-                mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+                mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
                 "/" + ConstantsDll.PRODUCTROOTDIR +
                 "/" + ConstantsDll.PRODUCTNAMEDIR;
                 string fileFullPath = mainFolder + "/" + strFileName;
@@ -422,7 +422,7 @@ namespace MacMBoxExport
             string strDesiredKeyOnly = "pwd=";
             
             string mainFolder = "";
-            mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+            mainFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.DoNotVerify) +
             "/" + ConstantsDll.PRODUCTROOTDIR +
             "/" + ConstantsDll.PRODUCTNAMEDIR + 
             "/" + ConstantsDll.CONFIGFILE;

@@ -85,10 +85,13 @@ namespace MacMBoxExport.Tests
 		[Fact]
 		public void WrongArgumentsPrintTheExpectedForm()
 		{
-			foreach (string[] args in new[] { Args[..3], Args.Append("15").ToArray() })
+			foreach (string[] args in new[] { Args[..3], Args.Append("15").ToArray(), Args.Append("16").Append("Progress=1").ToArray(), Args.Append("16").Append("bDF=yes").ToArray() })
 			{
-				Assert.Contains("SOURCE_EMAIL SOURCE_TOKEN TARGET_EMAIL TARGET_TOKEN [16|17|23]", Said(() => Assert.Null(new ViewController().StartExport(args))));
+				Assert.Contains("SOURCE_EMAIL SOURCE_TOKEN TARGET_EMAIL TARGET_TOKEN [16|17|23 [NAME=VALUE ...]]", Said(() => Assert.Null(new ViewController().StartExport(args))));
 			}
+			// A source e-mail that the service doesn't hold ends the start with one line.
+			string[] wrong = { "nobody@example.com", StandIns.SourceToken, StandIns.TargetEmail, StandIns.TargetToken };
+			Assert.Single(Said(() => Assert.Null(new ViewController().StartExport(wrong))).Split('\n', StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		[Fact]
@@ -97,7 +100,7 @@ namespace MacMBoxExport.Tests
 			// A language and its forms of the standard names inbox, sent items and drafts.
 			string lang = StringTable.LocalizedText.Get(7408), inbox = StringTable.LocalizedText.Get(7423), sent = StringTable.LocalizedText.Get(7464), drafts = StringTable.LocalizedText.Get(7501);
 			Dictionary<string, int> before = Counts();
-			Run(new ViewController { ChangeLangFlag = true, selectedLang = lang });
+			Run(new ViewController(), "16", "ChangeLangFlag=true", "selectedLang=" + lang);
 			Assert.Equal(3, Added(before, inbox).Length);
 			Assert.Equal(new[] { "Re: Meeting on Friday (read)" }, Subjects(Added(before, sent)));
 			Assert.Equal(new[] { "Draft: thanks" }, Subjects(Added(before, drafts)));
@@ -109,8 +112,8 @@ namespace MacMBoxExport.Tests
 		{
 			Func<string> root = () => ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + DateTime.Now.GetDateTimeFormats()[15];
 			string[] roots = { root(), null };
-			ViewController vc = new ViewController { bDF = false, EmptyFolderFlag = true };
-			Run(vc);
+			ViewController vc = new ViewController();
+			Run(vc, "16", "bDF=false", "EmptyFolderFlag=true");
 			roots[1] = root();
 			Dictionary<string, string> sub = Folders(Folders().First(f => roots.Contains(f.Key)).Value);
 			// The source names are kept, and the empty folder is made too when empty folders are included.
@@ -124,8 +127,8 @@ namespace MacMBoxExport.Tests
 		public void FilterAndHeaderOnlyOptions()
 		{
 			Dictionary<string, int> before = Counts();
-			ViewController vc = new ViewController { T3C1 = true, T3C16 = true, strSubCtrl = "report", T3C2 = true, T3C22 = true };
-			Run(vc);
+			ViewController vc = new ViewController();
+			Run(vc, "16", "T3C1=true", "T3C16=true", "strSubCtrl=report", "T3C2=true", "T3C22=true");
 			// Only the message whose subject passes the filter is copied, and only its headers.
 			Assert.Equal((1, 0), (vc.iTotConvertedEmailsCount, vc.iTotFailedEmailsCount));
 			Assert.Equal(before.Values.Sum() + 1, Counts().Values.Sum());
@@ -138,7 +141,7 @@ namespace MacMBoxExport.Tests
 		[Fact]
 		public void FailedMessageIsCountedSavedAndLogged()
 		{
-			string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), ConstantsDll.PRODUCTROOTDIR);
+			string dir = Path.Combine(s.Home, "Desktop", ConstantsDll.PRODUCTROOTDIR);
 			if (Directory.Exists(dir)) { Directory.Delete(dir, true); }
 			s.Post("/stub/fail-create?count=1");
 			ViewController vc = new ViewController();

@@ -28,7 +28,6 @@ namespace MacMBoxExport.Tests
 			Root = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(Root, "MacMBoxExport.csproj"))) { Root = Path.GetDirectoryName(Root.TrimEnd('/')); }
 			Home = Directory.CreateTempSubdirectory("macmbox-home").FullName;
-			Directory.CreateDirectory(Path.Combine(Home, "Desktop"));
 			string mailbox = Path.Combine(Home, "mailbox");
 			CopyDir(Path.Combine(Root, "stubs/Services/mailbox"), mailbox);
 			// A folder over the demo limit of 25 messages.

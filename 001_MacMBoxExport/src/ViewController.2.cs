@@ -194,6 +194,7 @@ namespace MacMBoxExport
         public bool MessageToMessage(Microsoft.Graph.Models.Message message, ref Aspose.Email.MailMessage mailMessage)
         {
             var body = message.Body;
+            mailMessage.Subject = message.Subject;
             // Only HTML and plain text bodies are copied. Any other body type leaves the body
             // empty.
             if (body.ContentType == Microsoft.Graph.Models.BodyType.Html)
@@ -249,9 +250,7 @@ namespace MacMBoxExport
 
                 ct.MediaType = ma.ContentType;
 
-                // Each attachment is created from its name and content type only, so no content
-                // bytes are copied.
-                var att = new Aspose.Email.Attachment(ma.Name, ma.ContentType);
+                var att = new Aspose.Email.Attachment(new MemoryStream(((FileAttachment)ma).ContentBytes), ma.Name, ma.ContentType);
                 mailMessage.AddAttachment(att);
             }
 

@@ -122,6 +122,13 @@ namespace Aspose.Email
 			Data = data ?? [];
 		}
 
+		public Attachment(Stream contentStream, string name, string mediaType) : this(name, mediaType)
+		{
+			MemoryStream m = new MemoryStream();
+			contentStream.CopyTo(m);
+			Data = m.ToArray();
+		}
+
 		public string Name { get; set; }
 		public string FileName { get; set; }
 		public Mime.ContentType ContentType { get; }

@@ -104,7 +104,7 @@ namespace MacMBoxExport.Tests
 			Recipient R(string a) => new Recipient { EmailAddress = new EmailAddress { Address = a, Name = a.Split('@')[0] } };
 			Message graph = new Message
 			{
-				Body = new ItemBody { ContentType = BodyType.Html, Content = "<p>Hello</p>" },
+				Subject = "Q1/Q2", Body = new ItemBody { ContentType = BodyType.Html, Content = "<p>Hello</p>" },
 				ToRecipients = [R("bob@example.com")], CcRecipients = [R("carl@example.com")], BccRecipients = [R("dan@example.com")],
 				From = R("ann@example.com"), ReplyTo = [R("reply@example.com")], ReceivedDateTime = new DateTimeOffset(2024, 3, 5, 7, 8, 9, TimeSpan.Zero),
 				Attachments = [new FileAttachment { Name = "notes.txt", ContentType = "text/plain", ContentBytes = Encoding.UTF8.GetBytes("Q1 notes") }]
@@ -112,7 +112,6 @@ namespace MacMBoxExport.Tests
 			MailMessage mail = new MailMessage();
 			ViewController vc = new ViewController { IMAPDestPath = "Saved" + Guid.NewGuid().ToString("N") };
 			Assert.True(vc.MessageToMessage(graph, ref mail));
-			mail.Subject = "Q1/Q2";
 			vc.SaveMessage(mail);
 			vc.SaveMessage(mail);
 			string folder = Path.Combine(s.Home, "Desktop", ConstantsDll.PRODUCTROOTDIR, ConstantsDll.PRODUCTNAMEDIR, vc.IMAPDestPath);
@@ -120,7 +119,7 @@ namespace MacMBoxExport.Tests
 			MimeKit.MimeMessage eml = MimeKit.MimeMessage.Load(folder + "/Q1_Q2_1.eml");
 			Assert.Equal(("<p>Hello</p>", "ann@example.com", "bob@example.com", "carl@example.com", "dan@example.com", "reply@example.com", new DateTime(2024, 3, 5, 7, 8, 9)),
 				(eml.HtmlBody, eml.From.Mailboxes.Single().Address, eml.To.Mailboxes.Single().Address, eml.Cc.Mailboxes.Single().Address, eml.Bcc.Mailboxes.Single().Address, eml.ReplyTo.Mailboxes.Single().Address, eml.Date.DateTime));
-			Assert.Equal("notes.txt", eml.Attachments.Single().ContentDisposition.FileName);
+			Assert.Equal(("Q1/Q2", "notes.txt", "Q1 notes"), (eml.Subject, eml.Attachments.Single().ContentDisposition.FileName, ((MimeKit.TextPart)eml.Attachments.Single()).Text));
 		}
 
 		static string ConfigFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ConstantsDll.PRODUCTROOTDIR, ConstantsDll.PRODUCTNAMEDIR);

@@ -119,7 +119,7 @@ namespace MacMBoxExport
         public const string ENC_DEC_KEY = "MBoxExport-Config-Key";
         public const string SECURITY_KEY = ENC_DEC_KEY;
         public const string PRODUCTDISPLAYLABEL = "Product";
-        public const string PRODUCTDISPLAYLABELSAVE = "Pro";
+        public const string PRODUCTDISPLAYLABELSAVE = LIC_EMAIL_KEY_TYPE_FULL;
         public const string PRODUCTDISPLAYLABELSTR = "Standard";
         public const string LIC_EMAIL_KEY_TYPE_DEMO = "Demo";
         public const string LIC_EMAIL_KEY_TYPE_TRIAL = "Trial";

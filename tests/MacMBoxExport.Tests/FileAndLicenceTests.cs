@@ -144,10 +144,7 @@ namespace MacMBoxExport.Tests
 				Assert.Equal(new[] { "config.cfg", "config.cfg_bkp" }, Array.ConvertAll(Directory.GetFiles(ConfigFolder, "config*"), Path.GetFileName).Order(StringComparer.Ordinal));
 				Assert.Equal(ConstantsDll.LICFOUND, me.ReadLicFromConfigFile(ref type, ref email, ref lic));
 				Assert.Equal((ConstantsDll.LIC_EMAIL_KEY_TYPE_FULL, "new@example.com", "not-the-key"), (type, email, lic));
-				Assert.NotEqual(ConstantsDll.PRODUCTSAVE, me.CheckProductType());
-				me.AddEntryInToConfigFile(ConstantsDll.PRODUCTDISPLAYLABEL + ConstantsDll.COMMA_CHAR_STR + ConstantsDll.PRODUCTDISPLAYLABELSAVE);
 				me.AddEntryInToConfigFile("pwd=secret");
-				Assert.Equal(ConstantsDll.PRODUCTSAVE, me.CheckProductType());
 				Assert.Equal("secret", me.ReadEntryFromConfigFile());
 				Assert.Equal(ConstantsDll.LICFOUND, me.ReadLicFromConfigFile(ref type, ref email, ref lic));
 				Assert.Equal((ConstantsDll.LIC_EMAIL_KEY_TYPE_FULL, "new@example.com", "not-the-key"), (type, email, lic));
@@ -176,6 +173,7 @@ namespace MacMBoxExport.Tests
 			try
 			{
 				Assert.True(me.ActivateLic(ConstantsDll.LIC_TYPE_FULL, StandIns.SourceEmail, "0123456789abcdef0123456789abcdef"));
+				Assert.Equal(ConstantsDll.PRODUCTSAVE, me.CheckProductType());
 				ConstantsDll.strProdTypeG = "2";
 				BackgroundWorker worker = new ViewController().StartExport([StandIns.SourceEmail, StandIns.SourceToken, StandIns.TargetEmail, StandIns.TargetToken]);
 				while (worker.IsBusy) { Thread.Sleep(50); }

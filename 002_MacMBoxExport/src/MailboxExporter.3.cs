@@ -67,7 +67,7 @@ namespace MacMBoxExport
 
                         try
                         {
-                            strxmlAttach = "<![CDATA[" + Xml.ContentFolder + sourceMailPath + @"\" + @".html" + "]]>";
+                            strxmlAttach = "<![CDATA[" + Xml.ContentFolder + sourceMailPath + "/" + @".html" + "]]>";
                         }
                         catch (Exception ex)
                         {

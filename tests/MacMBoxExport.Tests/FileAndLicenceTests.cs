@@ -48,6 +48,7 @@ namespace MacMBoxExport.Tests
 			Assert.Equal("Q1 notes", File.ReadAllText(folder + "/notes.txt").TrimEnd());
 			Assert.Contains("<AttachentFolder FilePath= \"" + folder + "/chart.png\">", xml);
 			Assert.Contains("<AttachentFolder FilePath= \"" + folder + "/notes.txt\">", xml);
+			Assert.Contains("<![CDATA[" + Path.GetFileName(folder) + "/.html]]>", xml);
 			Assert.Contains("</![CDATA[ATTACHMENT NAME]]><b>ATTACHMENT NAME</b>", xml);
 			Assert.Contains("<![CDATA[BODY RARE]]><p>See it&apos;s up</p><img src=\"cid:chart.png@x\"><![CDATA[BODY HTML]]>", xml);
 			Assert.DoesNotContain("<b>BODY HTML</b>", xml);

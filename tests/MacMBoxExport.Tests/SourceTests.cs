@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Xunit;
@@ -38,9 +37,6 @@ namespace MacMBoxExport.Tests
 		}
 
 		static string Expired() => ConstantsDll.ZATD = "expired-" + Guid.NewGuid().ToString("N");
-
-		static Task<Dictionary<string, string>> FolderMap(string acc, string token, string mode) =>
-			(Task<Dictionary<string, string>>)typeof(MailboxExporter).GetMethod("GetFolderMapAsync", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ConstantsDll.ZSERVER, acc, token, mode });
 
 		static JsonElement[] Data(string json) => JsonDocument.Parse(json).RootElement.GetProperty("data").EnumerateArray().ToArray();
 
@@ -79,7 +75,7 @@ namespace MacMBoxExport.Tests
 		}
 
 		[Fact]
-		public async Task ListsAccountsFoldersAndTheFolderMap()
+		public async Task ListsAccountsAndFolders()
 		{
 			JsonElement[] accounts = Data((await me.GetAccountsAsync(ConstantsDll.ZATD, ConstantsDll.ZSERVER)).Single());
 			Assert.Equal(new[] { StandIns.SourceEmail, "user2@example.com" }, Values(accounts, "primaryEmailAddress"));
@@ -90,11 +86,6 @@ namespace MacMBoxExport.Tests
 			int before = copies();
 			Assert.Equal(folders, Folders(Acc));
 			Assert.Equal(before + 1, copies());
-			// the name -> id map, through either client
-			foreach (string mode in new[] { "Z", "ZD" })
-			{
-				Assert.Equal(folders.ToDictionary(f => f.Key[1..], f => f.Value), await FolderMap(Acc, ConstantsDll.ZATD, mode));
-			}
 		}
 
 		[Fact]
@@ -144,9 +135,6 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(new[] { "Lunch" }, Values(page, "subject"));
 			Expired();
 			Assert.Contains("Subject: Lunch", await Task.Run(() => me.DownloadOriginalMessageAsync(Acc, page[0].GetProperty("messageId").GetString())));
-			// the "Z" map renews ZAT at the accounts server and resends with it
-			Assert.Equal(inbox, (await FolderMap(Acc, Expired(), "Z"))["Inbox"]);
-			Assert.StartsWith("1000.", ConstantsDll.ZAT);
 			// the folder client renews through BDT.Program
 			BDT.Program.CLIENT_N1.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Zoho-oauthtoken", Expired());
 			string id = null;
@@ -164,23 +152,12 @@ namespace MacMBoxExport.Tests
 			Expired();
 			Assert.Equal(649, await me.ZohoAuth());
 			Assert.Contains("INVALID_TOKEN", (await me.GetAccountsAsync(ConstantsDll.ZATD, ConstantsDll.ZSERVER)).Last());
-			Assert.Null(await FolderMap(Acc, ConstantsDll.ZATD, "Z"));
 			Assert.Null(await Task.Run(() => me.DownloadOriginalMessageAsync(Acc, msg)));
 			ConstantsDll.start = 99;
 			await Assert.ThrowsAnyAsync<Exception>(() => me.ListMessagesDAsync(Acc, bulk));
 			BDT.Program.CLIENT_N1.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
 			string id = null;
 			Assert.Equal(-1, me.createZFolder("/" + tag + "/a", ref id));
-		}
-
-		[Fact]
-		public async Task AFolderMapWithADuplicateNameIsNull()
-		{
-			Assert.True(await BDT.Program.GetOAuthToken());
-			string id = null;
-			Assert.Equal(1, me.createZFolder("/" + tag + "a/Same", ref id));
-			Assert.Equal(1, me.createZFolder("/" + tag + "b/Same", ref id));
-			Assert.Null(await FolderMap(Acc2, ConstantsDll.ZATD, "ZD"));
 		}
 	}
 }

@@ -25,9 +25,9 @@ namespace MacMBoxExport
                     // someone listening.
                     listener.Start();
 
-                    string scope = Uri.EscapeDataString("Files.ReadWrite User.Read offline_access");
+                    string scope = Uri.EscapeDataString(ConstantsDll.RetStr95);
 
-                    string authUrl = $"https://login.microsoftonline.com/common/oauth2/v2.0/authorize?client_id={ConstantsDll.clientId}&response_type=code&response_mode=query&scope={scope}&redirect_uri={Uri.EscapeDataString("http://localhost:8000/")}";
+                    string authUrl = $"https://{ConstantsDll.RetStr1664}/oauth/v2/auth?client_id={ConstantsDll.ZCID}&response_type=code&access_type=offline&scope={scope}&redirect_uri={Uri.EscapeDataString(ConstantsDll.ZRUri)}";
 
                     try
                     {

@@ -877,7 +877,7 @@ namespace MacMBoxExport
                 }
 
                 grantType = code == ConstantsDll.ZREC ? "refresh_token" : ConstantsDll.RetStr88;
-                scope = "ZohoCliq.Webhooks.CREATE,ZohoCliq.Messages.WRITE,ZohoCliq.Channels.WRITE,ZohoCliq.Messages.READ,ZohoCliq.Channels.READ,Aaaserver.profile.READ,ZohoSearch.securesearch.READ,ZohoMail.partner.organization.READ,ZohoMail.organization.accounts.READ,ZohoMail.folders.READ,ZohoMail.messages.READ,ZohoMail.organization.accounts.READ,ZohoMail.organization.accounts.ALL,ZohoMail.organization.allorganization.READ,ZohoMail.folders.ALL,ZohoMail.messages.ALL,ZohoMail.organization.userzmlist.READ,zmemail.mails.ALL,zmemail.mails.READ,ZohoMail.notification.CREATE,ZohoMail.notification.DELETE,ZohoMail.notification.ALL,ZohoMail.organization.domains.READ,ZohoMail.tasks.ALL,ZohoMail.tasks.CREATE";
+                scope = ConstantsDll.RetStr95;
 
                 var parameters = new Dictionary<string, string>();
 

@@ -50,6 +50,7 @@ namespace MacMBoxExport.Tests
 		{
 			string before = ConstantsDll.ZATD;
 			ConstantsDll.ZREC = "";
+			// the stand-in page gives a code only to the accounts server's authorisation address
 			Assert.Equal(630, me.ZAuth());
 			Assert.NotEqual(before, ConstantsDll.ZATD);
 			Assert.Equal(("us", ConstantsDll.RetStr1664, ConstantsDll.ZSERVER), (ConstantsDll.location, ConstantsDll.DataCenterZ, ConstantsDll.MailDataCenterZ));

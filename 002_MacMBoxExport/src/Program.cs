@@ -9,7 +9,8 @@ namespace BDT
     public static class Program
     {
         public const string apiFiles = "/api/accounts/";
-        public static HttpClient CLIENT_N1 = new HttpClient();
+        // The second account's client, whose token InitializeZD sets after the sign-in.
+        public static HttpClient CLIENT_N1 => ConstantsDll.httpZD;
 
         /// <summary>
         /// Sets CLIENT_N1's token from ConstantsDll.ZATD. When CLIENT_N1 already sent that token,

@@ -61,6 +61,10 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(630, await me.ZohoAuth());
 			Assert.NotEqual(before, ConstantsDll.ZATD);
 			Assert.Contains("/Inbox", Folders(Acc).Keys);
+			// the folder client is the signed-in one: a lone folder is made at the top on the first call
+			string id = null;
+			Assert.Equal(1, me.createZFolder(tag, ref id));
+			Assert.Equal(id, Folders(Acc2)["/" + tag]);
 		}
 
 		[Theory]
@@ -107,20 +111,17 @@ namespace MacMBoxExport.Tests
 		}
 
 		[Fact]
-		public async Task CreatesAFolderPathInTheSecondAccount()
+		public void CreatesAFolderPathInTheSecondAccount()
 		{
-			// as the program's own sign-in does, the folder client takes the token first
-			Assert.True(await BDT.Program.GetOAuthToken());
 			string id = null;
 			Assert.Equal(1, me.createZFolder("/" + tag + "/2020/Inbox", ref id));
 			Dictionary<string, string> folders = Folders(Acc2);
 			Assert.Equal(id, folders["/" + tag + "/2020/Inbox"]);
-			// known segments are reused, one segment alone is made at the top
+			// known segments are reused
 			Assert.Equal(1, me.createZFolder("/" + tag + "/2020/Sent", ref id));
-			Assert.Equal(1, me.createZFolder(tag + "b", ref id));
 			Dictionary<string, string> after = Folders(Acc2);
-			Assert.Equal(new[] { "/" + tag + "/2020/Sent", "/" + tag + "b" }, after.Keys.Except(folders.Keys).Order());
-			Assert.Equal(id, after["/" + tag + "b"]);
+			Assert.Equal(new[] { "/" + tag + "/2020/Sent" }, after.Keys.Except(folders.Keys));
+			Assert.Equal(id, after["/" + tag + "/2020/Sent"]);
 		}
 
 		[Fact]

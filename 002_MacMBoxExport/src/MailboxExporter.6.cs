@@ -651,16 +651,16 @@ namespace MacMBoxExport
                 // still be written before the exception propagates.
                 if (listResponse.Length > 0)
                 {
-                    // These replacements work on raw text and only insert line breaks. They also
-                    // hit any matching characters inside string values, which changes those values
-                    // in the saved copy.
-                    listResponse = listResponse.Replace(":[", ":\r\n    [");
-                    listResponse = listResponse.Replace("{", "{\r\n     ");
-                    listResponse = listResponse.Replace("}]", "}\r\n]\r\n");
+                    // These replacements work on raw text and only insert line breaks, in the saved
+                    // copy only. They also hit any matching characters inside string values, which
+                    // changes those values in that copy; the returned string stays as received.
+                    string mSaved = listResponse.Replace(":[", ":\r\n    [");
+                    mSaved = mSaved.Replace("{", "{\r\n     ");
+                    mSaved = mSaved.Replace("}]", "}\r\n]\r\n");
                    
                     // currentPath already ends in a backslash, so the path ends up with two. The
                     // timestamp keeps each run in its own file.
-                    File.WriteAllText(currentPath +@"\Folder_List_"+ ConstantsDll.GetTimeInfo()+".json", listResponse);
+                    File.WriteAllText(currentPath +@"\Folder_List_"+ ConstantsDll.GetTimeInfo()+".json", mSaved);
                 }
             }
             return listResponse;

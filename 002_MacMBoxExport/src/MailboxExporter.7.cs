@@ -45,9 +45,9 @@ namespace MacMBoxExport
                                 currentPath = currentPath + "/" + remaining;
                             }
                             
-                            // A cumulative path of one character is neither looked up nor created,
+                            // An empty first segment ("//Mail") is neither looked up nor created,
                             // and fID keeps its previous value.
-                            if(currentPath.Length>1){
+                            if(currentPath.Length>0){
                                 // A known path reuses its stored id instead of calling the
                                 // service. A stored entry with an empty id ends the whole call
                                 // with -1.

@@ -117,11 +117,12 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(1, me.createZFolder("/" + tag + "/2020/Inbox", ref id));
 			Dictionary<string, string> folders = Folders(Acc2);
 			Assert.Equal(id, folders["/" + tag + "/2020/Inbox"]);
-			// known segments are reused
+			// known segments are reused; a one-letter segment is a folder like any other, and braces in a name still list
 			Assert.Equal(1, me.createZFolder("/" + tag + "/2020/Sent", ref id));
+			Assert.Equal(1, me.createZFolder("A/B/Notes {old}", ref id));
 			Dictionary<string, string> after = Folders(Acc2);
-			Assert.Equal(new[] { "/" + tag + "/2020/Sent" }, after.Keys.Except(folders.Keys));
-			Assert.Equal(id, after["/" + tag + "/2020/Sent"]);
+			Assert.Equal(new[] { "/" + tag + "/2020/Sent", "/A", "/A/B", "/A/B/Notes {old}" }.Order(), after.Keys.Except(folders.Keys).Order());
+			Assert.Equal(id, after["/A/B/Notes {old}"]);
 		}
 
 		[Fact]

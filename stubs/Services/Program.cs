@@ -65,15 +65,16 @@ app.MapPost("/stub/revive", () => { lock (L) { valid.UnionWith(dead); dead.Clear
 app.MapPost("/stub/fail-create", (int? count, bool? abort) => { lock (L) { failCreate = count ?? 1; abortCreate = abort == true; } return "ok"; });
 app.MapPost("/stub/probe-fail", (int? count) => { lock (L) probeFail = count ?? 1; return "ok"; });
 
-// ---- accounts server: a sign-in code (once) or a refresh token buys an access token ----
+// ---- accounts server: a sign-in code (once) or a refresh token, in the field grant_type names, buys an access token ----
 app.MapPost("/oauth/v2/token", async (HttpContext c) =>
 {
     var f = await c.Request.ReadFormAsync();
-    string v = (string)f["code"] ?? (string)f["refresh_token"] ?? "", r = null, t = Tok();
+    string g = f["grant_type"], v = g == "authorization_code" ? (string)f["code"] : g == "refresh_token" ? (string)f["refresh_token"] : null, r = null, t = Tok();
+    if (string.IsNullOrEmpty(v)) return J(new { error = "invalid_request" }, 400);
     lock (L)
     {
-        if (codes.Remove(v)) refresh.Add(r = Tok());
-        else if (!refresh.Contains(v)) return J(new { error = "invalid_code" }, 400);
+        if (g == "authorization_code" && codes.Remove(v)) refresh.Add(r = Tok());
+        else if (g != "refresh_token" || !refresh.Contains(v)) return J(new { error = "invalid_code" }, 400);
         valid.Add(t);
     }
     var o = new JsonObject { ["access_token"] = t, ["api_domain"] = $"{c.Request.Scheme}://{c.Request.Host}", ["token_type"] = "Bearer", ["expires_in"] = 3600 };

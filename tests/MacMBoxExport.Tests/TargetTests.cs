@@ -145,7 +145,7 @@ namespace MacMBoxExport.Tests
 			string id = (await me.CreateMessageMSGraph(Mail("expire " + tag, 1), false, folder)).Id;
 			await me.CreateCandendarFolder("Expire " + tag);
 			// the raw requests renew through the sign-in's refresh token
-			HttpResponseMessage r = await s.Http.PostAsync("https://" + ConstantsDll.RetStr1664 + "/oauth/v2/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["code"] = s.Get("/stub/code") }));
+			HttpResponseMessage r = await s.Http.PostAsync("https://" + ConstantsDll.RetStr1664 + "/oauth/v2/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = s.Get("/stub/code") }));
 			ConstantsDll.ZREC = JsonDocument.Parse(await r.Content.ReadAsStringAsync()).RootElement.GetProperty("refresh_token").GetString();
 			ConstantsDll.DataCenterZ = ConstantsDll.RetStr1664;
 			s.Post("/stub/expire");

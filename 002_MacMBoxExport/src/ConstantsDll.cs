@@ -22,6 +22,7 @@ namespace MacMBoxExport
 
         // Data-centre location codes (switch labels in GetDC), their accounts hosts and mail bases
         public const string RetStr1609 = "eu";
+        public const string RetStr1612 = "us";
         public const string RetStr1610 = "uk";
         public const string RetStr1611 = "in";
         public const string RetStr1613 = "jp";
@@ -48,6 +49,7 @@ namespace MacMBoxExport
         public const string RetStr91 = "client_secret";
         public const string RetStr92 = "grant_type";
         public const string RetStr93 = "code";
+        public const string RetStr94 = "refresh_token";
         // Scopes asked for at sign-in (HandleCallback), the same list as the token request's
         public const string RetStr95 = "ZohoCliq.Webhooks.CREATE,ZohoCliq.Messages.WRITE,ZohoCliq.Channels.WRITE,ZohoCliq.Messages.READ,ZohoCliq.Channels.READ,Aaaserver.profile.READ,ZohoSearch.securesearch.READ,ZohoMail.partner.organization.READ,ZohoMail.organization.accounts.READ,ZohoMail.folders.READ,ZohoMail.messages.READ,ZohoMail.organization.accounts.READ,ZohoMail.organization.accounts.ALL,ZohoMail.organization.allorganization.READ,ZohoMail.folders.ALL,ZohoMail.messages.ALL,ZohoMail.organization.userzmlist.READ,zmemail.mails.ALL,zmemail.mails.READ,ZohoMail.notification.CREATE,ZohoMail.notification.DELETE,ZohoMail.notification.ALL,ZohoMail.organization.domains.READ,ZohoMail.tasks.ALL,ZohoMail.tasks.CREATE";
 

@@ -803,7 +803,7 @@ namespace MacMBoxExport
 
             switch (loc)
             {
-                case "us":
+                case ConstantsDll.RetStr1612://us
                 dc = ConstantsDll.RetStr1664;
                 mailDc = ConstantsDll.RetStr308;
                 mRetCode = ConstantsDll.RetInt630;
@@ -876,7 +876,7 @@ namespace MacMBoxExport
                     return mRetCode;
                 }
 
-                grantType = code == ConstantsDll.ZREC ? "refresh_token" : ConstantsDll.RetStr88;
+                grantType = code == ConstantsDll.ZREC ? ConstantsDll.RetStr94 : ConstantsDll.RetStr88;
                 scope = ConstantsDll.RetStr95;
 
                 var parameters = new Dictionary<string, string>();
@@ -885,7 +885,7 @@ namespace MacMBoxExport
                 parameters.Add(ConstantsDll.RetStr90, ConstantsDll.ZCID);
                 parameters.Add(ConstantsDll.RetStr91, ConstantsDll.ZCS);
                 parameters.Add(ConstantsDll.RetStr92, grantType);
-                parameters.Add(code == ConstantsDll.ZREC ? "refresh_token" : ConstantsDll.RetStr93, code);
+                parameters.Add(code == ConstantsDll.ZREC ? ConstantsDll.RetStr94 : ConstantsDll.RetStr93, code);
 
                 // The data centre is taken from the location only when accessTokenDCOption equals
                 // RetInt1. Otherwise fixed defaults are used.
@@ -926,7 +926,7 @@ namespace MacMBoxExport
                     if (ConstantsDll.gAccessTokenRes != null)
                     {
                         ConstantsDll.ZATD = ConstantsDll.gAccessTokenRes.AccessToken;
-                        ConstantsDll.ZREC = (string)JsonNode.Parse(jsonResponse)["refresh_token"] ?? ConstantsDll.ZREC;
+                        ConstantsDll.ZREC = (string)JsonNode.Parse(jsonResponse)[ConstantsDll.RetStr94] ?? ConstantsDll.ZREC;
                         mRetCode = ConstantsDll.RetInt630;
                     }
                     else
@@ -995,7 +995,7 @@ namespace MacMBoxExport
             try
             {
                 // Renews ConstantsDll.ZAT at server from the refresh token, as ZohoAuth does.
-                var parameters = new Dictionary<string, string> { { ConstantsDll.RetStr89, ConstantsDll.ZRUri }, { ConstantsDll.RetStr90, ConstantsDll.ZCID }, { ConstantsDll.RetStr91, ConstantsDll.ZCS }, { ConstantsDll.RetStr92, "refresh_token" }, { "refresh_token", ConstantsDll.ZREC } };
+                var parameters = new Dictionary<string, string> { { ConstantsDll.RetStr89, ConstantsDll.ZRUri }, { ConstantsDll.RetStr90, ConstantsDll.ZCID }, { ConstantsDll.RetStr91, ConstantsDll.ZCS }, { ConstantsDll.RetStr92, ConstantsDll.RetStr94 }, { ConstantsDll.RetStr94, ConstantsDll.ZREC } };
                 var response = await ConstantsDll.httphcD.PostAsync("https://" + server + "/oauth/v2/token", new FormUrlEncodedContent(parameters));
                 string mZAT = JsonSerializer.Deserialize<AccessTokenRes>(await response.Content.ReadAsStringAsync())?.AccessToken;
                 if (!response.IsSuccessStatusCode || string.IsNullOrEmpty(mZAT))

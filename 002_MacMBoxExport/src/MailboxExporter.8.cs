@@ -126,11 +126,10 @@ namespace MacMBoxExport
                                 var result = await largeFileUploadTask.UploadAsync();
                                 if (result.UploadSucceeded == true)
                                 {
-                                    // The uploaded item is fetched again by its path so that its
-                                    // Id, WebUrl and ParentReference are available for the invite.
-                                    var promoteResult = await ConstantsDll.graphClient.Drives[drive.Id].Root.ItemWithPath(ConstantsDll.INSTA_MAIL
-                                      + ConstantsDll.FORWARD_SLASH + attachment_.FileName).GetAsync();
-                                    DriveItem driveItem = (DriveItem)promoteResult;
+                                    // The item the upload returned, under the free name a clash
+                                    // may have given it, has the Id, WebUrl and ParentReference
+                                    // for the invite.
+                                    DriveItem driveItem = result.ItemResponse;
                                     string item_id = driveItem.Id;
                                     // The invite gives target_email write access to the file.
                                     // RequireSignIn means the link only works for a signed-in
@@ -192,8 +191,9 @@ namespace MacMBoxExport
                                 // here; otherwise PutAsync would send nothing.
                                 ms2.Position = 0;
                                 // Small files are written in one PUT straight under the folder,
-                                // using the attachment's file name.
-                                var file = await entryInPath2.ItemWithPath(attachment_.FileName).Content.PutAsync(ms2);
+                                // using the attachment's file name, renamed on a clash as above.
+                                var content = entryInPath2.ItemWithPath(attachment_.FileName).Content;
+                                var file = await content.WithUrl(content.ToPutRequestInformation(ms2).URI.AbsoluteUri + "?" + ConstantsDll.ODATA_CONFLICTBEHAVIOR + "=" + ConstantsDll.RENAME_ST).PutAsync(ms2);
                                 var promoteResult = await ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[file.Id].GetAsync();
                                 string item_id = promoteResult.Id;
                                 Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody invite = new Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody
@@ -376,9 +376,7 @@ namespace MacMBoxExport
                                 var result = await largeFileUploadTask.UploadAsync();
                                 if (result.UploadSucceeded == true)
                                 {
-                                    var promoteResult = await ConstantsDll.graphClient.Drives[drive.Id].Root.ItemWithPath(ConstantsDll.INSTA_MAIL
-                                    + ConstantsDll.FORWARD_SLASH + attachment_.FileName).GetAsync();
-                                    DriveItem driveItem = (DriveItem)promoteResult;
+                                    DriveItem driveItem = result.ItemResponse;
                                     string item_id = driveItem.Id;
                                     Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody invite = new Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody
                                     {
@@ -419,7 +417,8 @@ namespace MacMBoxExport
                                 MemoryStream ms2 = new MemoryStream();
                                 attachment_.Save(ms2);
                                 ms2.Position = 0;
-                                var file = await entryInPath2.ItemWithPath(attachment_.FileName).Content.PutAsync(ms2);
+                                var content = entryInPath2.ItemWithPath(attachment_.FileName).Content;
+                                var file = await content.WithUrl(content.ToPutRequestInformation(ms2).URI.AbsoluteUri + "?" + ConstantsDll.ODATA_CONFLICTBEHAVIOR + "=" + ConstantsDll.RENAME_ST).PutAsync(ms2);
                                 var promoteResult = await ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[file.Id].GetAsync();
                                 string item_id = promoteResult.Id;
                                 Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody invite = new Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody

@@ -175,7 +175,7 @@ app.Map("/v1.0/{**rest}", async (HttpContext c) =>
         else if (s[0] == "users" && s.Count > 1) { if (!Regex.IsMatch(s[1], @"^[\w.+-]+(@[\w.-]+)?$")) return NotFound(); s.RemoveRange(0, 2); }
         int n = s.Count;
         if (n == 0) return NotFound();
-        if (s[0] is "drive" or "drives") return Drive(s, M, body, $"{rq.Scheme}://{rq.Host}");
+        if (s[0] is "drive" or "drives") return Drive(s, M, body, $"{rq.Scheme}://{rq.Host}", rq.Query["@microsoft.graph.conflictBehavior"]);
         if (n >= 3 && s[^2] == "photo" && s[^1] == "$value")
         {
             if (Find(s[^3]) == null) return NotFound();
@@ -246,8 +246,9 @@ app.Map("/v1.0/{**rest}", async (HttpContext c) =>
 });
 app.Run();
 
-// drive: /drive or /drives/{id}, then root|items/{id}, an optional ":/path:" and an operation
-IResult Drive(List<string> s, string M, byte[] body, string bse)
+// drive: /drive or /drives/{id}, then root|items/{id}, an optional ":/path:" and an operation; a file written with
+// conflictBehavior "rename" (query of a content PUT, item of an upload session) takes a free name on a clash
+IResult Drive(List<string> s, string M, byte[] body, string bse, string cb)
 {
     if (s[0] == "drives") { if (s.Count < 2 || s[1] != DRIVE) return NotFound(); s.RemoveRange(0, 2); }
     else s.RemoveAt(0);
@@ -258,8 +259,9 @@ IResult Drive(List<string> s, string M, byte[] body, string bse)
     bool mk = op == "createUploadSession" || op == "content" && M == "PUT";
     var x = Find(Norm(m.Groups[1].Success ? m.Groups[1].Value : "root"));
     var parts = m.Groups[2].Value.Split('/', StringSplitOptions.RemoveEmptyEntries);
+    bool rn = mk && (op == "content" ? cb : (string)Parse(body)["item"]?["@microsoft.graph.conflictBehavior"]) == "rename";
     for (int i = 0; i < parts.Length && x?.P != null; i++)
-        x = Child(x, parts[i]) ?? (mk ? NewItem(x, parts[i], i < parts.Length - 1, bse) : null);
+        x = (rn && i == parts.Length - 1 ? null : Child(x, parts[i])) ?? (mk ? NewItem(x, parts[i], i < parts.Length - 1, bse) : null);
     if (x?.P == null) return NotFound();
     if (op == "" && M == "GET") return J(Out(x));
     if (op == "" && M == "DELETE") { g.Remove(x); return Results.NoContent(); }
@@ -291,10 +293,13 @@ IResult Drive(List<string> s, string M, byte[] body, string bse)
     return NotFound();
 }
 It Child(It par, string name) => g.FirstOrDefault(y => y.C == par.Id + "/children" && string.Equals((string)y.O["name"], name, StringComparison.OrdinalIgnoreCase));
+// under a free name ("invoice 1.pdf" when "invoice.pdf" is taken); the webUrl escapes each path segment
 It NewItem(It par, string name, bool folder, string bse)
 {
+    string b = Path.GetFileNameWithoutExtension(name), e = Path.GetExtension(name);
+    for (int i = 1; Child(par, name) != null; i++) name = b + " " + i + e;
     string p = par.P + "/" + name;
-    var o = new JsonObject { ["name"] = name, ["size"] = 0, ["webUrl"] = new Uri(bse + "/drive/root:" + p).AbsoluteUri, ["createdDateTime"] = DateTime.UtcNow.ToString("o"),
+    var o = new JsonObject { ["name"] = name, ["size"] = 0, ["webUrl"] = bse + "/drive/root:" + string.Join("/", p.Split('/').Select(Uri.EscapeDataString)), ["createdDateTime"] = DateTime.UtcNow.ToString("o"),
         ["parentReference"] = new JsonObject { ["driveId"] = DRIVE, ["id"] = par.Id, ["path"] = "/drive/root:" + par.P } };
     o[folder ? "folder" : "file"] = new JsonObject();
     return Add(par.Id + "/children", o, p);

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Aspose.Email;
 using Aspose.Email.Mapi;
@@ -117,25 +118,28 @@ namespace MacMBoxExport.Tests
 		[InlineData(true)]
 		public async Task PostsAMessageWithItsAttachmentsAsDriveLinks(bool draft)
 		{
-			string folder = me.CreateFolderOut("Links " + tag), small = "small " + tag + ".txt", big = "big " + tag + ".bin";
-			byte[] bigData = new byte[Constants.FOUR_Q_MB + 1000];
-			new Random(1).NextBytes(bigData);
+			string folder = me.CreateFolderOut("Links " + tag), small = "small #" + tag + ".txt", big = "big " + tag + ".bin";
 			await s.Http.DeleteAsync(s.Url + "/v1.0/me/drive/root:/" + ConstantsDll.INSTA_MAIL);
-			MailMessage m = Mail("links " + tag, 3, new Attachment(small, "text/plain", new byte[] { 104, 105 }), new Attachment(big, "application/octet-stream", bigData));
-			Message made = draft ? await me.CreateMessageMSGraphInDraft(m, true, folder) : await me.CreateMessageMSGraph(m, true, folder);
-			JsonElement got = GetJson("/mailFolders/" + folder + "/messages").GetProperty("value").EnumerateArray().Single();
-			Assert.Equal(made.Id, got.GetProperty("id").GetString());
-			Assert.True(got.GetProperty("isRead").GetBoolean());
-			Assert.False(got.GetProperty("hasAttachments").GetBoolean());
-			string body = got.GetProperty("body").GetProperty("content").GetString();
-			foreach ((string n, int size) in new[] { (small, 2), (big, bigData.Length) })
+			// two read messages with files of the same names
+			for (int k = 0; k < 2; k++)
 			{
-				JsonElement item = GetJson("/drive/root:/" + ConstantsDll.INSTA_MAIL + "/" + n);
-				Assert.Equal(size, item.GetProperty("size").GetInt32());
-				Assert.Contains(item.GetProperty("permissions").EnumerateArray(), p => p.GetProperty("invitation").GetProperty("email").GetString() == Box);
-				Assert.Contains("<a href=\"" + item.GetProperty("webUrl").GetString() + "\">" + n + "</a>", body);
+				byte[] bigData = new byte[Constants.FOUR_Q_MB + 1000];
+				new Random(k).NextBytes(bigData);
+				(string, byte[])[] files = [(small, new byte[] { 104, (byte)(105 + k) }), (big, bigData)];
+				MailMessage m = Mail("links " + tag, 3, files.Select(f => new Attachment(f.Item1, "text/plain", f.Item2)).ToArray());
+				Message made = draft ? await me.CreateMessageMSGraphInDraft(m, true, folder) : await me.CreateMessageMSGraph(m, true, folder);
+				JsonElement got = GetJson("/messages/" + made.Id);
+				Assert.True(got.GetProperty("isRead").GetBoolean());
+				Assert.False(got.GetProperty("hasAttachments").GetBoolean());
+				string body = got.GetProperty("body").GetProperty("content").GetString();
+				foreach ((string n, byte[] data) in files)
+				{
+					// the link, opened as the drive item it names
+					string item = Regex.Match(body, "<a href=\"([^\"]*)\">" + Regex.Escape(n) + "</a>").Groups[1].Value.Replace(s.Url, s.Url + "/v1.0/me");
+					Assert.Contains(JsonDocument.Parse(await s.Http.GetStringAsync(item)).RootElement.GetProperty("permissions").EnumerateArray(), p => p.GetProperty("invitation").GetProperty("email").GetString() == Box);
+					Assert.Equal(data, await s.Http.GetByteArrayAsync(item + ":/content"));
+				}
 			}
-			Assert.Equal(bigData, await s.Http.GetByteArrayAsync(s.Url + "/v1.0/me/drive/root:/" + ConstantsDll.INSTA_MAIL + "/" + big + ":/content"));
 		}
 
 		[Fact]

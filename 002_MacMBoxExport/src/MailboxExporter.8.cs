@@ -252,8 +252,8 @@ namespace MacMBoxExport
                     };
                     messageSend.Body = body;
                     // Attachments are dropped because their contents now live on the drive and are
-                    // reached through the links in the body.
-                    messageSend.Attachments = null;
+                    // reached through the links in the body; inline pictures stay.
+                    messageSend.Attachments.RemoveAll(a => a.IsInline != true);
                     messageSend.IsRead = flag;
                     // Drive uploads go through Me, but the message is posted to the mailbox of
                     // target_email, so the client must be allowed to write into that mailbox.
@@ -466,7 +466,7 @@ namespace MacMBoxExport
                         Content = htmlContentWithPdfLink
                     };
                     messageSend.Body = body;
-                    messageSend.Attachments = null;
+                    messageSend.Attachments.RemoveAll(a => a.IsInline != true);
                     messageSend.IsRead = flag;
                     // As in CreateMessageMSGraph, the post goes to target_email's folder and
                     // returns the server copy.
@@ -1163,8 +1163,8 @@ namespace MacMBoxExport
         }
         /// <summary>
         /// Builds a Graph Message from a source mail: subject, HTML or plain body, sender, To, Cc,
-        /// Bcc, Reply-To, its date as sent and received time, and its attachments as file
-        /// attachments.
+        /// Bcc, Reply-To, its date as sent and received time, its attachments as file attachments
+        /// and its linked resources (inline pictures) as inline file attachments with their content ids.
         /// </summary>
         public async Task<Message> mailMessageToMessage(Aspose.Email.MailMessage m)
         {
@@ -1188,6 +1188,12 @@ namespace MacMBoxExport
                 MemoryStream ms = new MemoryStream();
                 attachment.Save(ms);
                 message.Attachments.Add(new FileAttachment { Name = attachment.Name, ContentType = attachment.ContentType.MediaType, ContentBytes = ms.ToArray() });
+            }
+            foreach (Aspose.Email.Attachment resource in m.LinkedResources)
+            {
+                MemoryStream ms = new MemoryStream();
+                resource.Save(ms);
+                message.Attachments.Add(new FileAttachment { Name = resource.Name, ContentType = resource.ContentType.MediaType, ContentBytes = ms.ToArray(), ContentId = resource.ContentId, IsInline = true });
             }
             return message;
         }

@@ -113,7 +113,6 @@ namespace Aspose.Email
 	public class Attachment
 	{
 		internal byte[] Data;
-		internal string ContentId;
 
 		public Attachment(string name, string mediaType, byte[] data = null)
 		{
@@ -131,6 +130,7 @@ namespace Aspose.Email
 
 		public string Name { get; set; }
 		public string FileName { get; set; }
+		public string ContentId { get; set; }
 		public Mime.ContentType ContentType { get; }
 		public long Size => Data.Length;
 		public Stream ContentStream => new MemoryStream(Data, false);

@@ -219,7 +219,7 @@ app.Map("/v1.0/{**rest}", async (HttpContext c) =>
             if (o["attachments"] is JsonArray at)
             {
                 o.Remove("attachments");
-                foreach (var t in at) Add(it.Id + "/attachments", (JsonObject)t.DeepClone());
+                foreach (var t in at) Add(it.Id + "/attachments", (JsonObject)t.DeepClone()).O["size"] = Convert.FromBase64String((string)t["contentBytes"] ?? "").Length;
                 o["hasAttachments"] = at.Count > 0;
             }
             return J(Out(it), 201);

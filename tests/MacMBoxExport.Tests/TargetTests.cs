@@ -64,7 +64,7 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(1, JsonDocument.Parse(await MailboxExporter.FetchPageAsync(folder, "needle")).RootElement.GetProperty("value").GetArrayLength());
 			Assert.Equal(ids.Reverse(), await MailboxExporter.GetAllMessagesInMailFolder(ConstantsDll.GRAPHURL + "/users/" + Box + "/mailFolders/" + folder + "/messages", token));
 			AttachmentCollectionResponse atts = await me.GetAttachmentsForMessageWalker(ids[0]);
-			Assert.Equal("a.txt", Assert.Single(atts.Value).Name);
+			Assert.Equal(("a.txt", 2), Assert.Single(atts.Value.Select(a => (a.Name, a.Size))));
 			Assert.Empty((await me.GetAttachmentsForMessageWalker(ids[1])).Value);
 		}
 
@@ -120,17 +120,20 @@ namespace MacMBoxExport.Tests
 		{
 			string folder = me.CreateFolderOut("Links " + tag), small = "small #" + tag + ".txt", big = "big " + tag + ".bin";
 			await s.Http.DeleteAsync(s.Url + "/v1.0/me/drive/root:/" + ConstantsDll.INSTA_MAIL);
-			// two read messages with files of the same names
-			for (int k = 0; k < 2; k++)
+			// two read messages with files of the same names, and an unread one; each with an inline picture
+			for (int k = 0; k < 3; k++)
 			{
 				byte[] bigData = new byte[Constants.FOUR_Q_MB + 1000];
 				new Random(k).NextBytes(bigData);
-				(string, byte[])[] files = [(small, new byte[] { 104, (byte)(105 + k) }), (big, bigData)];
+				(string, byte[])[] files = k < 2 ? [(small, new byte[] { 104, (byte)(105 + k) }), (big, bigData)] : [];
 				MailMessage m = Mail("links " + tag, 3, files.Select(f => new Attachment(f.Item1, "text/plain", f.Item2)).ToArray());
-				Message made = draft ? await me.CreateMessageMSGraphInDraft(m, true, folder) : await me.CreateMessageMSGraph(m, true, folder);
+				m.SetHtmlBody("<p>see <img src=\"cid:pic@x\"></p>", true);
+				m.LinkedResources.Add(new Attachment("pic.png", "image/png", new byte[] { 137, 80, (byte)k }) { ContentId = "pic@x" });
+				Message made = draft ? await me.CreateMessageMSGraphInDraft(m, k < 2, folder) : await me.CreateMessageMSGraph(m, k < 2, folder);
 				JsonElement got = GetJson("/messages/" + made.Id);
-				Assert.True(got.GetProperty("isRead").GetBoolean());
-				Assert.False(got.GetProperty("hasAttachments").GetBoolean());
+				Assert.Equal(k < 2, got.GetProperty("isRead").GetBoolean());
+				Microsoft.Graph.Models.Attachment pic = Assert.Single((await me.GetAttachmentsForMessageWalker(made.Id)).Value);
+				Assert.Equal((true, "pic@x", 3), (pic.IsInline, ((FileAttachment)pic).ContentId, pic.Size));
 				string body = got.GetProperty("body").GetProperty("content").GetString();
 				foreach ((string n, byte[] data) in files)
 				{

@@ -111,7 +111,7 @@ namespace MacMBoxExport
             {
                 // The user segment is the target mailbox, whereas CountMessagesAsync takes UserId
                 // as a parameter.
-                string PageUrl = string.Format(StringTable.LocalizedText.Get(79005), ConstantsDll.target_email, FolderId, Uri.EscapeDataString(SearchTerm), ConstantsDll.start, ConstantsDll.pagesize);
+                string PageUrl = string.Format(StringTable.LocalizedText.Get(79005), ConstantsDll.target_email, FolderId, Uri.EscapeDataString(SearchTerm), ConstantsDll.start - 1, ConstantsDll.pagesize);
                 HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Get, PageUrl);
                 requestMessage.Headers.Add("Authorization", "Bearer " + ConstantsDll.ZAT);
 

@@ -58,9 +58,10 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(1, await MailboxExporter.CountMessagesAsync(Box, folder, "hay", token));
 			ConstantsDll.ZAT = token;
 			ConstantsDll.pagesize = 10;
-			ConstantsDll.start = 0;
-			Assert.Equal(10, JsonDocument.Parse(await MailboxExporter.FetchPageAsync(folder, "needle")).RootElement.GetProperty("value").GetArrayLength());
-			ConstantsDll.start = 10;
+			// start is 1-based, as the window sets it
+			ConstantsDll.start = 1;
+			Assert.Equal(ids[..10], JsonDocument.Parse(await MailboxExporter.FetchPageAsync(folder, "needle")).RootElement.GetProperty("value").EnumerateArray().Select(x => x.GetProperty("id").GetString()));
+			ConstantsDll.start = 11;
 			Assert.Equal(1, JsonDocument.Parse(await MailboxExporter.FetchPageAsync(folder, "needle")).RootElement.GetProperty("value").GetArrayLength());
 			Assert.Equal(ids.Reverse(), await MailboxExporter.GetAllMessagesInMailFolder(ConstantsDll.GRAPHURL + "/users/" + Box + "/mailFolders/" + folder + "/messages", token));
 			AttachmentCollectionResponse atts = await me.GetAttachmentsForMessageWalker(ids[0]);

@@ -23,66 +23,73 @@ public partial class MailboxExporter
             // small.
             string requestUrl = string.Concat(url, "?$select=id,subject&$orderby=receivedDateTime desc");
 
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
-            request.Headers.Add("Authorization", "Bearer " + accessToken);
+            var ids = new List<string>();
 
-            var response = await ConstantsDll.httpZ.SendAsync(request);
-
-            string retString = await response.Content.ReadAsStringAsync();
-
-            // Expiry is judged from the status and body together. Only one renewal and resend
-            // happens per call, so a second expiry ends in null.
-            if (IsAccessTokenExpired(response, retString))
+            // Graph answers a page at a time: each page's @odata.nextLink is requested in turn,
+            // until the last page, which has none.
+            while (requestUrl != null)
             {
-                bool z = LogDll.WriteErrorLog("RETURN NEW_ACC TOKEN");
-                // accessToken has expired. Request a new one using the refresh token.
-                if (!await ValidateServerAsync(ConstantsDll.DataCenterZ))
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
+                request.Headers.Add("Authorization", "Bearer " + accessToken);
+
+                var response = await ConstantsDll.httpZ.SendAsync(request);
+
+                string retString = await response.Content.ReadAsStringAsync();
+
+                // Expiry is judged from the status and body together. Only one renewal and resend
+                // happens per page, so a second expiry ends in null.
+                if (IsAccessTokenExpired(response, retString))
                 {
-                    bool x = LogDll.WriteErrorLog("Access token refresh failed");
+                    bool z = LogDll.WriteErrorLog("RETURN NEW_ACC TOKEN");
+                    // accessToken has expired. Request a new one using the refresh token.
+                    if (!await ValidateServerAsync(ConstantsDll.DataCenterZ))
+                    {
+                        bool x = LogDll.WriteErrorLog("Access token refresh failed");
+                        return null;
+                    }
+
+                    bool y = LogDll.WriteErrorLog("RETURN RESEND GetAllMessagesInMailFolder with new access token");
+
+                    // Resend the request with the new token.
+                    request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
+                    // Sends ConstantsDll.ZAT rather than the accessToken argument.
+                    request.Headers.Add("Authorization", "Bearer " + ConstantsDll.ZAT);
+                    response = await ConstantsDll.httpZ.SendAsync(request);
+                    retString = await response.Content.ReadAsStringAsync();
+                }
+
+                // ALWAYS CALL RESPONSE and LOG ERROR AND RETURN NULL
+                if (!response.IsSuccessStatusCode)
+                {
+                    bool x = LogDll.WriteErrorLog("response: NOT SUCCESS ");
                     return null;
                 }
 
-                bool y = LogDll.WriteErrorLog("RETURN RESEND GetAllMessagesInMailFolder with new access token");
 
-                // Resend the request with the new token.
-                request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
-                // Sends ConstantsDll.ZAT rather than the accessToken argument.
-                request.Headers.Add("Authorization", "Bearer " + ConstantsDll.ZAT);
-                response = await ConstantsDll.httpZ.SendAsync(request);
-                retString = await response.Content.ReadAsStringAsync();
-            }
+                // read message ids from retString 
 
-            // ALWAYS CALL RESPONSE and LOG ERROR AND RETURN NULL
-            if (!response.IsSuccessStatusCode)
-            {
-                bool x = LogDll.WriteErrorLog("response: NOT SUCCESS ");
-                return null;
-            }
+                using var doc = System.Text.Json.JsonDocument.Parse(retString);
+                var root = doc.RootElement;
 
+                // Throws if "value" is absent, which the catch below turns into null. An empty array
+                // yields an empty list.
+                var valueProp = root.GetProperty("value");
 
-            // read message ids from retString 
-
-            using var doc = System.Text.Json.JsonDocument.Parse(retString);
-            var root = doc.RootElement;
-
-            // Throws if "value" is absent, which the catch below turns into null. An empty array
-            // yields an empty list.
-            var valueProp = root.GetProperty("value");
-
-            var ids = new List<string>();
-
-            foreach (var item in valueProp.EnumerateArray())
-            {
-                // Items whose id is JSON null are skipped, because GetString returns null and the
-                // pattern fails.
-                if (item.GetProperty("id").GetString() is string id)
-                    ids.Add(id);
-
-                // subject
-                if (item.TryGetProperty("subject", out var subjProp))
+                foreach (var item in valueProp.EnumerateArray())
                 {
-                    string? subject = subjProp.GetString();
+                    // Items whose id is JSON null are skipped, because GetString returns null and the
+                    // pattern fails.
+                    if (item.GetProperty("id").GetString() is string id)
+                        ids.Add(id);
+
+                    // subject
+                    if (item.TryGetProperty("subject", out var subjProp))
+                    {
+                        string? subject = subjProp.GetString();
+                    }
                 }
+
+                requestUrl = root.TryGetProperty("@odata.nextLink", out var next) ? next.GetString() : null;
             }
 
             LogDll.WriteErrorLog("response: SUCCESS ");

@@ -233,15 +233,18 @@ app.Map("/v1.0/{**rest}", async (HttpContext c) =>
         if (st != "") r = r.Where(y => $"{y.O["subject"]} {y.O["bodyPreview"]} {y.O["body"]?["content"]} {y.O["from"]?.ToJsonString()}".Contains(st, StringComparison.OrdinalIgnoreCase));
         var ob = q["$orderby"].ToString().Split(' ');
         if (ob[0] != "") r = ob.Length > 1 && ob[1] == "desc" ? r.OrderByDescending(y => y.O[ob[0]]?.ToString(), StringComparer.Ordinal) : r.OrderBy(y => y.O[ob[0]]?.ToString(), StringComparer.Ordinal);
-        r = r.Skip(int.TryParse(q["$skip"], out var sk) ? sk : 0);
-        if (int.TryParse(q["$top"], out var tp)) r = r.Take(tp);
+        // a message list comes ten at a time unless $top says otherwise, with a next link while more remain, as Graph does
+        var rest = r.Skip(int.TryParse(q["$skip"], out var sk) ? sk : 0).ToList();
+        int tp = int.TryParse(q["$top"], out var t1) ? t1 : s[^1] == "messages" ? 10 : rest.Count;
         var sel = q["$select"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries);
-        return J(new JsonObject { ["value"] = new JsonArray(r.Select(y =>
+        var res = new JsonObject { ["value"] = new JsonArray(rest.Take(tp).Select(y =>
         {
             var o = Out(y);
             foreach (var k in o.Select(p => p.Key).ToList()) if (sel.Length > 0 && k != "id" && k[0] != '@' && !sel.Contains(k)) o.Remove(k);
             return (JsonNode)o;
-        }).ToArray()) });
+        }).ToArray()) };
+        if (rest.Count > tp) res["@odata.nextLink"] = $"{rq.Scheme}://{rq.Host}{rq.Path}" + QueryString.Create(q.Where(k => k.Key != "$skip").Append(new("$skip", (sk + tp).ToString())));
+        return J(res);
     }
 });
 app.Run();

@@ -48,7 +48,7 @@ namespace MacMBoxExport.Tests
 		// The target's top-level folders, or a folder's sub-folders: name -> id.
 		Dictionary<string, string> Folders(string parent = null) => Items(parent == null ? "/mailFolders" : "/mailFolders/" + parent + "/childFolders").ToDictionary(f => f.GetProperty("displayName").GetString(), f => f.GetProperty("id").GetString());
 
-		JsonElement[] Messages(string id, int skip = 0) => Items("/mailFolders/" + id + "/messages?$skip=" + skip);
+		JsonElement[] Messages(string id, int skip = 0) => Items("/mailFolders/" + id + "/messages?$top=999&$skip=" + skip);
 
 		Dictionary<string, int> Counts() => Folders().ToDictionary(f => f.Key, f => Messages(f.Value).Length);
 

@@ -51,11 +51,11 @@ namespace MacMBoxExport.Tests
 		public async Task CountsPagesAndListsTargetMessages()
 		{
 			string folder = me.CreateFolderOut("Count " + tag);
-			string[] ids = new string[12];
-			for (int i = 0; i < 12; i++)
+			string[] ids = new string[23];
+			for (int i = 0; i < 23; i++)
 				ids[i] = (await me.CreateMessageMSGraph(Mail(i < 11 ? "needle " + i : "hay", i + 1, i == 0 ? [new Attachment("a.txt", "text/plain", new byte[] { 65, 66 })] : []), false, folder)).Id;
 			Assert.Equal(11, await MailboxExporter.CountMessagesAsync(Box, folder, "needle", token));
-			Assert.Equal(1, await MailboxExporter.CountMessagesAsync(Box, folder, "hay", token));
+			Assert.Equal(12, await MailboxExporter.CountMessagesAsync(Box, folder, "hay", token));
 			ConstantsDll.ZAT = token;
 			ConstantsDll.pagesize = 10;
 			// start is 1-based, as the window sets it

@@ -16,8 +16,8 @@ namespace MacMBoxExport
     {
         /// <summary>
         /// Shows the prompt and probes the network up to 10 times, about 13 seconds apart, so the
-        /// wait is bounded near two minutes plus probe time. Returns true only if a probe
-        /// succeeded.
+        /// wait is bounded near two minutes plus probe time. Cancel in the prompt ends the wait.
+        /// Returns true only if a probe succeeded.
         /// </summary>
         private async Task<bool> RetryUntilNetworkRestoredAsync()
         {
@@ -50,6 +50,10 @@ namespace MacMBoxExport
                         // On success ConstantsDll.NetNotAvl is cleared before leaving, so other
                         // code stops treating the connection as lost.
                         break; // Exit loop once connected
+                    }
+                    if (NetNotAvlRes == 2)
+                    {
+                        break; // The user cancelled
                     }
                 }
                 catch
@@ -102,13 +106,13 @@ namespace MacMBoxExport
                 inetlosttimer.Stop();
                 inetlosttimer.Dispose();
 
-                // 1000 is the first added button, Retry. Any other result, including a
-                // timer-forced close, is recorded as 2.
+                // 1000 is the first added button, Retry, and 1001 the second, Cancel. A
+                // timer-forced close leaves 0, so an unattended prompt keeps the retries going.
                 if (result == (nint)1000)
                 {
                     NetNotAvlRes = 1;
                 }
-                else
+                else if (result == (nint)1001)
                 {
                     NetNotAvlRes = 2;
                 }

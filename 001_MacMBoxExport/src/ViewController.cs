@@ -543,10 +543,21 @@ namespace MacMBoxExport
 							// Each page request is made from ConstantsDll.acId and the folder's id
 							// at the same index in inputListFinFID. The call blocks this worker
 							// thread until the request finishes. If the result is empty, the
-							// folder loop ends with no error status set.
-							var task = Task.Run(() =>
-									Constants.class1Obj.ListMessagesDAsync(ConstantsDll.acId, Constants.inputListFinFID[iForIndex]));
-							sclist = task.GetAwaiter().GetResult();
+							// folder loop ends with no error status set; if the request fails,
+							// the folder is marked interrupted and the next folder goes on.
+							try
+							{
+								var task = Task.Run(() =>
+										Constants.class1Obj.ListMessagesDAsync(ConstantsDll.acId, Constants.inputListFinFID[iForIndex]));
+								sclist = task.GetAwaiter().GetResult();
+							}
+							catch (Exception ePage)
+							{
+								String strFExp = String.Format(ConstantsDll.TWELVE, ePage);
+								LogDll.WriteErrorLog(" " + strFExp + " in VC.BSZTO.025");
+								iFlag1 = 2;
+								break;
+							}
 							if (String.IsNullOrEmpty(sclist))
 							{
 								LogDll.WriteErrorLog("sclist is empty VC.BSZTO.005");
@@ -667,11 +678,10 @@ namespace MacMBoxExport
 												try
 												{
 													// MailMessage.Load has already read this stream to
-													// its end and the position is not reset, so this
-													// load can fail or come back empty. The catch below
-													// then rebuilds the MAPI message from msg, which is
-													// the path that normally decides whether the message
-													// fails.
+													// its end, so it is read again from the start. If
+													// this load fails, the catch below rebuilds the MAPI
+													// message from msg.
+													stream.Position = 0;
 													mapiMsg = Aspose.Email.Mapi.MapiMessage.Load(stream);
 												}
 												catch(Exception e44M)
@@ -891,14 +901,14 @@ namespace MacMBoxExport
 																					MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																				}
 																				// Creation is retried only once, and only when the
-																				// failure was marked as a lost network. If the wait
-																				// succeeds with NetNotAvlRes equal to 2, the job
-																				// stops instead of retrying.
+																				// failure was marked as a lost network. If the user
+																				// cancelled the prompt (NetNotAvlRes equal to 2),
+																				// the job stops instead of retrying.
 																				if (MSGmsg == null && ConstantsDll.NetNotAvl == true)
 																				{
 																					bool status = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
 
-																					if (status)
+																					if (status || NetNotAvlRes == 2)
 																					{
 																						if (NetNotAvlRes == 2) { StopFlag = true; }
 																						else
@@ -1022,7 +1032,7 @@ namespace MacMBoxExport
 																				{
 																					bool status = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
 
-																					if (status)
+																					if (status || NetNotAvlRes == 2)
 																					{
 																						if (NetNotAvlRes == 2) { StopFlag = true; }
 																						else

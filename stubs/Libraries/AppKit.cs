@@ -1,5 +1,6 @@
 // Stands in for AppKit (Xamarin.Mac), headless: the main loop runs queued actions on the thread that calls
-// NSApplication.Main; no window is drawn; an alert prints its texts to standard output and takes its first button.
+// NSApplication.Main; no window is drawn; an alert prints its texts to standard output and takes its first button
+// (or the one a test sets in NSAlert.Answer).
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -116,13 +117,16 @@ namespace AppKit
 		public string InformativeText { get; set; }
 		public NSWindow Window { get; } = new NSWindow();
 
+		// The button every alert answers: the first (1000) unless a test sets another (1001, the second).
+		public static nint Answer = 1000;
+
 		public NSButton AddButton(string title) => new NSButton();
 
 		public nint RunModal()
 		{
 			Console.WriteLine(MessageText);
 			Console.WriteLine(InformativeText);
-			return 1000;
+			return Answer;
 		}
 	}
 }

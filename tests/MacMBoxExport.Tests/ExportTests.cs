@@ -167,5 +167,20 @@ namespace MacMBoxExport.Tests
 			Assert.False(ConstantsDll.NetNotAvl);
 			Assert.Equal("Bulk 01", Subjects(Added(before, "Bulk"))[0]);
 		}
+
+		[Fact]
+		public void CancelInTheNetworkPromptStopsTheExport()
+		{
+			s.Post("/stub/fail-create?count=1&abort=true");
+			s.Post("/stub/probe-fail?count=1");
+			ViewController vc = new ViewController();
+			AppKit.NSAlert.Answer = 1001;
+			string said;
+			try { (said, _) = Run(vc); }
+			finally { AppKit.NSAlert.Answer = 1000; }
+			// The network is still down when Cancel is read: no second prompt, and the job stops after the failed message.
+			Assert.Single(Regex.Matches(said, Regex.Escape(ConstantsDll.ONEONESIX)));
+			Assert.Equal((0, 1), (vc.iTotConvertedEmailsCount, vc.iTotFailedEmailsCount));
+		}
 	}
 }

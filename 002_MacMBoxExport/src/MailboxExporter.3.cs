@@ -6,6 +6,7 @@ using System.Text;
 using Aspose.Email.Mapi;
 using Aspose.Email;
 using System.Collections.Generic;
+using System.Security;
 
 namespace MacMBoxExport
 {
@@ -142,7 +143,7 @@ namespace MacMBoxExport
                                     {
                                         FileInfo finfo = new FileInfo(sourceAttachPath);
                                         long fsize = finfo.Length;
-                                        string fmodf = fileName + " / ";
+                                        string fmodf = SecurityElement.Escape(fileName) + " / ";
                                         string fext = string.Empty;
 
                                         if (attachment.Extension != null)
@@ -163,7 +164,7 @@ namespace MacMBoxExport
                                         // The size is written twice: raw here, and grouped with
                                         // "n0" below. For example, 1234567 and "1,234,567", where
                                         // the separator follows the current culture.
-                                        fmodf = fmodf + "<b>" + fsize + "</b>" + " / " + fext + " / ";
+                                        fmodf = fmodf + "<b>" + fsize + "</b>" + " / " + SecurityElement.Escape(fext) + " / ";
 
 
                                         string fsizestr = fsize.ToString("n0");
@@ -175,8 +176,8 @@ namespace MacMBoxExport
                                         }
 
                                         fmodf = fmodf + "<b>" + attachment.MimeTag + "</b>" + " / ";
-                                        fmodf = fmodf + "<b>" + fileName + "</b>" + " / ";
-                                        fmodf = fmodf + "<b>" + sourceAttachPath + "</b>";
+                                        fmodf = fmodf + "<b>" + SecurityElement.Escape(fileName) + "</b>" + " / ";
+                                        fmodf = fmodf + "<b>" + SecurityElement.Escape(sourceAttachPath) + "</b>";
 
 
                                         string sourceAttachPathXml = string.Empty;
@@ -195,7 +196,7 @@ namespace MacMBoxExport
                                         // attribute holds a URL-style path.
                                         sourceAttachPathXml = sourceAttachPathXml.Replace(@"\", "/");
 
-                                        string newcotent = "<AttachentFolder FilePath= " + "\"" + sourceAttachPathXml + "\"" + ">"
+                                        string newcotent = "<AttachentFolder FilePath= " + "\"" + SecurityElement.Escape(sourceAttachPathXml) + "\"" + ">"
                                                             + "<b>" + fmodf + "</b>" +
                                                             "</AttachentFolder>";
 
@@ -231,7 +232,7 @@ namespace MacMBoxExport
                                 {
                                     FileInfo finfo = new FileInfo(sourceAttachPath);
                                     long fsize = finfo.Length;
-                                    string fmodf = attachment.ContentType.ToString() + " / ";
+                                    string fmodf = SecurityElement.Escape(attachment.ContentType.ToString()) + " / ";
                                     string fext = string.Empty;
 
                                     // This throws on a null Name. That case was already caught by
@@ -242,15 +243,15 @@ namespace MacMBoxExport
                                         fext = attachment.Name.Substring(index + 1);
                                     }
 
-                                    fmodf = fmodf + "<b>" + fsize + "</b>" + " / " + fext + " / ";
+                                    fmodf = fmodf + "<b>" + fsize + "</b>" + " / " + SecurityElement.Escape(fext) + " / ";
 
                                     string fsizestr = fsize.ToString("n0");
                                     fmodf = fmodf + "<b>" + fsizestr + "</b>" + " / ";
 
                                     fmodf = fmodf + "<b>" + attachment.ContentType.MediaType.ToString() + "</b>" + " / ";
-                                    fmodf = fmodf + "<b>" + attachment.Name + "</b>" + " / ";
-                                    fmodf = fmodf + "<b>" + attachment.Name + "</b>" + " / ";
-                                    fmodf = fmodf + "<b>" + sourceAttachPath + "</b>";
+                                    fmodf = fmodf + "<b>" + SecurityElement.Escape(attachment.Name) + "</b>" + " / ";
+                                    fmodf = fmodf + "<b>" + SecurityElement.Escape(attachment.Name) + "</b>" + " / ";
+                                    fmodf = fmodf + "<b>" + SecurityElement.Escape(sourceAttachPath) + "</b>";
 
 
                                     string sourceAttachPathXml = string.Empty;
@@ -260,7 +261,7 @@ namespace MacMBoxExport
 
                                     sourceAttachPathXml = sourceAttachPathXml.Replace(@"\", "/");
 
-                                    string newcotent = "<AttachentFolder FilePath= " + "\"" + sourceAttachPathXml + "\"" + ">"
+                                    string newcotent = "<AttachentFolder FilePath= " + "\"" + SecurityElement.Escape(sourceAttachPathXml) + "\"" + ">"
                                                         + "<b>" + fmodf + "</b>" +
                                                         "</AttachentFolder>";
 
@@ -389,9 +390,9 @@ namespace MacMBoxExport
                         string EmailCC = mailMessage.CC[ceeIndex].Address;
                         strccbcc = strccbcc + "<MailAddress>";
                         strccbcc = strccbcc + "<MailAddressName>" + "<![CDATA[" + "<b>" +
-                                         EmailCC + "</b>" + "]]>" + "</MailAddressName> ";
+                                         UserCC + "</b>" + "]]>" + "</MailAddressName> ";
                         strccbcc = strccbcc + "<MailAddressEMail>" + "<![CDATA[" + "<b>" +
-                                         UserCC + "</b>" + "]]>" + "</MailAddressEMail>";
+                                         EmailCC + "</b>" + "]]>" + "</MailAddressEMail>";
                         strccbcc = strccbcc + "</MailAddress>";
                         // A CC marker follows each address, inside the list.
                         strccbcc = strccbcc + "<![CDATA[ CC ]]>";
@@ -434,16 +435,16 @@ namespace MacMBoxExport
 
 
 
-                    string strfrom = "<MailAddressList Type=" + "\"" + "To" + "\"" + ">";
+                    string strfrom = "<MailAddressList Type=" + "\"" + "From" + "\"" + ">";
                     for (int i = 0; i < mailMessage.From.Count; i++)
                     {
                         string userFrm = mailMessage.From[i].User;
                         string EmailFrm = mailMessage.From[i].Address;
                         strfrom = strfrom + "<MailAddress>";
                         strfrom = strfrom + "<MailAddressName>" + "<![CDATA[" + "<b>" +
-                                         EmailFrm + "</b>" + "]]>" + "</MailAddressName> ";
+                                         userFrm + "</b>" + "]]>" + "</MailAddressName> ";
                         strfrom = strfrom + "<MailAddressEMail>" + "<![CDATA[" + "<b>" +
-                                         userFrm + "</b>" + "]]>" + "</MailAddressEMail>";
+                                         EmailFrm + "</b>" + "]]>" + "</MailAddressEMail>";
                         strfrom = strfrom + "</MailAddress>";
                         // The marker is repeated after every address. If From is empty, the list
                         // holds no marker.
@@ -482,9 +483,9 @@ namespace MacMBoxExport
                         string EmailTo = mailMessage.To[i].Address;
                         strTo = strTo + "<MailAddress>";
                         strTo = strTo + "<MailAddressName>" + "<![CDATA[" + "<b>" +
-                                         EmailTo + "</b>" + "]]>" + "</MailAddressName> ";
+                                         userTo + "</b>" + "]]>" + "</MailAddressName> ";
                         strTo = strTo + "<MailAddressEMail>" + "<![CDATA[" + "<b>" +
-                                         userTo + "</b>" + "]]>" + "</MailAddressEMail>";
+                                         EmailTo + "</b>" + "]]>" + "</MailAddressEMail>";
                         strTo = strTo + "</MailAddress>";
                         strTo = strTo + "<![CDATA[ TO ]]>";
                     }
@@ -626,8 +627,8 @@ namespace MacMBoxExport
 
 
                     string strMt = string.Empty;
-                    // This block also reads DeliveryTime.
-                    DateTime currMessageDate = mapiMessage.DeliveryTime;
+                    // The message's own time, the date it carries.
+                    DateTime currMessageDate = mailMessage.Date;
                     string strDateTime = currMessageDate.Year.ToString() +
                                         findStrLast2 + findStrStart2 + currMessageDate.Month.ToString() + findStrLast2 +
                                         findStrStart2 + currMessageDate.Day.ToString() + findStrLast2 + findStrStart2 +
@@ -654,7 +655,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                String message = String.Format("Error", ex);
+                String message = String.Format("Error {0}", ex);
                 bool isCreatedtbody = LogDll.WriteErrorLog("[Export Email-> CreateXMLFile] >> " + message + " [End]");
             }
         }

@@ -30,7 +30,7 @@ namespace MacMBoxExport
                 if (mailMessages.Subject.ToString().Length > 0)
                 {
                     subject = mailMessages.Subject.ToString();
-                    subject.Trim();
+                    subject = subject.Trim();
                     // Strips characters that are invalid or awkward in file names, so the subject
                     // can sit inside a file name.
                     subject = subject.Replace("\\", "");
@@ -43,6 +43,7 @@ namespace MacMBoxExport
                     subject = subject.Replace("!", "");
                     subject = subject.Replace("~", "");
                     subject = subject.Replace("|", "");
+                    subject = subject.Replace("\"", "");
                     subject = subject.Replace(":", "");
                 }
             }
@@ -57,7 +58,7 @@ namespace MacMBoxExport
                 if (mailMessages.From.ToString().Length > 0)
                 {
                     sFrm = mailMessages.From.ToString();
-                    string temp = sFrm.Trim();
+                    sFrm = sFrm.Trim();
                     // Uses the same character list as the subject, so both parts follow one rule.
                     sFrm = sFrm.Replace("\\", "");
                     sFrm = sFrm.Replace("/", "");
@@ -69,6 +70,7 @@ namespace MacMBoxExport
                     sFrm = sFrm.Replace("!", "");
                     sFrm = sFrm.Replace("~", "");
                     sFrm = sFrm.Replace("|", "");
+                    sFrm = sFrm.Replace("\"", "");
                     sFrm = sFrm.Replace(":", "");
                 }
             }

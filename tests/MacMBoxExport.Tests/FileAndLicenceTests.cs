@@ -18,7 +18,8 @@ namespace MacMBoxExport.Tests
 			"Date: Tue, 05 Mar 2024 07:08:09 +0000\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"m\"\r\n\r\n" +
 			"--m\r\nContent-Type: multipart/related; boundary=\"r\"\r\n\r\n--r\r\nContent-Type: text/html; charset=utf-8\r\n\r\n<p>See it&#39;s up</p><img src=\"cid:chart.png@x\">\r\n" +
 			"--r\r\nContent-Type: image/png; name=\"chart.png\"\r\nContent-Disposition: inline; filename=\"chart.png\"\r\nContent-ID: <chart.png@x>\r\nContent-Transfer-Encoding: base64\r\n\r\nAAECAw==\r\n--r--\r\n" +
-			"--m\r\nContent-Type: text/plain; name=\"notes.txt\"\r\nContent-Disposition: attachment; filename=\"notes.txt\"\r\n\r\nQ1 notes\r\n--m--\r\n";
+			"--m\r\nContent-Type: text/plain; name=\"notes.txt\"\r\nContent-Disposition: attachment; filename=\"notes.txt\"\r\n\r\nQ1 notes\r\n" +
+			"--m\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Q&A <1>.txt\"\r\n\r\nQ&A\r\n--m--\r\n";
 		const string Plain = "From: ann@example.com\r\nTo: bob@example.com\r\nSubject: Re: Q1/Q2 report?\r\nDate: Tue, 05 Mar 2024 07:08:09 +0000\r\n\r\nJust text\r\n";
 		readonly StandIns s;
 		readonly MailboxExporter me = Constants.class1Obj;
@@ -52,9 +53,13 @@ namespace MacMBoxExport.Tests
 			Assert.Contains("</![CDATA[ATTACHMENT NAME]]><b>ATTACHMENT NAME</b>", xml);
 			Assert.Contains("<![CDATA[BODY RARE]]><p>See it&apos;s up</p><img src=\"cid:chart.png@x\"><![CDATA[BODY HTML]]>", xml);
 			Assert.DoesNotContain("<b>BODY HTML</b>", xml);
-			Assert.Contains("<From><MailAddressList Type=\"To\"><MailAddress><MailAddressName><![CDATA[<b>ann@example.com</b>]]>", xml);
-			Assert.Contains("<To><MailAddressList Type=\"To\"><MailAddress><MailAddressName><![CDATA[<b>bob@example.com</b>]]>", xml);
-			Assert.Contains("<CC><MailAddressList Type=\"CC\"><MailAddress><MailAddressName><![CDATA[<b>carl@example.com</b>]]>", xml);
+			string Address(string name, string email) => "<MailAddress><MailAddressName><![CDATA[<b>" + name + "</b>]]></MailAddressName> <MailAddressEMail><![CDATA[<b>" + email + "</b>]]></MailAddressEMail></MailAddress>";
+			Assert.Contains("<From><MailAddressList Type=\"From\">" + Address("ann", "ann@example.com"), xml);
+			Assert.Contains("<To><MailAddressList Type=\"To\">" + Address("bob", "bob@example.com"), xml);
+			Assert.Contains("<CC><MailAddressList Type=\"CC\">" + Address("carl", "carl@example.com"), xml);
+			// a name with markup characters is escaped in the entry's path and text
+			Assert.Contains("<AttachentFolder FilePath= \"" + folder + "/Q&amp;A &lt;1&gt;.txt\"><b>text/plain / <b>", xml);
+			Assert.Contains("<b>Q&amp;A &lt;1&gt;.txt</b> / <b>Q&amp;A &lt;1&gt;.txt</b>", xml);
 			Assert.Contains("<![CDATA[ SUBJECT ]]><![CDATA[<b>Quarterly report</b></![CDATA[ SUBJECT ]]>", xml);
 			foreach (string m in new[] { "DELIVERY TIME DATE", "DELIVERY TIME", "MESSAGE TIME" })
 			{
@@ -88,6 +93,9 @@ namespace MacMBoxExport.Tests
 			{
 				Assert.Equal(names[i], me.GetSavingName(mapi, mail, 42, i));
 			}
+			// a quoted sender name and a quote in the subject leave no quote in the name
+			MailMessage quoted = Load("From: \"Ann Lee\" <ann@example.com>\r\nSubject: The \"plan\"\r\nDate: Tue, 05 Mar 2024 07:08:09 +0000\r\n\r\nx\r\n");
+			Assert.Equal("Ann Lee ann@example.com_The plan_20-24-03-05", me.GetSavingName(MapiMessage.FromMailMessage(quoted, new MapiConversionOptions()), quoted, 1, 1));
 		}
 
 		[Fact]

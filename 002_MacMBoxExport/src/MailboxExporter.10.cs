@@ -477,8 +477,8 @@ businessHomePage=Contact.PersonalInfo.BusinessHomePage;
 }catch(Exception){}
 List<String>imAddresses = new List<String>();
 try{
-// The instant-messaging address is added without a null check, so the list can hold one null entry
-// when the contact has no such address.
+// The instant-messaging address is added only when the contact has one, so the list holds no empty entry.
+if(!string.IsNullOrEmpty(Contact.PersonalInfo.InstantMessagingAddress))
 imAddresses.Add(Contact.PersonalInfo.InstantMessagingAddress);
 }catch(Exception){}
 String personalNotes = "";
@@ -577,12 +577,12 @@ return null;
 try
 {
 Microsoft.Graph.Models.Contact? retriedContact=null;
-// The inner catch swallows a failure of the retry, so a second failure ends as a null result and
-// is not logged.
+// A failure of the retry is logged and ends as a null result.
 try{
 var postedContact=await ConstantsDll.graphClientTar.Me.Contacts.PostAsync(contactResult);
 retriedContact=postedContact;
-}catch{
+}catch(Exception exRetry){
+LogDll.WriteErrorLog("Error in TheSyncClass::CreateContactGarTarAsync:" + string.Format(ConstantsDll.TWELVE,exRetry) + "\r" + "");
 }
 currentContact=retriedContact;
 }
@@ -634,7 +634,8 @@ Microsoft.Graph.Models.Contact? retriedContact=null;
 try{
 var postedContact=await ConstantsDll.graphClientTar.Me.ContactFolders[MailboxPath].Contacts.PostAsync(contactResult);
 retriedContact=postedContact;
-}catch{
+}catch(Exception exRetry){
+LogDll.WriteErrorLog("Error in TheSyncClass::CreateContactGarTarAsync:" + string.Format(ConstantsDll.TWELVE,exRetry) + "\r" + "");
 }
 currentContact=retriedContact;
 }

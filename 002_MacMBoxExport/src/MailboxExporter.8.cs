@@ -232,9 +232,8 @@ namespace MacMBoxExport
                     messageSend.InternetMessageId = null;
                     messageSend.ParentFolderId = null;
                     string htmlContentWithPdfLink;
-                    // The HTML body is preferred. When it is null, the plain body is wrapped in
-                    // the same HTML paragraph, and because the body type is set to Html below, any
-                    // markup characters in the plain text are read as HTML.
+                    // The HTML body is preferred. When it is null, the plain body is HTML-encoded,
+                    // with its line breaks kept as <br>, because the body type is set to Html below.
                     if (mailMessage.BodyHtml != null)
                     {
                         // An "Attachments:" paragraph is always appended while flag is true, even
@@ -243,7 +242,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        htmlContentWithPdfLink = mailMessage.Body + ConstantsDll.LT_P_GT + "Attachments:" + strString + @"</p>";
+                        htmlContentWithPdfLink = System.Net.WebUtility.HtmlEncode(mailMessage.Body).Replace("\n", "<br>") + ConstantsDll.LT_P_GT + "Attachments:" + strString + @"</p>";
                     }
                     Microsoft.Graph.Models.ItemBody body = new Microsoft.Graph.Models.ItemBody
                     {
@@ -458,7 +457,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        htmlContentWithPdfLink = mailMessage.Body + ConstantsDll.LT_P_GT + ConstantsDll.ATTACHMENTS + strString + ConstantsDll.LT_LASH_P_GT;
+                        htmlContentWithPdfLink = System.Net.WebUtility.HtmlEncode(mailMessage.Body).Replace("\n", "<br>") + ConstantsDll.LT_P_GT + ConstantsDll.ATTACHMENTS + strString + ConstantsDll.LT_LASH_P_GT;
                     }
                     Microsoft.Graph.Models.ItemBody body = new Microsoft.Graph.Models.ItemBody
                     {
@@ -544,8 +543,8 @@ namespace MacMBoxExport
         }
         /// <summary>
         /// Returns the id of the first contact folder whose DisplayName matches name exactly,
-        /// comparing case-sensitively. It looks only at the first page returned by GetAsync. It
-        /// returns ConstantsDll.EMPTY when there is no match or on error.
+        /// comparing case-sensitively, page after page. It returns ConstantsDll.EMPTY when there
+        /// is no match or on error.
         /// </summary>
         public async Task<string> FindContactFolder(string name)
         {
@@ -553,12 +552,16 @@ namespace MacMBoxExport
             {
                 // This uses graphClient, while the calendar lookups use graphClientTar.
                 var contactFolders = await ConstantsDll.graphClient.Me.ContactFolders.GetAsync();
-                foreach (ContactFolder contactFolder in contactFolders.Value)
+                while (contactFolders != null)
                 {
-                    if (contactFolder.DisplayName == name)
+                    foreach (ContactFolder contactFolder in contactFolders.Value)
                     {
-                        return contactFolder.Id;
+                        if (contactFolder.DisplayName == name)
+                        {
+                            return contactFolder.Id;
+                        }
                     }
+                    contactFolders = contactFolders.OdataNextLink == null ? null : await ConstantsDll.graphClient.Me.ContactFolders.WithUrl(contactFolders.OdataNextLink).GetAsync();
                 }
             }
             catch (Exception ex)
@@ -570,8 +573,7 @@ namespace MacMBoxExport
         }
         /// <summary>
         /// Returns the id of the first calendar in the target account whose Name matches exactly,
-        /// looking only at the first page of results. It returns EMPTY when there is no match or on
-        /// error.
+        /// looking page after page. It returns EMPTY when there is no match or on error.
         /// </summary>
         public async Task<string> FindCalendarFolder(string name)
         {
@@ -579,12 +581,16 @@ namespace MacMBoxExport
             try
             {
                 var calendarFolders = await ConstantsDll.graphClientTar.Me.Calendars.GetAsync();
-                foreach (Calendar contactFolder in calendarFolders.Value)
+                while (calendarFolders != null)
                 {
-                    if (contactFolder.Name == name)
+                    foreach (Calendar contactFolder in calendarFolders.Value)
                     {
-                        return contactFolder.Id;
+                        if (contactFolder.Name == name)
+                        {
+                            return contactFolder.Id;
+                        }
                     }
+                    calendarFolders = calendarFolders.OdataNextLink == null ? null : await ConstantsDll.graphClientTar.Me.Calendars.WithUrl(calendarFolders.OdataNextLink).GetAsync();
                 }
             }
             catch (Exception ex)
@@ -940,9 +946,10 @@ namespace MacMBoxExport
         /// Copies a MAPI contact into a Graph contact. The contact goes into the default contacts
         /// folder when isRoot is true, and into folderID otherwise. A photo with data is uploaded
         /// after the contact exists, because the photo request needs the new contact's id. On
-        /// failure the method returns an empty Contact with a null Id.
+        /// failure the method returns an empty Contact with a null Id. After a renewed sign-in
+        /// the contact is sent once more (retried is then true), never twice.
         /// </summary>
-        public async Task<Microsoft.Graph.Models.Contact> CreateSingleContact(Aspose.Email.Mapi.MapiContact mapiContact, string folderID, bool isRoot)
+        public async Task<Microsoft.Graph.Models.Contact> CreateSingleContact(Aspose.Email.Mapi.MapiContact mapiContact, string folderID, bool isRoot, bool retried = false)
         {
             try
             {
@@ -987,9 +994,11 @@ namespace MacMBoxExport
                 // getPersonalNotes chooses the source from this flag.
                 bool flag = (mapiContact.BodyRtf != null) && (mapiContact.BodyRtf != ConstantsDll.EMPTY);
                 contact.PersonalNotes = getPersonalNotes(flag, mapiContact);
-                // The anniversary and birthday are appended to the end of the notes as text, not
-                // stored in Graph's birthday field.
-                contact.PersonalNotes = contact.PersonalNotes + mapiContact.PersonalInfo.WeddingAnniversary + mapiContact.PersonalInfo.Birthday;
+                // The anniversary and birthday, when set, are appended to the end of the notes as
+                // text, each on a line of its own, not stored in Graph's birthday field.
+                contact.PersonalNotes = contact.PersonalNotes
+                    + (mapiContact.PersonalInfo.WeddingAnniversary != DateTime.MinValue ? "\n" + mapiContact.PersonalInfo.WeddingAnniversary : "")
+                    + (mapiContact.PersonalInfo.Birthday != DateTime.MinValue ? "\n" + mapiContact.PersonalInfo.Birthday : "");
                 if (isRoot == true)
                 {
                     // The contact is created first and the photo is sent second. If the photo
@@ -1028,13 +1037,12 @@ namespace MacMBoxExport
                 bool flag_ = LogDll.WriteErrorLog(ConstantsDll.SIXTY + string.Format(ConstantsDll.SIXTYONE, ex.ResponseStatusCode, ex.Message) + ConstantsDll.SIXTYTWO + mapiContact.Subject);
 
                 // After a 401 or 403 the whole contact is rebuilt and resent once RefreshO
-                // succeeds. Each successful refresh leads to another full attempt, so the
-                // recursion ends only when a call succeeds or a refresh returns false.
+                // succeeds. A second failure of the resent contact is not retried again.
                 if (ex.ResponseStatusCode == 401 || ex.ResponseStatusCode == 403)
                 {
-                    if (RefreshO())
+                    if (!retried && RefreshO())
                     {
-                        return await CreateSingleContact(mapiContact, folderID, isRoot);
+                        return await CreateSingleContact(mapiContact, folderID, isRoot, true);
                     }
                     return new Microsoft.Graph.Models.Contact();
                 }
@@ -1083,9 +1091,9 @@ namespace MacMBoxExport
                                 e is System.Net.Sockets.SocketException ||
                                 e is System.Net.WebSockets.WebSocketException))
                 {
-                    if (RefreshO())
+                    if (!retried && RefreshO())
                     {
-                        return await CreateSingleContact(mapiContact, folderID, isRoot);
+                        return await CreateSingleContact(mapiContact, folderID, isRoot, true);
                     }
                 }
 
@@ -1099,9 +1107,9 @@ namespace MacMBoxExport
                 // MSAL error, or a refresh that fails, sets NetNotAvl.
                 if (ex.ErrorCode == ConstantsDll.USER_INT_REQ || ex.ErrorCode == ConstantsDll.NO_USER_ERR_CODE)
                 {
-                    if (RefreshO())
+                    if (!retried && RefreshO())
                     {
-                        return await CreateSingleContact(mapiContact, folderID, isRoot);
+                        return await CreateSingleContact(mapiContact, folderID, isRoot, true);
                     }
                 }
 

@@ -86,13 +86,15 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(made.Id, got.GetProperty("id").GetString());
 			Assert.Equal("ann@example.com", got.GetProperty("emailAddresses")[0].GetProperty("address").GetString());
 			Assert.Equal("111", got.GetProperty("homePhones").EnumerateArray().Single().GetString());
-			Assert.StartsWith("Met at the fair\nCafé", got.GetProperty("personalNotes").GetString());
+			// no dates set, so none is added to the notes
+			Assert.Equal("Met at the fair\nCafé", got.GetProperty("personalNotes").GetString());
 			Assert.Equal(new byte[] { 1, 2, 3 }, await s.Http.GetByteArrayAsync(s.Url + "/v1.0/me/contacts/" + made.Id + "/photo/$value"));
 			Contact root = await me.CreateSingleContact(c, null, true);
 			Assert.Equal(new byte[] { 1, 2, 3 }, await s.Http.GetByteArrayAsync(s.Url + "/v1.0/me/contacts/" + root.Id + "/photo/$value"));
 			c.NameInfo.Surname = "Full " + tag;
 			Contact full = await me.CreateContactGarTarAsync(c, folder, false);
-			Assert.Contains(GetJson("/contactFolders/" + folder + "/contacts").GetProperty("value").EnumerateArray(), x => x.GetProperty("id").GetString() == full.Id && x.GetProperty("surname").GetString() == "Full " + tag);
+			// no instant-messaging address, so an empty list
+			Assert.Contains(GetJson("/contactFolders/" + folder + "/contacts").GetProperty("value").EnumerateArray(), x => x.GetProperty("id").GetString() == full.Id && x.GetProperty("surname").GetString() == "Full " + tag && x.GetProperty("imAddresses").GetArrayLength() == 0);
 			Assert.NotNull((await me.CreateContactGarTarAsync(c, null, true)).Id);
 		}
 

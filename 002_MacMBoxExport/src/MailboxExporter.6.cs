@@ -180,7 +180,7 @@ namespace MacMBoxExport
             string mSourceImageLocalFilePath = "";
             string mDestinationImageRemotePath = "";
             string destImgFile = "";
-            string mEmail = "";
+            string mEmail = ConstantsDll.gUsedEmail;
             string originalContentUrl = $"{ConstantsDll.ZSERVER}/api/accounts/{accountId}/messages/{messageId}/originalmessage";
             var request = new HttpRequestMessage(HttpMethod .Get, originalContentUrl);
             request.Headers.Authorization = new AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
@@ -288,10 +288,9 @@ namespace MacMBoxExport
                             mSourceImageLocalFilePath = mSourceImageLocalFilePath + ConstantsDll.BckSlach + ConstantsDll.BckSlach + mDestinationImageRemotePath;
                             destImgFile = mImageFolderName + ConstantsDll.BckSlach + mEmail + ConstantsDll.BckSlach + messageId.ToString() + ConstantsDll.TIFFext;
                             ConstantsDll.makeDirectory(Path.GetDirectoryName(destImgFile));
-                            // File.Copy without the overwrite flag throws IOException when
-                            // destImgFile already exists, so exporting the same message twice
-                            // fails at this point.
-                            File.Copy(mSourceImageLocalFilePath, destImgFile);
+                            // Overwrite is on, so exporting the same message again replaces the
+                            // earlier copy.
+                            File.Copy(mSourceImageLocalFilePath, destImgFile, true);
                         }
                     }
                     else

@@ -66,7 +66,8 @@ namespace MacMBoxExport
                 p.Start();
                 string output = p.StandardOutput.ReadToEnd().Trim();
                 p.WaitForExit();
-                return output == "Apple M1";
+                // The hardware overview names an Apple silicon chip on a line such as "Chip: Apple M1".
+                return output.Contains("Chip: Apple M");
             }
             catch
             {

@@ -105,9 +105,11 @@ namespace MacMBoxExport.Tests
 			JsonElement[] inbox = Data(await me.ListMessagesDAsync(Acc, folders["/Inbox"]));
 			Assert.Equal(new[] { "Quarterly report", "Meeting on Friday", "Lunch" }, Values(inbox, "subject"));
 			Assert.Equal(new[] { "Re: Meeting on Friday" }, Values(Data(await me.ListMessagesDAsync(Acc, folders["/Sent"])), "subject"));
-			// the download is the message's MIME text
-			string mime = await Task.Run(() => me.DownloadOriginalMessageAsync(Acc, inbox[0].GetProperty("messageId").GetString()));
+			// the download is the message's MIME text, and its JSON is kept under the account's e-mail
+			string id = inbox[0].GetProperty("messageId").GetString();
+			string mime = await Task.Run(() => me.DownloadOriginalMessageAsync(Acc, id));
 			Assert.Contains("Subject: Quarterly report", mime);
+			Assert.True(File.Exists(Path.Combine(ConstantsDll.EmailDataFolder, StandIns.SourceEmail, Acc, id + ".json")));
 		}
 
 		[Fact]

@@ -242,7 +242,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        htmlContentWithPdfLink = System.Net.WebUtility.HtmlEncode(mailMessage.Body).Replace("\n", "<br>") + ConstantsDll.LT_P_GT + "Attachments:" + strString + @"</p>";
+                        htmlContentWithPdfLink = System.Net.WebUtility.HtmlEncode(mailMessage.Body)?.Replace("\n", "<br>") + ConstantsDll.LT_P_GT + "Attachments:" + strString + @"</p>";
                     }
                     Microsoft.Graph.Models.ItemBody body = new Microsoft.Graph.Models.ItemBody
                     {
@@ -457,7 +457,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        htmlContentWithPdfLink = System.Net.WebUtility.HtmlEncode(mailMessage.Body).Replace("\n", "<br>") + ConstantsDll.LT_P_GT + ConstantsDll.ATTACHMENTS + strString + ConstantsDll.LT_LASH_P_GT;
+                        htmlContentWithPdfLink = System.Net.WebUtility.HtmlEncode(mailMessage.Body)?.Replace("\n", "<br>") + ConstantsDll.LT_P_GT + ConstantsDll.ATTACHMENTS + strString + ConstantsDll.LT_LASH_P_GT;
                     }
                     Microsoft.Graph.Models.ItemBody body = new Microsoft.Graph.Models.ItemBody
                     {

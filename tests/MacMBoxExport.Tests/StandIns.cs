@@ -26,7 +26,7 @@ namespace MacMBoxExport.Tests
 		public StandIns()
 		{
 			Root = AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(Root, "MacMBoxExport.csproj"))) { Root = Path.GetDirectoryName(Root.TrimEnd('/')); }
+			while (!File.Exists(Path.Combine(Root, "MacMBoxExport/MacMBoxExport.csproj"))) { Root = Path.GetDirectoryName(Root.TrimEnd('/')); }
 			Home = Directory.CreateTempSubdirectory("macmbox-home").FullName;
 			string mailbox = Path.Combine(Home, "mailbox");
 			CopyDir(Path.Combine(Root, "stubs/Services/mailbox"), mailbox);

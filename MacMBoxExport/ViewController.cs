@@ -70,15 +70,15 @@ namespace MacMBoxExport
 			}
 			string type = "", email = "", lic = "";
 			ConstantsDll.strProdTypeG = ConstantsDll.TWOFIVE;
-			if (Constants.class1Obj.ReadLicFromConfigFile(ref type, ref email, ref lic) == ConstantsDll.LICFOUND && type == ConstantsDll.LIC_EMAIL_KEY_TYPE_FULL && lic.Length > 0 && lic == Constants.class1Obj.GetEncryptedEmail(email, ConstantsDll.LIC_TYPE_FULL))
+			if (Constants.exporter.ReadLicFromConfigFile(ref type, ref email, ref lic) == ConstantsDll.LICFOUND && type == ConstantsDll.LIC_EMAIL_KEY_TYPE_FULL && lic.Length > 0 && lic == Constants.exporter.GetEncryptedEmail(email, ConstantsDll.LIC_TYPE_FULL))
 			{
-				ConstantsDll.strProdTypeG = Constants.class1Obj.CheckProductType() == ConstantsDll.PRODUCTSAVE ? "3" : "2";
+				ConstantsDll.strProdTypeG = Constants.exporter.CheckProductType() == ConstantsDll.PRODUCTSAVE ? "3" : "2";
 			}
 			Tab1SourceEmail = ConstantsDll.gUsedEmail = args[0];
 			ConstantsDll.ZATD = args[1];
 			ConstantsDll.target_email = args[2];
-			Constants.class1Obj.InitializeZD();
-			string accounts = Constants.class1Obj.GetAccountsAsync(args[1], ConstantsDll.ZSERVER).GetAwaiter().GetResult()[0];
+			Constants.exporter.InitializeZD();
+			string accounts = Constants.exporter.GetAccountsAsync(args[1], ConstantsDll.ZSERVER).GetAwaiter().GetResult()[0];
 			ConstantsDll.acId = "";
 			foreach (JsonElement account in JsonDocument.Parse(accounts).RootElement.GetProperty("data").EnumerateArray())
 			{
@@ -90,10 +90,10 @@ namespace MacMBoxExport
 				NSApplication.SharedApplication.Terminate(this);
 				return null;
 			}
-			string folders = Constants.class1Obj.ListFoldersAsync(args[1], ConstantsDll.acId, ConstantsDll.ZSERVER).GetAwaiter().GetResult();
+			string folders = Constants.exporter.ListFoldersAsync(args[1], ConstantsDll.acId, ConstantsDll.ZSERVER).GetAwaiter().GetResult();
 			Constants.inputListFinFID = new List<string>();
-			Constants.class1Obj.inputListFin.Clear();
-			Constants.class1Obj.TotEMailsPerFolderCountList.Clear();
+			Constants.exporter.inputListFin.Clear();
+			Constants.exporter.TotEMailsPerFolderCountList.Clear();
 			foreach (JsonElement folder in JsonDocument.Parse(folders).RootElement.GetProperty("data").EnumerateArray())
 			{
 				string folderId = folder.GetProperty("folderId").GetString();
@@ -101,17 +101,17 @@ namespace MacMBoxExport
 				ConstantsDll.start = 1;
 				do
 				{
-					page = JsonDocument.Parse(Constants.class1Obj.ListMessagesDAsync(ConstantsDll.acId, folderId).GetAwaiter().GetResult()).RootElement.GetProperty("data").GetArrayLength();
+					page = JsonDocument.Parse(Constants.exporter.ListMessagesDAsync(ConstantsDll.acId, folderId).GetAwaiter().GetResult()).RootElement.GetProperty("data").GetArrayLength();
 					count += page;
 					ConstantsDll.start += page;
 				} while (page == ConstantsDll.pagesize);
-				Constants.class1Obj.inputListFin.Add(folder.GetProperty("path").GetString());
+				Constants.exporter.inputListFin.Add(folder.GetProperty("path").GetString());
 				Constants.inputListFinFID.Add(folderId);
-				Constants.class1Obj.TotEMailsPerFolderCountList.Add(count);
+				Constants.exporter.TotEMailsPerFolderCountList.Add(count);
 			}
 			ConstantsDll.result = new AuthenticationResult(args[3], false, null, DateTimeOffset.MaxValue, DateTimeOffset.MaxValue, null, null, null, null, Guid.Empty);
-			Constants.class1Obj.CreateMSGraphObj();
-			ProgressValue = 100.0 / Math.Max(1, Constants.class1Obj.inputListFin.Count);
+			Constants.exporter.CreateMSGraphObj();
+			ProgressValue = 100.0 / Math.Max(1, Constants.exporter.inputListFin.Count);
 			BackgroundWorker worker = new BackgroundWorker();
 			worker.DoWork += bkThreadTab4Next_DoWorkSZTO;
 			worker.RunWorkerAsync();
@@ -122,7 +122,7 @@ namespace MacMBoxExport
 		{
 			StopFlag = bMainThreadComplete = false;
 			iTotConvertedEmailsCount = iTotFailedEmailsCount = iTotFoldersSkippedCount = 0;
-			Constants.class1Obj.FourTwo();
+			Constants.exporter.FourTwo();
 		}
 
 		void DisableStartBackupButton() { StartBackupButton.Enabled = false; }
@@ -161,9 +161,9 @@ namespace MacMBoxExport
 			// stay empty or false, and the header then reports Intel.
 			try
             {
-				bsIsAppleSiliconHardware = Constants.class1Obj.IsAppleSiliconHardware();
+				bsIsAppleSiliconHardware = Constants.exporter.IsAppleSiliconHardware();
 
-				Constants.class1Obj.GetMcInfoSw(ref MacOSV, ref MacHWM, ref MacHWModel,ref MacHWModelVersion);
+				Constants.exporter.GetMcInfoSw(ref MacOSV, ref MacHWM, ref MacHWModel,ref MacHWModelVersion);
 			}
 			catch (Exception)
             {			
@@ -193,7 +193,7 @@ namespace MacMBoxExport
 
 			try
 			{
-				string selectedSourceType = Constants.class1Obj.GetExportTypeString(iExportType);
+				string selectedSourceType = Constants.exporter.GetExportTypeString(iExportType);
 				LogDll.WriteLog(ConstantsDll.THREE + selectedSourceType);
 				LogDll.WriteLog(ConstantsDll.FOUR);
 
@@ -214,13 +214,13 @@ namespace MacMBoxExport
 					{
 						string rootFName = dateFormats[15];
 						DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + rootFName;
-						parentFol = Constants.class1Obj.CreateFolderOut(DFP);
+						parentFol = Constants.exporter.CreateFolderOut(DFP);
 					}
 					if (iExportType == 16)
 					{
 						string rootFName = dateFormats[15];
 						DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + rootFName;
-						parentFol = Constants.class1Obj.CreateFolderOut(DFP);
+						parentFol = Constants.exporter.CreateFolderOut(DFP);
 					}
                 }
 
@@ -237,18 +237,18 @@ namespace MacMBoxExport
 				string FlogPath = DFP;
 				ConstantsDll.PathForDropBox = DFP;
 				ConstantsDll.RootPathForDropBox = dateFormats[15];
-				Constants.class1Obj.FromListF.Clear();
-				Constants.class1Obj.ToListF.Clear();
-				Constants.class1Obj.CcListF.Clear();
-				Constants.class1Obj.BccListF.Clear();
-				Constants.class1Obj.BodyList.Clear();
-				Constants.class1Obj.BodyListF.Clear();
+				Constants.exporter.FromListF.Clear();
+				Constants.exporter.ToListF.Clear();
+				Constants.exporter.CcListF.Clear();
+				Constants.exporter.BccListF.Clear();
+				Constants.exporter.BodyList.Clear();
+				Constants.exporter.BodyListF.Clear();
 
 				if (iExportType == 12)
 				{
-					Constants.class1Obj.FourTwo();
+					Constants.exporter.FourTwo();
 				}
-				foreach (string selectedSourceF in Constants.class1Obj.inputListFin)
+				foreach (string selectedSourceF in Constants.exporter.inputListFin)
 				{
 					bool bAdd = false;
 					if (selectedSourceF.Length >= 5)
@@ -262,13 +262,13 @@ namespace MacMBoxExport
 							bAdd = true;
 						}
 					}
-					Constants.class1Obj.FromListF.Clear();
-					Constants.class1Obj.ToListF.Clear();
-					Constants.class1Obj.CcListF.Clear();
-					Constants.class1Obj.BccListF.Clear();
-					Constants.class1Obj.BodyList.Clear();
-					Constants.class1Obj.BodyListF.Clear();
-					Constants.class1Obj.BodyListSource.Clear();
+					Constants.exporter.FromListF.Clear();
+					Constants.exporter.ToListF.Clear();
+					Constants.exporter.CcListF.Clear();
+					Constants.exporter.BccListF.Clear();
+					Constants.exporter.BodyList.Clear();
+					Constants.exporter.BodyListF.Clear();
+					Constants.exporter.BodyListSource.Clear();
 					string strSelecedPath = selectedSourceF.Remove(0, 1);
 
 					string strSourceType = String.Empty;
@@ -287,7 +287,7 @@ namespace MacMBoxExport
 						// page, before each message and after each page, so the limit can stop the
 						// job at any of those points. It reads the count of the current folder
 						// index, and an index out of range is ignored.
-						if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.class1Obj.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
+						if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.exporter.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
 						{
 							break;
 						}
@@ -299,10 +299,10 @@ namespace MacMBoxExport
 					// When empty folders are excluded and a folder has no messages, that folder is
 					// recorded and logged as skipped, and no output folder is created. iForIndex
 					// still advances so the per-folder lists stay aligned.
-					if (!EmptyFolderFlag && Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0)
+					if (!EmptyFolderFlag && Constants.exporter.TotEMailsPerFolderCountList[iForIndex] == 0)
 					{
-						Constants.class1Obj.One(iForIndex,iExportType);
-						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
+						Constants.exporter.One(iForIndex,iExportType);
+						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.exporter.inputListFin[iForIndex]);
 						if (iExportType == 24 || iExportType == 25 || iExportType == 27)
 						{
 							LogDll.WriteLog(ConstantsDll.ONEONETHREE);
@@ -356,7 +356,7 @@ namespace MacMBoxExport
 										{
 											string strFName = IMAPSrcPathCur.Substring(0, indIMAP);
 											string strFNameF = String.Empty;
-											strFNameF = Constants.class1Obj.ReturnLanguageText(ref strFName, selectedLang);
+											strFNameF = Constants.exporter.ReturnLanguageText(ref strFName, selectedLang);
 											if (strFNameF.Length > 0) { strFName = strFNameF; }
 											if (IMAPSrcPathCurF.Length == 0)
 											{
@@ -372,7 +372,7 @@ namespace MacMBoxExport
 										{
 											string strFName = IMAPSrcPathCur;
 											string strFNameF = String.Empty;
-											strFNameF = Constants.class1Obj.ReturnLanguageText(ref strFName, selectedLang);
+											strFNameF = Constants.exporter.ReturnLanguageText(ref strFName, selectedLang);
 											if (strFNameF.Length > 0) { strFName = strFNameF; }
 											if (IMAPSrcPathCurF.Length == 0)
 											{
@@ -401,7 +401,7 @@ namespace MacMBoxExport
 								// The id returned from creating this folder becomes parentFol, the
 								// target for every message copied from this source folder. If
 								// creation fails, parentFol keeps its previous value.
-								parentFol = Constants.class1Obj.CreateFolderOut(IMAPSrcPath);
+								parentFol = Constants.exporter.CreateFolderOut(IMAPSrcPath);
 								IMAPDestPath = IMAPSrcPath;
 							}
 							catch (Exception eIsdir)
@@ -433,7 +433,7 @@ namespace MacMBoxExport
 										{
 											string strFName = CPSrcPathCur.Substring(0, indIMAP);
 											string strFNameF = String.Empty;
-											strFNameF = Constants.class1Obj.ReturnLanguageText(ref strFName, selectedLang);
+											strFNameF = Constants.exporter.ReturnLanguageText(ref strFName, selectedLang);
 											if (strFNameF.Length > 0) { strFName = strFNameF; }
 											if (CPSrcPathCurF.Length == 0)
 											{
@@ -449,7 +449,7 @@ namespace MacMBoxExport
 										{
 											string strFName = CPSrcPathCur;
 											string strFNameF = String.Empty;
-											strFNameF = Constants.class1Obj.ReturnLanguageText(ref strFName, selectedLang);
+											strFNameF = Constants.exporter.ReturnLanguageText(ref strFName, selectedLang);
 											if (strFNameF.Length > 0) { strFName = strFNameF; }
 											if (CPSrcPathCurF.Length == 0)
 											{
@@ -473,7 +473,7 @@ namespace MacMBoxExport
 							}
 							try
 							{
-								parentFol = Constants.class1Obj.CreateFolderOut(CPSrcPath);
+								parentFol = Constants.exporter.CreateFolderOut(CPSrcPath);
 								IMAPDestPath = CPSrcPath;
 							}
 							catch (Exception eIsdir)
@@ -492,11 +492,11 @@ namespace MacMBoxExport
 							// later indexes depend on One() having already filled that slot. An
 							// exception is swallowed, which leaves the lists out of line with
 							// iForIndex.
-							Constants.class1Obj.ConvertedEMailsPerFolderCountList.Insert(iForIndex, 0);
-							Constants.class1Obj.DeletedAttPerFolderCountList.Insert(iForIndex, 0);
-							Constants.class1Obj.FailedEMailsPerFolderCountList.Insert(iForIndex, 0);
-							Constants.class1Obj.FailedFilesNamesPerFolderList.Insert(iForIndex, "");
-							Constants.class1Obj.ExportedStatusList.Insert(iForIndex, ConstantsDll.FOURTWO);
+							Constants.exporter.ConvertedEMailsPerFolderCountList.Insert(iForIndex, 0);
+							Constants.exporter.DeletedAttPerFolderCountList.Insert(iForIndex, 0);
+							Constants.exporter.FailedEMailsPerFolderCountList.Insert(iForIndex, 0);
+							Constants.exporter.FailedFilesNamesPerFolderList.Insert(iForIndex, "");
+							Constants.exporter.ExportedStatusList.Insert(iForIndex, ConstantsDll.FOURTWO);
 						}
 						catch (Exception) { }
 
@@ -533,7 +533,7 @@ namespace MacMBoxExport
 
 							try
 							{
-								if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.class1Obj.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
+								if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.exporter.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
 								{
 									break;
 								}
@@ -548,7 +548,7 @@ namespace MacMBoxExport
 							try
 							{
 								var task = Task.Run(() =>
-										Constants.class1Obj.ListMessagesDAsync(ConstantsDll.acId, Constants.inputListFinFID[iForIndex]));
+										Constants.exporter.ListMessagesDAsync(ConstantsDll.acId, Constants.inputListFinFID[iForIndex]));
 								sclist = task.GetAwaiter().GetResult();
 							}
 							catch (Exception ePage)
@@ -584,7 +584,7 @@ namespace MacMBoxExport
 									}
 									try
 									{
-										if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.class1Obj.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
+										if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.exporter.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
 										{
 											break;
 										}
@@ -608,7 +608,7 @@ namespace MacMBoxExport
 									Aspose.Email.MailMessage msg = new Aspose.Email.MailMessage();
 									try
 									{
-										var task2 = Task.Run(() => Constants.class1Obj.DownloadOriginalMessageAsync(ConstantsDll.acId, mId));
+										var task2 = Task.Run(() => Constants.exporter.DownloadOriginalMessageAsync(ConstantsDll.acId, mId));
 										strEML = task2.GetAwaiter().GetResult();
 									}
 									catch (Exception eEML)
@@ -616,7 +616,7 @@ namespace MacMBoxExport
 										String strFExp = String.Format(ConstantsDll.TWELVE, eEML);
 										LogDll.WriteErrorLog(" " + strFExp + " in VC.BSZTO.006");
 										iTotFailedEmailsCount++;
-										Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+										Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 										BeginInvokeOnMainThread(() =>
 										{
 											UpdateExportStatus();
@@ -626,7 +626,7 @@ namespace MacMBoxExport
 									if (strEML == null)
 									{
 										iTotFailedEmailsCount++;
-										Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+										Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 										BeginInvokeOnMainThread(() =>
 										{
 											UpdateExportStatus();
@@ -638,7 +638,7 @@ namespace MacMBoxExport
 										if (byteArray == null)
 										{
 											iTotFailedEmailsCount++;
-											Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+											Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 											BeginInvokeOnMainThread(() =>
 											{
 												UpdateExportStatus();
@@ -650,7 +650,7 @@ namespace MacMBoxExport
 											if (stream == null)
 											{
 												iTotFailedEmailsCount++;
-												Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+												Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 												BeginInvokeOnMainThread(() =>
 												{
 													UpdateExportStatus();
@@ -667,7 +667,7 @@ namespace MacMBoxExport
 													string strExp = String.Format(ConstantsDll.TWELVE, eL4m);
 													LogDll.WriteErrorLog(" " + strExp + " in VC.BSZTO.007");
 													iTotFailedEmailsCount++;
-													Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+													Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 													BeginInvokeOnMainThread(() =>
 													{
 														UpdateExportStatus();
@@ -701,15 +701,15 @@ namespace MacMBoxExport
 														String strFExp1 = String.Format(ConstantsDll.TWELVE, e44C);
 														LogDll.WriteErrorLog(" " + strFExp1 + " in VC.BSZTO.009");
 														iTotFailedEmailsCount++;
-														Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+														Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 														BeginInvokeOnMainThread(() =>
 														{
 															UpdateExportStatus();
 														});
 														SaveMessage(msg);
-														if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
+														if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
 														{
-															Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
+															Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
 														}
 														else
 														{
@@ -718,7 +718,7 @@ namespace MacMBoxExport
 															// summary splits on the same value. A subject that
 															// contains this separator shows up as several
 															// entries in the log.
-															Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
+															Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
 														}
 														continue;
 													}
@@ -756,7 +756,7 @@ namespace MacMBoxExport
 													{
 														try
 														{
-															if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.class1Obj.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
+															if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.exporter.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
 															{
 																break;
 															}
@@ -774,7 +774,7 @@ namespace MacMBoxExport
 														iTotFailedEmailsCount++;
 														try
 														{
-															Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]++;
+															Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]++;
 															BeginInvokeOnMainThread(() =>
 															{
 																UpdateExportStatus();
@@ -787,13 +787,13 @@ namespace MacMBoxExport
 															LogDll.WriteErrorLog(" " + strFExp + " in VC.BSZTO.011");
 														}
 														SaveMessage(msg);
-														if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
+														if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
 														{
-															Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
+															Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
 														}
 														else
 														{
-															Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
+															Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
 														}
 														continue;
 													}
@@ -812,7 +812,7 @@ namespace MacMBoxExport
                                                     {
 														try
 														{
-															hasDate1 = Constants.class1Obj.CheckMessageSave(msg, T3C11, nsDate1, nsDate2, T3C12, strFromCtrl, T3C13, T3C14, T3C15, T3C16, T3C17, T3C18, strSubCtrl, dTab3Check1SizeCheckDouble, iTab3Check1SizeCheckType);
+															hasDate1 = Constants.exporter.CheckMessageSave(msg, T3C11, nsDate1, nsDate2, T3C12, strFromCtrl, T3C13, T3C14, T3C15, T3C16, T3C17, T3C18, strSubCtrl, dTab3Check1SizeCheckDouble, iTab3Check1SizeCheckType);
 														}
 														catch (Exception) { }
 													}
@@ -855,11 +855,11 @@ namespace MacMBoxExport
 																{
 																	bool hasDate2 = false;
 
-																	hasDate2 = Constants.class1Obj.TwoFive(msg);
+																	hasDate2 = Constants.exporter.TwoFive(msg);
 
 																	if (!hasDate2)
 																	{
-																		Constants.class1Obj.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
+																		Constants.exporter.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																		iTotFailedEmailsCount++;
 																		BeginInvokeOnMainThread(() =>
 																		{
@@ -870,13 +870,13 @@ namespace MacMBoxExport
 																			SaveMessage(msg);
 																		}
 																		catch (Exception eExp) { }
-																		if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
+																		if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
 																		{
-																			Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
+																			Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
 																		}
 																		else
 																		{
-																			Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
+																			Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
 																		}
 																		continue;
 																	}
@@ -894,11 +894,11 @@ namespace MacMBoxExport
 																				if (mailBoxEmRead == "1") { blMailRead = true; }
 																				if (bAdd == true)
 																				{
-																					MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																					MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																				}
 																				else
 																				{
-																					MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																					MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																				}
 																				// Creation is retried only once, and only when the
 																				// failure was marked as a lost network. If the user
@@ -915,11 +915,11 @@ namespace MacMBoxExport
                                                                                         {
 																							if (bAdd == true)
 																							{
-																								MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																								MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																							}
 																							else
                                                                                             {
-																								MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																								MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																							}
 																						}
 																					}
@@ -928,7 +928,7 @@ namespace MacMBoxExport
 																				{
 																					try
 																					{
-																						Constants.class1Obj.ConvertedEMailsPerFolderCountList[CurFolderIndexForWork]++;
+																						Constants.exporter.ConvertedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																						iTotConvertedEmailsCount++;
 																						BeginInvokeOnMainThread(() =>
 																						{
@@ -955,20 +955,20 @@ namespace MacMBoxExport
 																		// and saved.
 																		if (MSGmsg == null)
 																		{
-																			Constants.class1Obj.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
+																			Constants.exporter.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																			iTotFailedEmailsCount++;
 																			BeginInvokeOnMainThread(() =>
 																			{
 																				UpdateExportStatus();
 																			});
 																			SaveMessage(msg);
-																			if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
+																			if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
 																			{
-																				Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
+																				Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
 																			}
 																			else
 																			{
-																				Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
+																				Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
 																			}
 																		}
 																	}
@@ -985,11 +985,11 @@ namespace MacMBoxExport
 																{
 																	bool hasDate2 = false;
 
-																	hasDate2 = Constants.class1Obj.TwoFive(msg);
+																	hasDate2 = Constants.exporter.TwoFive(msg);
 
 																	if (!hasDate2)
 																	{
-																		Constants.class1Obj.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
+																		Constants.exporter.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																		iTotFailedEmailsCount++;
 																		BeginInvokeOnMainThread(() =>
 																		{
@@ -1000,13 +1000,13 @@ namespace MacMBoxExport
 																			SaveMessage(msg);
 																		}
 																		catch (Exception eExp) { }
-																		if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
+																		if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
 																		{
-																			Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
+																			Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
 																		}
 																		else
 																		{
-																			Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
+																			Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
 																		}
 																		continue;
 																	}
@@ -1022,11 +1022,11 @@ namespace MacMBoxExport
 																				if(mailBoxEmRead=="1") { blMailRead = true; }
 																			    if (bAdd == true)
 																			    {
-																				    MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																				    MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																			    }
 																			    else
 																			    {
-																				    MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																				    MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																			    }
 																			    if (MSGmsg == null && ConstantsDll.NetNotAvl == true)
 																				{
@@ -1039,11 +1039,11 @@ namespace MacMBoxExport
 																						{
 																							if (bAdd == true)
 																							{
-																								MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																								MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraphInDraft(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																							}
 																							else
 																							{
-																								MSGmsg = Task.Run(() => Constants.class1Obj.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
+																								MSGmsg = Task.Run(() => Constants.exporter.CreateMessageMSGraph(msg, blMailRead, parentFol)).GetAwaiter().GetResult();
 																							}
 																						}
 																					}
@@ -1052,7 +1052,7 @@ namespace MacMBoxExport
 																				{
 																					try
 																					{
-																						Constants.class1Obj.ConvertedEMailsPerFolderCountList[CurFolderIndexForWork]++;
+																						Constants.exporter.ConvertedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																						iTotConvertedEmailsCount++;
 																						BeginInvokeOnMainThread(() =>
 																						{
@@ -1074,20 +1074,20 @@ namespace MacMBoxExport
 																		}
 																		if (MSGmsg == null)
 																		{
-																			Constants.class1Obj.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
+																			Constants.exporter.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																			iTotFailedEmailsCount++;
 																			BeginInvokeOnMainThread(() =>
 																			{
 																				UpdateExportStatus();
 																			});
 																			SaveMessage(msg);
-																			if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
+																			if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length == 0)
 																			{
-																				Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
+																				Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = msg.Subject;
 																			}
 																			else
 																			{
-																				Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
+																				Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex] + ConstantsDll.PRODUCTROOTDIR + msg.Subject;
 																			}
 																		}
 																	}
@@ -1111,7 +1111,7 @@ namespace MacMBoxExport
 																// is an integer, 20/50 is 0 and progress only moves
 																// at folder boundaries. A zero total throws, and the
 																// catch below logs it.
-																IntermediateProgress = CurFolderIndexForWork * ProgressValue + (iCurMsgCount) * (ProgressValue / Constants.class1Obj.TotEMailsPerFolderCountList[CurFolderIndexForWork]);
+																IntermediateProgress = CurFolderIndexForWork * ProgressValue + (iCurMsgCount) * (ProgressValue / Constants.exporter.TotEMailsPerFolderCountList[CurFolderIndexForWork]);
 																BeginInvokeOnMainThread(() =>
 																{
 																	UpdateIntermediateProgressBar();
@@ -1149,7 +1149,7 @@ namespace MacMBoxExport
 													// message. It runs even when the inner block broke
 													// out early, so the bar still advances for skipped
 													// messages.
-													IntermediateProgress = iForIndex * ProgressValue + (iCurMsgCount) * (ProgressValue / Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex]);
+													IntermediateProgress = iForIndex * ProgressValue + (iCurMsgCount) * (ProgressValue / Constants.exporter.TotEMailsPerFolderCountList[iForIndex]);
 													BeginInvokeOnMainThread(() =>
 													{
 														UpdateIntermediateProgressBar();
@@ -1171,7 +1171,7 @@ namespace MacMBoxExport
 								}
 								try
 								{
-									if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.class1Obj.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
+									if (ConstantsDll.strProdTypeG == ConstantsDll.TWOFIVE && Constants.exporter.ConvertedEMailsPerFolderCountList[iForIndex] >= 25)
 									{
 										break;
 									}
@@ -1195,15 +1195,15 @@ namespace MacMBoxExport
 						// reset to 0 after each full page.
 						if (StopFlag)
 						{
-							Constants.class1Obj.ExportedStatusList[iForIndex] = ConstantsDll.SEVENEIGHT;
+							Constants.exporter.ExportedStatusList[iForIndex] = ConstantsDll.SEVENEIGHT;
 						}
 						else if (iFlag1 == 2)
 						{
-							Constants.class1Obj.ExportedStatusList[iForIndex] = ConstantsDll.SEVENNINE;
+							Constants.exporter.ExportedStatusList[iForIndex] = ConstantsDll.SEVENNINE;
 						}
 						else
 						{
-							Constants.class1Obj.ExportedStatusList[iForIndex] = ConstantsDll.SEVENFIVE;
+							Constants.exporter.ExportedStatusList[iForIndex] = ConstantsDll.SEVENFIVE;
 						}
 						// Overall progress jumps to the end of this folder's share, whatever
 						// messages were processed.
@@ -1214,12 +1214,12 @@ namespace MacMBoxExport
 							UpdateProgressBar();
 						});
 
-						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
-						LogDll.WriteLog(ConstantsDll.EIGHTTWO + Constants.class1Obj.ConvertedEMailsPerFolderCountList[iForIndex]);
-						LogDll.WriteLog(ConstantsDll.EIGHTTHREE + Constants.class1Obj.FailedEMailsPerFolderCountList[iForIndex]);
-						if (Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Length > 0)
+						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.exporter.inputListFin[iForIndex]);
+						LogDll.WriteLog(ConstantsDll.EIGHTTWO + Constants.exporter.ConvertedEMailsPerFolderCountList[iForIndex]);
+						LogDll.WriteLog(ConstantsDll.EIGHTTHREE + Constants.exporter.FailedEMailsPerFolderCountList[iForIndex]);
+						if (Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Length > 0)
 						{
-							string[] files = Constants.class1Obj.FailedFilesNamesPerFolderList[iForIndex].Split(ConstantsDll.PRODUCTROOTDIR);
+							string[] files = Constants.exporter.FailedFilesNamesPerFolderList[iForIndex].Split(ConstantsDll.PRODUCTROOTDIR);
 							LogDll.WriteLog("Failed Messages : ");
 							int j = 1;
 							foreach (var item in files)
@@ -1229,7 +1229,7 @@ namespace MacMBoxExport
 							}
 							LogDll.WriteLog("\n");
 						}
-						LogDll.WriteLog(ConstantsDll.EIGHTFIVE + Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex]);
+						LogDll.WriteLog(ConstantsDll.EIGHTFIVE + Constants.exporter.TotEMailsPerFolderCountList[iForIndex]);
 						LogDll.WriteLog(ConstantsDll.SIX);
 						LogDll.WriteLog(ConstantsDll.FOUR);
 						iCurMsgFilesCount++;

@@ -20,7 +20,7 @@ namespace BDT
         {
             try
             {
-                if (CLIENT_N1.DefaultRequestHeaders.Authorization?.Parameter == ConstantsDll.ZATD && await Constants.class1Obj.ZohoAuth() != ConstantsDll.RetInt630)
+                if (CLIENT_N1.DefaultRequestHeaders.Authorization?.Parameter == ConstantsDll.ZATD && await Constants.exporter.ZohoAuth() != ConstantsDll.RetInt630)
                 {
                     return false;
                 }

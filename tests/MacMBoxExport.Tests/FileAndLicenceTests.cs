@@ -22,7 +22,7 @@ namespace MacMBoxExport.Tests
 			"--m\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Q&A <1>.txt\"\r\n\r\nQ&A\r\n--m--\r\n";
 		const string Plain = "From: ann@example.com\r\nTo: bob@example.com\r\nSubject: Re: Q1/Q2 report?\r\nDate: Tue, 05 Mar 2024 07:08:09 +0000\r\n\r\nJust text\r\n";
 		readonly StandIns s;
-		readonly MailboxExporter me = Constants.class1Obj;
+		readonly MailboxExporter me = Constants.exporter;
 		readonly string dir;
 
 		public FileAndLicenceTests(StandIns s)

@@ -15,7 +15,7 @@ namespace MacMBoxExport.Tests
 	{
 		const string Acc = "1000000000001", Acc2 = "1000000000002";
 		readonly StandIns s;
-		readonly MailboxExporter me = Constants.class1Obj;
+		readonly MailboxExporter me = Constants.exporter;
 		readonly string zatd = ConstantsDll.ZATD, acId = ConstantsDll.acId, tag = Guid.NewGuid().ToString("N")[..8];
 
 		public SourceTests(StandIns s)

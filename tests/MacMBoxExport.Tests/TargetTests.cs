@@ -22,7 +22,7 @@ namespace MacMBoxExport.Tests
 	{
 		const string Box = "targettests@example.com";
 		readonly StandIns s;
-		readonly MailboxExporter me = Constants.class1Obj;
+		readonly MailboxExporter me = Constants.exporter;
 		readonly string token = "tt-" + Guid.NewGuid().ToString("N"), tag = Guid.NewGuid().ToString("N")[..8];
 
 		public TargetTests(StandIns s)

@@ -122,7 +122,7 @@ namespace MacMBoxExport
 		{
 			StopFlag = bMainThreadComplete = false;
 			iTotConvertedEmailsCount = iTotFailedEmailsCount = iTotFoldersSkippedCount = 0;
-			Constants.exporter.FourTwo();
+			Constants.exporter.ClearFolderLists();
 		}
 
 		void DisableStartBackupButton() { StartBackupButton.Enabled = false; }
@@ -246,7 +246,7 @@ namespace MacMBoxExport
 
 				if (iExportType == 12)
 				{
-					Constants.exporter.FourTwo();
+					Constants.exporter.ClearFolderLists();
 				}
 				foreach (string selectedSourceF in Constants.exporter.inputListFin)
 				{
@@ -301,7 +301,7 @@ namespace MacMBoxExport
 					// still advances so the per-folder lists stay aligned.
 					if (!EmptyFolderFlag && Constants.exporter.TotEMailsPerFolderCountList[iForIndex] == 0)
 					{
-						Constants.exporter.One(iForIndex,iExportType);
+						Constants.exporter.AddSkippedFolder(iForIndex,iExportType);
 						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.exporter.inputListFin[iForIndex]);
 						if (iExportType == 24 || iExportType == 25 || iExportType == 27)
 						{
@@ -489,7 +489,7 @@ namespace MacMBoxExport
 						{
 							// The per-folder lists are filled with Insert at iForIndex rather than
 							// Add. A folder skipped earlier as empty never gets an entry here, so
-							// later indexes depend on One() having already filled that slot. An
+							// later indexes depend on AddSkippedFolder() having already filled that slot. An
 							// exception is swallowed, which leaves the lists out of line with
 							// iForIndex.
 							Constants.exporter.ConvertedEMailsPerFolderCountList.Insert(iForIndex, 0);
@@ -802,7 +802,7 @@ namespace MacMBoxExport
 													{
 														UpdateExportStatus();
 													});
-													bool hasDate1 = true;
+													bool passesFilter = true;
 													// When the filter option is on, CheckMessageSave
 													// decides whether the message is copied. If the
 													// check throws, the message is copied anyway. A
@@ -812,11 +812,11 @@ namespace MacMBoxExport
                                                     {
 														try
 														{
-															hasDate1 = Constants.exporter.CheckMessageSave(msg, T3C11, nsDate1, nsDate2, T3C12, strFromCtrl, T3C13, T3C14, T3C15, T3C16, T3C17, T3C18, strSubCtrl, dTab3Check1SizeCheckDouble, iTab3Check1SizeCheckType);
+															passesFilter = Constants.exporter.CheckMessageSave(msg, T3C11, nsDate1, nsDate2, T3C12, strFromCtrl, T3C13, T3C14, T3C15, T3C16, T3C17, T3C18, strSubCtrl, dTab3Check1SizeCheckDouble, iTab3Check1SizeCheckType);
 														}
 														catch (Exception) { }
 													}
-													if (hasDate1)
+													if (passesFilter)
 													{
 														try
 														{
@@ -853,11 +853,9 @@ namespace MacMBoxExport
 															{
 																try
 																{
-																	bool hasDate2 = false;
+																	bool fitsSizeLimit = Constants.exporter.FitsSizeLimit(msg);
 
-																	hasDate2 = Constants.exporter.TwoFive(msg);
-
-																	if (!hasDate2)
+																	if (!fitsSizeLimit)
 																	{
 																		Constants.exporter.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																		iTotFailedEmailsCount++;
@@ -888,7 +886,7 @@ namespace MacMBoxExport
 																			// SkipFile sets StopFlag, so the current message is
 																			// still uploaded but the loops stop after it.
 																			if (SkipFile) { StopFlag = true; }
-																			if (hasDate2)
+																			if (fitsSizeLimit)
 																			{
 																				bool blMailRead = false;
 																				if (mailBoxEmRead == "1") { blMailRead = true; }
@@ -983,11 +981,9 @@ namespace MacMBoxExport
 															{
 																try
 																{
-																	bool hasDate2 = false;
+																	bool fitsSizeLimit = Constants.exporter.FitsSizeLimit(msg);
 
-																	hasDate2 = Constants.exporter.TwoFive(msg);
-
-																	if (!hasDate2)
+																	if (!fitsSizeLimit)
 																	{
 																		Constants.exporter.FailedEMailsPerFolderCountList[CurFolderIndexForWork]++;
 																		iTotFailedEmailsCount++;
@@ -1016,7 +1012,7 @@ namespace MacMBoxExport
 																		try
 																		{
 																			if (SkipFile) { StopFlag = true; }
-																			if (hasDate2)
+																			if (fitsSizeLimit)
 																			{
 																				bool blMailRead = false;
 																				if(mailBoxEmRead=="1") { blMailRead = true; }

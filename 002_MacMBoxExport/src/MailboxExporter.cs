@@ -469,7 +469,7 @@ namespace MacMBoxExport
         /// Records folder i as skipped for being empty in every per-folder list, so the lists stay
         /// in line with the folder index.
         /// </summary>
-        public void One(int i, int exportType)
+        public void AddSkippedFolder(int i, int exportType)
         {
             ConvertedEMailsPerFolderCountList.Insert(i, 0);
             DeletedAttPerFolderCountList.Insert(i, 0);
@@ -481,7 +481,7 @@ namespace MacMBoxExport
         /// <summary>
         /// Empties the per-folder lists before a new export.
         /// </summary>
-        public void FourTwo()
+        public void ClearFolderLists()
         {
             ConvertedEMailsPerFolderCountList.Clear();
             DeletedAttPerFolderCountList.Clear();
@@ -527,7 +527,7 @@ namespace MacMBoxExport
         /// True when the message fits the 25 MB a target message may hold; a larger one is
         /// counted failed and saved instead.
         /// </summary>
-        public bool TwoFive(Aspose.Email.MailMessage msg)
+        public bool FitsSizeLimit(Aspose.Email.MailMessage msg)
         {
             return GetMessageSize(msg) <= 25L * 1024 * 1024;
         }

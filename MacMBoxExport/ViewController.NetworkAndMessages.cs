@@ -108,11 +108,11 @@ namespace MacMBoxExport
 
                 // 1000 is the first added button, Retry, and 1001 the second, Cancel. A
                 // timer-forced close leaves 0, so an unattended prompt keeps the retries going.
-                if (result == (nint)1000)
+                if (result == 1000)
                 {
                     NetNotAvlRes = 1;
                 }
-                else if (result == (nint)1001)
+                else if (result == 1001)
                 {
                     NetNotAvlRes = 2;
                 }
@@ -250,10 +250,6 @@ namespace MacMBoxExport
 
             foreach (Microsoft.Graph.Models.Attachment ma in message.Attachments)
             {
-                var ct = new Aspose.Email.Mime.ContentType();
-
-                ct.MediaType = ma.ContentType;
-
                 var att = new Aspose.Email.Attachment(new MemoryStream(((FileAttachment)ma).ContentBytes), ma.Name, ma.ContentType);
                 mailMessage.AddAttachment(att);
             }

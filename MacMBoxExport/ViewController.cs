@@ -148,8 +148,6 @@ namespace MacMBoxExport
 
 		private void bkThreadTab4Next_DoWorkSZTO(object sender, DoWorkEventArgs eArgs)
 		{
-			string bs = ConstantsDll.TEN;
-			string folderPath = Path.GetTempPath();
 			string MacOSV = String.Empty;
 			string MacHWM = String.Empty;
 			string MacHWModel = String.Empty;
@@ -234,7 +232,6 @@ namespace MacMBoxExport
 					DisableStartBackupButton();
 				});
 
-				string FlogPath = DFP;
 				ConstantsDll.PathForDropBox = DFP;
 				ConstantsDll.RootPathForDropBox = dateFormats[15];
 				Constants.exporter.FromListF.Clear();
@@ -271,11 +268,7 @@ namespace MacMBoxExport
 					Constants.exporter.BodyListSource.Clear();
 					string strSelecedPath = selectedSourceF.Remove(0, 1);
 
-					string strSourceType = String.Empty;
-					string strW = String.Empty;
-
 					ConstantsDll.iFileIndexForProgress = 0;
-					string eventMessage = selectedSource + ConstantsDll.TWOFOUR + Tab1SourceEmail + ConstantsDll.TWOFOUR + strSelecedPath;
 					if (StopFlag)
 					{
 						break;
@@ -517,7 +510,6 @@ namespace MacMBoxExport
 
 						iTotalMessages = 0;
 						num = 0;
-						int iCurrentCount = 0;
 
 						iFlag1 = 0;
 						ConstantsDll.start = 1;
@@ -797,7 +789,6 @@ namespace MacMBoxExport
 														}
 														continue;
 													}
-													var strMsg = new MemoryStream();
 													BeginInvokeOnMainThread(() =>
 													{
 														UpdateExportStatus();
@@ -1129,8 +1120,6 @@ namespace MacMBoxExport
 
 															LogDll.WriteErrorLog(" " + strFExp + " in VC.BSZTO.021");
 														}
-							
-														iCurrentCount++;
 													}
 												}
 												catch(Exception eSkip)

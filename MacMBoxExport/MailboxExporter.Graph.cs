@@ -30,7 +30,7 @@ namespace MacMBoxExport
             catch (Exception ex_)
             {
                 string exception_ = string.Format(ConstantsDll.TWELVE, ex_);
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.THIRTEEN + exception_ + ConstantsDll.FOURTEEN);
+                LogDll.WriteErrorLog(ConstantsDll.THIRTEEN + exception_ + ConstantsDll.FOURTEEN);
             }
         }
         /// <summary>
@@ -67,7 +67,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.THIRTEEN + exception + ConstantsDll.SIXTEEN);
+                LogDll.WriteErrorLog(ConstantsDll.THIRTEEN + exception + ConstantsDll.SIXTEEN);
             }
         }
         /// <summary>
@@ -166,7 +166,7 @@ namespace MacMBoxExport
                                     // A failed session upload is logged but does not stop the
                                     // mail. The file name is still listed in the body, just
                                     // without a link.
-                                    bool flag_1 = LogDll.WriteErrorLog(string.Format(
+                                    LogDll.WriteErrorLog(string.Format(
                                         ConstantsDll.TWENTYONE, attachment_.FileName));
                                     strString = strString + ConstantsDll.TW + attachment_.FileName
                                           + ConstantsDll.LT_BR_GT;
@@ -273,7 +273,7 @@ namespace MacMBoxExport
                         }
                         catch (Exception exx)
                         {
-                            bool flag_2 = LogDll.WriteErrorLog(ConstantsDll.TWENTYTWO + exx.Message);
+                            LogDll.WriteErrorLog(ConstantsDll.TWENTYTWO + exx.Message);
                         }
                         messageSend.Id = null;
                         messageSend.ConversationId = null;
@@ -307,7 +307,7 @@ namespace MacMBoxExport
                         {
                             // A failure while building recipients is only logged, and the message
                             // is returned without them.
-                            bool flag_3 = LogDll.WriteErrorLog(ConstantsDll.TWENTYTHREE
+                            LogDll.WriteErrorLog(ConstantsDll.TWENTYTHREE
                                 + ex33.Message);
                         }
                         messageSend.IsRead = flag;
@@ -327,7 +327,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
-                bool flag_4 = LogDll.WriteErrorLog(processMethodCall + exception + ConstantsDll.TWENTYFOUR);
+                LogDll.WriteErrorLog(processMethodCall + exception + ConstantsDll.TWENTYFOUR);
                 if (ex is HttpRequestException or OperationCanceledException)
                     ConstantsDll.NetNotAvl = true;
             }
@@ -399,7 +399,7 @@ namespace MacMBoxExport
                                 }
                                 else
                                 {
-                                    bool flag_5 = LogDll.WriteErrorLog(string.Format(ConstantsDll.TWENTYONE, attachment_.FileName));
+                                    LogDll.WriteErrorLog(string.Format(ConstantsDll.TWENTYONE, attachment_.FileName));
                                     strString = strString + ConstantsDll.TW + attachment_.FileName
                                           + ConstantsDll.LT_BR_GT;
                                 }
@@ -485,7 +485,7 @@ namespace MacMBoxExport
                         }
                         catch (Exception exx)
                         {
-                            bool flag_6 = LogDll.WriteErrorLog(ConstantsDll.TWENTYSIX + exx.Message);
+                            LogDll.WriteErrorLog(ConstantsDll.TWENTYSIX + exx.Message);
                         }
                         messageSend.Id = null;
                         messageSend.ConversationId = null;
@@ -515,7 +515,7 @@ namespace MacMBoxExport
                         }
                         catch (Exception ex33)
                         {
-                            bool flag_7 = LogDll.WriteErrorLog(ConstantsDll.TWENTYSEVEN +
+                            LogDll.WriteErrorLog(ConstantsDll.TWENTYSEVEN +
                                 ex33.Message);
                         }
                         messageSend.IsRead = flag;
@@ -533,7 +533,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
-                bool flag_8 = LogDll.WriteErrorLog(processMethodCall + exception +
+                LogDll.WriteErrorLog(processMethodCall + exception +
                     ConstantsDll.TWENTYEIGHT);
                 if (ex is HttpRequestException or OperationCanceledException)
                     ConstantsDll.NetNotAvl = true;
@@ -636,7 +636,7 @@ namespace MacMBoxExport
             }
             catch (Microsoft.Graph.ServiceException ex)
             {
-                bool f_1 = LogDll.WriteErrorLog(string.Format(ConstantsDll.THIRTYFIVE, ex.ResponseStatusCode, ex.Message));
+                LogDll.WriteErrorLog(string.Format(ConstantsDll.THIRTYFIVE, ex.ResponseStatusCode, ex.Message));
 
                 // The network check comes before the status check, so a network-related failure
                 // never triggers a refresh.
@@ -655,7 +655,7 @@ namespace MacMBoxExport
             }
             catch (HttpRequestException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ex.Message + ConstantsDll.THIRTYSIX);
+                LogDll.WriteErrorLog(ex.Message + ConstantsDll.THIRTYSIX);
                 ConstantsDll.NetNotAvl = true;
                 return "";
             }
@@ -667,7 +667,7 @@ namespace MacMBoxExport
             }
             catch (OperationCanceledException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.THIRTYNINE + ex.Message +
+                LogDll.WriteErrorLog(ConstantsDll.THIRTYNINE + ex.Message +
                     ConstantsDll.FORTY);
                 ConstantsDll.NetNotAvl = true;
                 return "";
@@ -695,7 +695,7 @@ namespace MacMBoxExport
             }
             catch (MsalClientException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.FORTYTHREE + ex.ErrorCode +
+                LogDll.WriteErrorLog(ConstantsDll.FORTYTHREE + ex.ErrorCode +
                     ConstantsDll.THIRTYFOUR + ex.Message + ConstantsDll.FORTYFOUR);
 
                 // Only the two MSAL codes for interaction-required or no-user lead to a refresh.
@@ -728,7 +728,7 @@ namespace MacMBoxExport
                 // RefreshOTar is expected to renew the target-side credentials used by clientTar.
                 if (!RefreshOTar())
                 {
-                    bool flag_ = LogDll.WriteErrorLog(ConstantsDll.FORTYSIX);
+                    LogDll.WriteErrorLog(ConstantsDll.FORTYSIX);
                     return "";
                 }
                 else
@@ -763,7 +763,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.THIRTEEN + exception + ConstantsDll.FORTYEIGHT);
+                LogDll.WriteErrorLog(ConstantsDll.THIRTEEN + exception + ConstantsDll.FORTYEIGHT);
             }
             return "";
         }
@@ -786,7 +786,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exception = string.Format(ConstantsDll.TWELVE, ex);
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.FORTYNINE + exception + ConstantsDll.FIFTY);
+                LogDll.WriteErrorLog(ConstantsDll.FORTYNINE + exception + ConstantsDll.FIFTY);
             }
             return ConstantsDll.EMPTY;
         }
@@ -856,7 +856,7 @@ namespace MacMBoxExport
                 }
                 catch (Microsoft.Graph.ServiceException ex)
                 {
-                    bool f = LogDll.WriteErrorLog(string.Format(ConstantsDll.THIRTYFIVE, ex.ResponseStatusCode, ex.Message));
+                    LogDll.WriteErrorLog(string.Format(ConstantsDll.THIRTYFIVE, ex.ResponseStatusCode, ex.Message));
 
                     if (IsNetworkRelated(ex))
                     {
@@ -875,20 +875,20 @@ namespace MacMBoxExport
                 }
                 catch (HttpRequestException ex)
                 {
-                    bool flag_ = LogDll.WriteErrorLog(ex.Message + ConstantsDll.THIRTYSIX);
+                    LogDll.WriteErrorLog(ex.Message + ConstantsDll.THIRTYSIX);
                     ConstantsDll.NetNotAvl = true;
                     return "";
                 }
                 catch (TaskCanceledException ex)
                 {
-                    bool flag_ = LogDll.WriteErrorLog(ConstantsDll.THIRTYSEVEN + ex.Message +
+                    LogDll.WriteErrorLog(ConstantsDll.THIRTYSEVEN + ex.Message +
                         ConstantsDll.FIFTYFOUR);
                     ConstantsDll.NetNotAvl = true;
                     return "";
                 }
                 catch (OperationCanceledException ex)
                 {
-                    bool flag_ = LogDll.WriteErrorLog(ConstantsDll.THIRTYNINE + ex.Message +
+                    LogDll.WriteErrorLog(ConstantsDll.THIRTYNINE + ex.Message +
                         ConstantsDll.FIFTYFIVE);
                     ConstantsDll.NetNotAvl = true;
                     return "";
@@ -896,7 +896,7 @@ namespace MacMBoxExport
                 catch (AggregateException ae)
                 {
                     var flattened = ae.Flatten();
-                    bool flag_ = LogDll.WriteErrorLog(ConstantsDll.FORTYONE + flattened.Message +
+                    LogDll.WriteErrorLog(ConstantsDll.FORTYONE + flattened.Message +
                         ConstantsDll.FIFTYSIX);
 
                     if (flattened.InnerExceptions.Any(e => e is HttpRequestException))
@@ -918,7 +918,7 @@ namespace MacMBoxExport
                 }
                 catch (MsalClientException ex)
                 {
-                    bool flag_ = LogDll.WriteErrorLog(ConstantsDll.FORTYTHREE + ex.ErrorCode +
+                    LogDll.WriteErrorLog(ConstantsDll.FORTYTHREE + ex.ErrorCode +
                         ConstantsDll.THIRTYFIVE + ex.Message + ConstantsDll.FIFTYSEVEN);
 
                     if (ex.ErrorCode == ConstantsDll.USER_INT_REQ || ex.ErrorCode == ConstantsDll.NO_USER_ERR_CODE)
@@ -935,7 +935,7 @@ namespace MacMBoxExport
                 }
                 catch (Exception ex)
                 {
-                    bool flag_ = LogDll.WriteErrorLog(ex.Message + ConstantsDll.FIFTYEIGHT);
+                    LogDll.WriteErrorLog(ex.Message + ConstantsDll.FIFTYEIGHT);
                     return "";
                 }
             }
@@ -1034,7 +1034,7 @@ namespace MacMBoxExport
             }
             catch (Microsoft.Graph.ServiceException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.SIXTY + string.Format(ConstantsDll.SIXTYONE, ex.ResponseStatusCode, ex.Message) + ConstantsDll.SIXTYTWO + mapiContact.Subject);
+                LogDll.WriteErrorLog(ConstantsDll.SIXTY + string.Format(ConstantsDll.SIXTYONE, ex.ResponseStatusCode, ex.Message) + ConstantsDll.SIXTYTWO + mapiContact.Subject);
 
                 // After a 401 or 403 the whole contact is rebuilt and resent once RefreshO
                 // succeeds. A second failure of the resent contact is not retried again.
@@ -1058,26 +1058,26 @@ namespace MacMBoxExport
             }
             catch (HttpRequestException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ex.Message + ConstantsDll.SIXTYTHREE);
+                LogDll.WriteErrorLog(ex.Message + ConstantsDll.SIXTYTHREE);
                 ConstantsDll.NetNotAvl = true;
                 return new Microsoft.Graph.Models.Contact();
             }
             catch (TaskCanceledException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.SIXTYFOUR + ex.Message + ConstantsDll.SIXTYFIVE);
+                LogDll.WriteErrorLog(ConstantsDll.SIXTYFOUR + ex.Message + ConstantsDll.SIXTYFIVE);
                 ConstantsDll.NetNotAvl = true;
                 return new Microsoft.Graph.Models.Contact();
             }
             catch (OperationCanceledException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.SIXTYSIX + ex.Message + ConstantsDll.FORTY);
+                LogDll.WriteErrorLog(ConstantsDll.SIXTYSIX + ex.Message + ConstantsDll.FORTY);
                 ConstantsDll.NetNotAvl = true;
                 return new Microsoft.Graph.Models.Contact();
             }
             catch (AggregateException ae)
             {
                 var flattened = ae.Flatten();
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.SIXTYSEVEN + flattened.Message + ConstantsDll.FORTYTWO);
+                LogDll.WriteErrorLog(ConstantsDll.SIXTYSEVEN + flattened.Message + ConstantsDll.FORTYTWO);
 
                 if (flattened.InnerExceptions.Any(e => e is HttpRequestException))
                 {
@@ -1101,7 +1101,7 @@ namespace MacMBoxExport
             }
             catch (MsalClientException ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ConstantsDll.SIXTYEIGHT + ex.ErrorCode + ConstantsDll.THIRTYFIVE + ex.Message + ConstantsDll.FORTYFOUR);
+                LogDll.WriteErrorLog(ConstantsDll.SIXTYEIGHT + ex.ErrorCode + ConstantsDll.THIRTYFIVE + ex.Message + ConstantsDll.FORTYFOUR);
 
                 // Only the interaction-required and no-user codes lead to a refresh. Any other
                 // MSAL error, or a refresh that fails, sets NetNotAvl.
@@ -1118,7 +1118,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                bool flag_ = LogDll.WriteErrorLog(ex.Message + ConstantsDll.SIXTYNINE);
+                LogDll.WriteErrorLog(ex.Message + ConstantsDll.SIXTYNINE);
                 return new Microsoft.Graph.Models.Contact();
             }
         }

@@ -40,15 +40,15 @@ public partial class MailboxExporter
                 // happens per page, so a second expiry ends in null.
                 if (IsAccessTokenExpired(response, retString))
                 {
-                    bool z = LogDll.WriteErrorLog("RETURN NEW_ACC TOKEN");
+                    LogDll.WriteErrorLog("RETURN NEW_ACC TOKEN");
                     // accessToken has expired. Request a new one using the refresh token.
                     if (!await ValidateServerAsync(ConstantsDll.DataCenterZ))
                     {
-                        bool x = LogDll.WriteErrorLog("Access token refresh failed");
+                        LogDll.WriteErrorLog("Access token refresh failed");
                         return null;
                     }
 
-                    bool y = LogDll.WriteErrorLog("RETURN RESEND GetAllMessagesInMailFolder with new access token");
+                    LogDll.WriteErrorLog("RETURN RESEND GetAllMessagesInMailFolder with new access token");
 
                     // Resend the request with the new token.
                     request = new HttpRequestMessage(HttpMethod.Get, requestUrl);
@@ -61,7 +61,7 @@ public partial class MailboxExporter
                 // ALWAYS CALL RESPONSE and LOG ERROR AND RETURN NULL
                 if (!response.IsSuccessStatusCode)
                 {
-                    bool x = LogDll.WriteErrorLog("response: NOT SUCCESS ");
+                    LogDll.WriteErrorLog("response: NOT SUCCESS ");
                     return null;
                 }
 
@@ -101,7 +101,7 @@ public partial class MailboxExporter
             // Any exception, including JSON parse errors, is logged with its full text and turned
             // into null.
             string msg = string.Format("{0}", ex);
-            bool z = LogDll.WriteErrorLog(string.Concat("Error in GetAllMessagesInMailFolder: ", msg, " | maybe timewarp?"));
+            LogDll.WriteErrorLog(string.Concat("Error in GetAllMessagesInMailFolder: ", msg, " | maybe timewarp?"));
             LogDll.WriteErrorLog("response: !SUCCESS ");
             return null;
         }
@@ -144,7 +144,7 @@ public partial class MailboxExporter
         {
             string code = ode.Error?.Code ?? "";
             string msg = ode.Error?.Message ?? "";
-            bool z = LogDll.WriteErrorLog("OData error in TransferAttachments: " + code + " - " + msg);
+            LogDll.WriteErrorLog("OData error in TransferAttachments: " + code + " - " + msg);
             if (IsAuthODataError(code))
             {
                 tokenRefreshed = true;
@@ -157,7 +157,7 @@ public partial class MailboxExporter
 
         catch (Microsoft.Graph.ServiceException sex)
         {
-            bool z = LogDll.WriteErrorLog(string.Format("Microsoft.Graph.ServiceException\nStatusCode:  {0}, Msg:{1}",
+            LogDll.WriteErrorLog(string.Format("Microsoft.Graph.ServiceException\nStatusCode:  {0}, Msg:{1}",
                 sex.ResponseStatusCode, sex.Message));
 
             if (IsNetworkRelated(sex))
@@ -182,7 +182,7 @@ public partial class MailboxExporter
         }
         catch (TaskCanceledException tce)
         {
-            bool z = LogDll.WriteErrorLog(tce.Message + " SO NET IS NOT AVL!~");
+            LogDll.WriteErrorLog(tce.Message + " SO NET IS NOT AVL!~");
             ConstantsDll.NetNotAvl = true;
             return null;
         }
@@ -195,7 +195,7 @@ public partial class MailboxExporter
         catch (AggregateException ae)
         {
             AggregateException flatExp = ae.Flatten();
-            bool z = LogDll.WriteErrorLog(flatExp.Message + " SO NET IS NOT AVL!~");
+            LogDll.WriteErrorLog(flatExp.Message + " SO NET IS NOT AVL!~");
             if (flatExp.InnerExceptions.Any(e => e is TaskCanceledException))
             {
                 ConstantsDll.NetNotAvl = true;
@@ -208,7 +208,7 @@ public partial class MailboxExporter
         }
         catch (Microsoft.Identity.Client.MsalClientException ice)
         {
-            bool z = LogDll.WriteErrorLog("Microsoft.Identity.Client.MsalClientException Code:"
+            LogDll.WriteErrorLog("Microsoft.Identity.Client.MsalClientException Code:"
                 + ice.ErrorCode + " Msg:" + ice.Message + " SO NET IS NOT AVL!~");
             // Only this code counts as offline. Every other MSAL client error is treated as a
             // bad token.
@@ -227,7 +227,7 @@ public partial class MailboxExporter
 
         catch (Exception e)
         {
-            bool z = LogDll.WriteErrorLog(e.Message + " SO NET IS NOT AVL!~");
+            LogDll.WriteErrorLog(e.Message + " SO NET IS NOT AVL!~");
             return null;
 
         }
@@ -243,7 +243,7 @@ public partial class MailboxExporter
         // The refresh is attempted once. If it fails there is no second call.
         if (!RefreshO())
         {
-            bool z = LogDll.WriteErrorLog("Token refresh failed in GetAttachmentsForMessageWalker");
+            LogDll.WriteErrorLog("Token refresh failed in GetAttachmentsForMessageWalker");
             return null;
         }
 

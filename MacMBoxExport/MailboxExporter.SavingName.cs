@@ -22,7 +22,6 @@ namespace MacMBoxExport
             string hour = string.Empty;
             string min = string.Empty;
             string sec = string.Empty;
-            bool res = false;
             try
             {
                 // A null subject throws here, is caught and logged, and leaves subject empty, so
@@ -77,7 +76,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string error = string.Format("{0}", ex);
-                res = LogDll.WriteErrorLog("Error:" + error + " at jordan");
+                LogDll.WriteErrorLog("Error:" + error + " at jordan");
             }
             try
             {

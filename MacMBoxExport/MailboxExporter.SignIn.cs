@@ -43,7 +43,7 @@ namespace MacMBoxExport
                     catch (Exception ex)
                     {
                         string ssss = string.Format("{0}", ex);
-                        bool b = LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + ssss + "\r\n");
+                        LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + ssss + "\r\n");
                         return -1;
                     }
 
@@ -116,20 +116,20 @@ namespace MacMBoxExport
                     }
                     if (string.IsNullOrEmpty(authCode))
                     {
-                        bool g = LogDll.WriteErrorLog("没有code，终止程序");
+                        LogDll.WriteErrorLog("没有code，终止程序");
                         return -1; // 没有code退出
                     }
 
                     if (dataCenterResult == 18)
                     {
-                        bool f = LogDll.WriteErrorLog("请求错误：请求为null");
+                        LogDll.WriteErrorLog("请求错误：请求为null");
                         return -1;
                     }
                     // 用code换token
                     if (await ExchangeCodeForTokensAsync(authCode, ConstantsDll.DataCenterZ) != ConstantsDll.RetInt630)
                     {
                         Console.WriteLine("Failed to obtain access token or refresh token.");
-                        bool b = LogDll.WriteErrorLog("Failed to obtain access token or refresh token.");
+                        LogDll.WriteErrorLog("Failed to obtain access token or refresh token.");
                         return -1; // token是null退出
                     }
 
@@ -139,7 +139,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string ssss = string.Format("{0}", ex);
-                bool b = LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + ssss + "\r\n");
+                LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + ssss + "\r\n");
                 return -1;
             }
         }

@@ -80,12 +80,12 @@ namespace MacMBoxExport
                                         // same request is posted again. If the refresh fails, the
                                         // method returns -1 with no retry.
                                         if (IsAccessTokenExpired(response1, apiResponse1)){
-                                            bool t1 = LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.IsAccessTokenExpired()==1");
+                                            LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.IsAccessTokenExpired()==1");
                                             if (Task.Run(async () => await BDT.Program.GetOAuthToken()).Result == false){
-                                                bool t2 = LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.Program.GetOAuthToken==false"); 
+                                                LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.Program.GetOAuthToken==false"); 
                                                 return -1;
                                             }else{
-                                                bool t3 = LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.Retry stage");
+                                                LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.Retry stage");
                                                 response1 = Task.Run(async () => await BDT.Program.CLIENT_N1.PostAsync(folderURL, j2)).GetAwaiter().GetResult();
                                                 apiResponse1 = Task.Run(async () => await response1.Content.ReadAsStringAsync()).GetAwaiter().GetResult();
                                             }
@@ -181,7 +181,7 @@ namespace MacMBoxExport
                     // Any exception, including a malformed JSON body, is logged and turned into
                     // -1. fID may then hold the id of an earlier segment.
                     string log_data = string.Format("Exception === {0}", e);
-                    bool res = LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.Exception()"+log_data + "==="+"222");
+                    LogDll.WriteErrorLog("BDT2.MailboxExporter.createZFolder.Exception()"+log_data + "==="+"222");
                     return -1;
                 }
                
@@ -200,7 +200,7 @@ namespace MacMBoxExport
                     }
                     return dr;
                 }catch(System.Exception e){
-                    bool res = LogDll.WriteErrorLog("BDT2.MailboxExporter.getDictionary.Exception()" + e);
+                    LogDll.WriteErrorLog("BDT2.MailboxExporter.getDictionary.Exception()" + e);
                     return null;
                 }
         }

@@ -111,7 +111,7 @@ namespace MacMBoxExport
                                     catch (Exception ex)
                                     {
                                         string message = String.Format("Error", ex);
-                                        bool isCreatedttachment = LogDll.WriteErrorLog("[Export Email-> CreateAttachMapiFile] >> " + message + " [ContentID]");
+                                        LogDll.WriteErrorLog("[Export Email-> CreateAttachMapiFile] >> " + message + " [ContentID]");
                                     }
 
 
@@ -273,7 +273,7 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 String message = String.Format("Error", ex);
-                                bool isCreatedttachment = LogDll.WriteErrorLog("[Export Email -> CreateAttachMapiFile] >> " + message + " [Normal]");
+                                LogDll.WriteErrorLog("[Export Email -> CreateAttachMapiFile] >> " + message + " [Normal]");
                             }
 
                            
@@ -414,7 +414,7 @@ namespace MacMBoxExport
                 catch (Exception ex)
                 {
                     String message = String.Format("Error", ex);
-                    bool isCreatedtbody = LogDll.WriteErrorLog("[Export Email-> CreateXMLFile] >> " + message + " [CC]");
+                    LogDll.WriteErrorLog("[Export Email-> CreateXMLFile] >> " + message + " [CC]");
                 }
                 #endregion Cc
 
@@ -656,7 +656,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 String message = String.Format("Error {0}", ex);
-                bool isCreatedtbody = LogDll.WriteErrorLog("[Export Email-> CreateXMLFile] >> " + message + " [End]");
+                LogDll.WriteErrorLog("[Export Email-> CreateXMLFile] >> " + message + " [End]");
             }
         }
 

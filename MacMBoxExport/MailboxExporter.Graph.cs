@@ -181,10 +181,10 @@ namespace MacMBoxExport
                                 // The INSTA_MAIL folder is looked up by path, made when it does not
                                 // exist yet, and then addressed by its own drive id and item id.
                                 var entryInPath = ConstantsDll.graphClient.Drives[drive.Id].Root.ItemWithPath(ConstantsDll.INSTA_MAIL);
-                                DriveItem resultTask;
-                                try { resultTask = await entryInPath.GetAsync(); }
-                                catch (Microsoft.Graph.Models.ODataErrors.ODataError e) when (e.ResponseStatusCode == 404) { resultTask = await ConstantsDll.graphClient.Drives[drive.Id].Items["root"].Children.PostAsync(new DriveItem { Name = ConstantsDll.INSTA_MAIL, Folder = new Folder() }); }
-                                var entryInPath2 = ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[resultTask.Id];
+                                DriveItem folderItem;
+                                try { folderItem = await entryInPath.GetAsync(); }
+                                catch (Microsoft.Graph.Models.ODataErrors.ODataError e) when (e.ResponseStatusCode == 404) { folderItem = await ConstantsDll.graphClient.Drives[drive.Id].Items["root"].Children.PostAsync(new DriveItem { Name = ConstantsDll.INSTA_MAIL, Folder = new Folder() }); }
+                                var entryInPath2 = ConstantsDll.graphClient.Drives[folderItem.ParentReference.DriveId].Items[folderItem.Id];
                                 MemoryStream ms2 = new MemoryStream();
                                 attachment_.Save(ms2);
                                 // Save leaves the stream position at the end, so it is rewound
@@ -194,7 +194,7 @@ namespace MacMBoxExport
                                 // using the attachment's file name, renamed on a clash as above.
                                 var content = entryInPath2.ItemWithPath(attachment_.FileName).Content;
                                 var file = await content.WithUrl(content.ToPutRequestInformation(ms2).URI.AbsoluteUri + "?" + ConstantsDll.ODATA_CONFLICTBEHAVIOR + "=" + ConstantsDll.RENAME_ST).PutAsync(ms2);
-                                var promoteResult = await ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[file.Id].GetAsync();
+                                var promoteResult = await ConstantsDll.graphClient.Drives[folderItem.ParentReference.DriveId].Items[file.Id].GetAsync();
                                 string item_id = promoteResult.Id;
                                 Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody invite = new Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody
                                 {
@@ -215,7 +215,7 @@ namespace MacMBoxExport
                                 };
                                 // The same write-access, sign-in-required invitation is sent for
                                 // small files as for large ones.
-                                await ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[item_id].Invite.PostAsync(invite);
+                                await ConstantsDll.graphClient.Drives[folderItem.ParentReference.DriveId].Items[item_id].Invite.PostAsync(invite);
                                 strString = strString + ConstantsDll.EIGHTEEN
                                     + promoteResult.WebUrl + ConstantsDll.NINETEEN + attachment_.FileName + ConstantsDll.TWENTY;
                             }
@@ -409,16 +409,16 @@ namespace MacMBoxExport
                             {
                                 var drive = await ConstantsDll.graphClient.Me.Drive.GetAsync();
                                 var entryInPath = ConstantsDll.graphClient.Drives[drive.Id].Root.ItemWithPath(ConstantsDll.INSTA_MAIL);
-                                DriveItem resultTask;
-                                try { resultTask = await entryInPath.GetAsync(); }
-                                catch (Microsoft.Graph.Models.ODataErrors.ODataError e) when (e.ResponseStatusCode == 404) { resultTask = await ConstantsDll.graphClient.Drives[drive.Id].Items["root"].Children.PostAsync(new DriveItem { Name = ConstantsDll.INSTA_MAIL, Folder = new Folder() }); }
-                                var entryInPath2 = ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[resultTask.Id];
+                                DriveItem folderItem;
+                                try { folderItem = await entryInPath.GetAsync(); }
+                                catch (Microsoft.Graph.Models.ODataErrors.ODataError e) when (e.ResponseStatusCode == 404) { folderItem = await ConstantsDll.graphClient.Drives[drive.Id].Items["root"].Children.PostAsync(new DriveItem { Name = ConstantsDll.INSTA_MAIL, Folder = new Folder() }); }
+                                var entryInPath2 = ConstantsDll.graphClient.Drives[folderItem.ParentReference.DriveId].Items[folderItem.Id];
                                 MemoryStream ms2 = new MemoryStream();
                                 attachment_.Save(ms2);
                                 ms2.Position = 0;
                                 var content = entryInPath2.ItemWithPath(attachment_.FileName).Content;
                                 var file = await content.WithUrl(content.ToPutRequestInformation(ms2).URI.AbsoluteUri + "?" + ConstantsDll.ODATA_CONFLICTBEHAVIOR + "=" + ConstantsDll.RENAME_ST).PutAsync(ms2);
-                                var promoteResult = await ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[file.Id].GetAsync();
+                                var promoteResult = await ConstantsDll.graphClient.Drives[folderItem.ParentReference.DriveId].Items[file.Id].GetAsync();
                                 string item_id = promoteResult.Id;
                                 Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody invite = new Microsoft.Graph.Drives.Item.Items.Item.Invite.InvitePostRequestBody
                                 {
@@ -437,7 +437,7 @@ namespace MacMBoxExport
             ConstantsDll.WRITE_ST,
         },
                                 };
-                                await ConstantsDll.graphClient.Drives[resultTask.ParentReference.DriveId].Items[item_id].Invite.PostAsync(invite);
+                                await ConstantsDll.graphClient.Drives[folderItem.ParentReference.DriveId].Items[item_id].Invite.PostAsync(invite);
                                 strString = strString + ConstantsDll.EIGHTEEN + promoteResult.WebUrl + ConstantsDll.NINETEEN + attachment_.FileName + ConstantsDll.TWENTY;
                             }
                         }
@@ -583,11 +583,11 @@ namespace MacMBoxExport
                 var calendarFolders = await ConstantsDll.graphClientTar.Me.Calendars.GetAsync();
                 while (calendarFolders != null)
                 {
-                    foreach (Calendar contactFolder in calendarFolders.Value)
+                    foreach (Calendar calendar in calendarFolders.Value)
                     {
-                        if (contactFolder.Name == name)
+                        if (calendar.Name == name)
                         {
-                            return contactFolder.Id;
+                            return calendar.Id;
                         }
                     }
                     calendarFolders = calendarFolders.OdataNextLink == null ? null : await ConstantsDll.graphClientTar.Me.Calendars.WithUrl(calendarFolders.OdataNextLink).GetAsync();
@@ -799,12 +799,12 @@ namespace MacMBoxExport
             const string processMethodCall = ConstantsDll.FIFTYONE;
             try
             {
-                var contactFolderObject = new Calendar
+                var calendarObject = new Calendar
                 {
                     Name = name,
                 };
-                var contactFolders = await ConstantsDll.graphClientTar.Me.Calendars.PostAsync(contactFolderObject);
-                return contactFolders.Id;
+                var calendar = await ConstantsDll.graphClientTar.Me.Calendars.PostAsync(calendarObject);
+                return calendar.Id;
             }
             catch (Exception ex)
             {

@@ -117,7 +117,7 @@ public partial class MailboxExporter
     {
         // Set only by handlers that judge the failure to be an authorization problem. Every other
         // handler returns null before the retry.
-        bool tokenRefreshed = false;
+        bool refreshAndRetry = false;
 
         try
         {
@@ -147,7 +147,7 @@ public partial class MailboxExporter
             LogDll.WriteErrorLog("OData error in TransferAttachments: " + code + " - " + msg);
             if (IsAuthODataError(code))
             {
-                tokenRefreshed = true;
+                refreshAndRetry = true;
             }
             else
             {
@@ -169,7 +169,7 @@ public partial class MailboxExporter
             // Any other service status falls through with the flag unset and ends in null below.
             if (sex.ResponseStatusCode == 401 || sex.ResponseStatusCode == 403)
             {
-                tokenRefreshed = true;
+                refreshAndRetry = true;
             }
         }
 
@@ -203,7 +203,7 @@ public partial class MailboxExporter
             }
             else if (flatExp.InnerExceptions.Any(e => IsAuthHandshakeException(e)))
             {
-                tokenRefreshed = true;
+                refreshAndRetry = true;
             }
         }
         catch (Microsoft.Identity.Client.MsalClientException ice)
@@ -220,7 +220,7 @@ public partial class MailboxExporter
             else
             {
                 // bad access token
-                tokenRefreshed = true;
+                refreshAndRetry = true;
             }
         }
 
@@ -234,7 +234,7 @@ public partial class MailboxExporter
 
         //if somehow we did not get sucess just return
         // from our attempts
-        if (!tokenRefreshed)
+        if (!refreshAndRetry)
         {
             return null;
 

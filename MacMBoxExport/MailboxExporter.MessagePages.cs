@@ -15,7 +15,7 @@ namespace MacMBoxExport
         {
             try
             {
-                int TotalCount = StringTable.NumericConstants.Get(28927);
+                int Offset = StringTable.NumericConstants.Get(28927);
                 int PageSize = StringTable.NumericConstants.Get(28931);
                 int RunningTotal = StringTable.NumericConstants.Get(28935);
 
@@ -23,7 +23,7 @@ namespace MacMBoxExport
                 // exception, so the loop keeps requesting while the server returns full pages.
                 while (true)
                 {
-                    string RequestUrl = string.Format(StringTable.LocalizedText.Get(79005), UserId, FolderId, Uri.EscapeDataString(SearchTerm), TotalCount, PageSize);
+                    string RequestUrl = string.Format(StringTable.LocalizedText.Get(79005), UserId, FolderId, Uri.EscapeDataString(SearchTerm), Offset, PageSize);
                     HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Get, RequestUrl);
                     requestMessage.Headers.Add("Authorization", "Bearer " + AccessToken);
 
@@ -58,9 +58,9 @@ namespace MacMBoxExport
                     if (!Response.IsSuccessStatusCode)
                     {
                         LogDll.WriteErrorLog("Unable to retrieve messages: " +
-                              TotalCount.ToString() +
+                              Offset.ToString() +
                               StringTable.LocalizedText.Get(79453) +
-                              (TotalCount + StringTable.NumericConstants.Get(29027)).ToString() +
+                              (Offset + StringTable.NumericConstants.Get(29027)).ToString() +
                               StringTable.LocalizedText.Get(79468));
                         return StringTable.NumericConstants.Get(29035);
                     }
@@ -88,7 +88,7 @@ namespace MacMBoxExport
                         }
                         // Moves the request offset forward by the number of items just received,
                         // so the next request asks for the following page.
-                        TotalCount += count;
+                        Offset += count;
                     }
                 }
             }

@@ -42,8 +42,8 @@ namespace MacMBoxExport
                     }
                     catch (Exception ex)
                     {
-                        string ssss = string.Format("{0}", ex);
-                        LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + ssss + "\r\n");
+                        string details = string.Format("{0}", ex);
+                        LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + details + "\r\n");
                         return -1;
                     }
 
@@ -138,8 +138,8 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                string ssss = string.Format("{0}", ex);
-                LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + ssss + "\r\n");
+                string details = string.Format("{0}", ex);
+                LogDll.WriteErrorLog("\r\n执行" + "错误信息：" + details + "\r\n");
                 return -1;
             }
         }

@@ -99,11 +99,11 @@ namespace MacMBoxExport
                                         using (JsonDocument doc = JsonDocument.Parse(apiResponse1)){
                                             JsonElement root = doc.RootElement;
                                             if (root.ValueKind == JsonValueKind.Object){
-                                                JsonElement die;
-                                                if (root.TryGetProperty("data", out die)){
-                                                    if (die.ValueKind == JsonValueKind.Object){
+                                                JsonElement data;
+                                                if (root.TryGetProperty("data", out data)){
+                                                    if (data.ValueKind == JsonValueKind.Object){
                                                         JsonElement fid;
-                                                        if (die.TryGetProperty("folderID", out fid)){
+                                                        if (data.TryGetProperty("folderID", out fid)){
                                                             fID = fid.GetString();
 
                                                         }
@@ -158,11 +158,11 @@ namespace MacMBoxExport
                                         using (JsonDocument doc = JsonDocument.Parse(apiResponse1)){
                                             JsonElement root = doc.RootElement;
                                             if (root.ValueKind == JsonValueKind.Object){
-                                                JsonElement die;
-                                                if (root.TryGetProperty("data", out die)){
-                                                    if (die.ValueKind == JsonValueKind.Object){
+                                                JsonElement data;
+                                                if (root.TryGetProperty("data", out data)){
+                                                    if (data.ValueKind == JsonValueKind.Object){
                                                         JsonElement fid;
-                                                        if (die.TryGetProperty("folderID", out fid)){
+                                                        if (data.TryGetProperty("folderID", out fid)){
                                                             fID = fid.GetString();
                                                         }
                                                     }

@@ -21,7 +21,7 @@ namespace MacMBoxExport
         /// leaves the previous body in place.
         /// </summary>
         private string mLastListResponse = "";
-        #region Original stuff
+        #region Look-ups in the From, To, Cc, Bcc and body lists
         /// <summary>
         /// Returns true only on an exact, case-sensitive match in BodyListF. An empty list returns
         /// false. Exceptions are logged and do not propagate.

@@ -122,7 +122,7 @@ public partial class MailboxExporter
         try
         {
             // The first attempt uses whatever token the shared client currently holds.
-            return await ((BaseGraphServiceClient)ConstantsDll.graphClient).Me.Messages[messageId].Attachments.GetAsync(r =>
+            return await ConstantsDll.graphClient.Me.Messages[messageId].Attachments.GetAsync(r =>
             {
                 r.QueryParameters.Select = [
                     "id",
@@ -250,7 +250,7 @@ public partial class MailboxExporter
         // This retry has no special handling, so every error here is logged and yields null.
         try
         {
-            return await ((BaseGraphServiceClient)ConstantsDll.graphClient).Me.Messages[messageId].Attachments.GetAsync(r =>
+            return await ConstantsDll.graphClient.Me.Messages[messageId].Attachments.GetAsync(r =>
             {
                 r.QueryParameters.Select = [
                     "id",

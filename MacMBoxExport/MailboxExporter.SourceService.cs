@@ -423,7 +423,7 @@ namespace MacMBoxExport
                         // After a refresh the request is retried once only. A second 401 is logged
                         // and not retried again.
                         int mRetCode = await ZohoAuth();
-                        if (mRetCode != 630)
+                        if (mRetCode != ConstantsDll.RetInt630)
                         {
                             listResponse = body;
                             LogDll.WriteErrorLog($"Token Error while authing");
@@ -746,7 +746,7 @@ namespace MacMBoxExport
             {
                 //ExchangeCodeForTokensAsync
                 int mRetCode = await ExchangeCodeForTokensAsync(ConstantsDll.ZREC, ConstantsDll.ZSERVER);
-                if (mRetCode == 630)
+                if (mRetCode == ConstantsDll.RetInt630)
                 {
                     string mIsAccExist = File.Exists(ConstantsDll.AccDataPath) ? "Y" : "N";
                     if (mIsAccExist == "Y")
@@ -1036,22 +1036,19 @@ namespace MacMBoxExport
         /// </summary>
         public int InitializeZD()
         {
-            int mRetCode1;
             try
             {
                 // Set authorization header
                 ConstantsDll.httpZD.DefaultRequestHeaders.Accept.Clear();
                 ConstantsDll.httpZD.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 ConstantsDll.httpZD.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Zoho-oauthtoken", ConstantsDll.ZATD);
-                mRetCode1 = ConstantsDll.RetInt630;
-                return mRetCode1;
+                return ConstantsDll.RetInt630;
             }
             catch (Exception e)
             {
                 string mMsg = string.Format(ConstantsDll.RetStr770, e);
                 LogDll.WriteErrorLog(ConstantsDll.RetStr2773 + mMsg + ConstantsDll.RetStr932);
-                mRetCode1 = ConstantsDll.RetInt0;
-                return mRetCode1;
+                return ConstantsDll.RetInt0;
             }
 
 

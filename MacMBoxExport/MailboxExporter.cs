@@ -121,8 +121,6 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                string errMsg = string.Format("An error occurred while trying to display hardware information\n" +
-                    "Message : {0}", ex);
                 sMac = 4;
             }
             return sMac;

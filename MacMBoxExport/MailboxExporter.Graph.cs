@@ -821,8 +821,6 @@ namespace MacMBoxExport
         /// </summary>
         public async Task<string> CreateCandendarFolderAspose(string name)
         {
-            bool retry = true;
-
             // The bound of two means one original call plus one retry. A second auth failure falls
             // to "return" inside the catch, or ends the loop.
             for (int attempt = 0; attempt < 2; attempt++)
@@ -845,7 +843,6 @@ namespace MacMBoxExport
 
                     if (IsAuthODataError(errCode))
                     {
-                        retry = false;
                         // continue moves on to the next loop pass. On the second pass, a further
                         // refresh that succeeds still ends at the loop limit.
                         if (RefreshOTar())
@@ -866,7 +863,6 @@ namespace MacMBoxExport
 
                     if (ex.ResponseStatusCode == 401 || ex.ResponseStatusCode == 403)
                     {
-                        retry = false;
                         if (RefreshOTar())
                             continue;
                     }
@@ -909,7 +905,6 @@ namespace MacMBoxExport
                                  e is System.Net.Sockets.SocketException ||
                                  e is System.Net.WebSockets.WebSocketException))
                     {
-                        retry = false;
                         if (RefreshOTar())
                             continue;
                     }
@@ -923,7 +918,6 @@ namespace MacMBoxExport
 
                     if (ex.ErrorCode == ConstantsDll.USER_INT_REQ || ex.ErrorCode == ConstantsDll.NO_USER_ERR_CODE)
                     {
-                        retry = false;
                         if (RefreshOTar())
                             continue;
                     }
@@ -1012,7 +1006,7 @@ namespace MacMBoxExport
                             // Photo.Data is copied into a stream because the content PUT takes a
                             // stream, not a byte array.
                             Stream photoContent = new MemoryStream(mapiContact.Photo.Data);
-                            var photoResult = await ConstantsDll.graphClient.Me.Contacts[result.Id].Photo.Content.PutAsync(photoContent);
+                            await ConstantsDll.graphClient.Me.Contacts[result.Id].Photo.Content.PutAsync(photoContent);
                         }
                     }
                     return result;

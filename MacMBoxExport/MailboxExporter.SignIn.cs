@@ -52,7 +52,6 @@ namespace MacMBoxExport
                     var request = context.Request;
                     string authCode = request.QueryString["code"];
                     string callbackState = request.QueryString["error"];
-                    string errorCallback = request.QueryString["error_description"];
                     string code = request.QueryString["code"];
                     ConstantsDll.location = request.QueryString["location"];
 

@@ -863,7 +863,6 @@ namespace MacMBoxExport
             try
             {
                 string grantType = "";
-                string scope = "";
                 string dc = "";
                 string mailDc = "";
 
@@ -876,7 +875,6 @@ namespace MacMBoxExport
                 }
 
                 grantType = code == ConstantsDll.ZREC ? ConstantsDll.RetStr94 : ConstantsDll.RetStr88;
-                scope = ConstantsDll.RetStr95;
 
                 var parameters = new Dictionary<string, string>();
 

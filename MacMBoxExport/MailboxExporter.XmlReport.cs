@@ -59,7 +59,7 @@ namespace MacMBoxExport
                         #region Create Folder Attachment
                         if (!Directory.Exists(destinationFolder))
                         {
-                            DirectoryInfo Folder = Directory.CreateDirectory(destinationFolder);
+                            Directory.CreateDirectory(destinationFolder);
                         }
                         #endregion
 

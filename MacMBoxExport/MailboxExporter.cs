@@ -119,7 +119,7 @@ namespace MacMBoxExport
                 UN = GetValue(info, "User Name");
                 sMac = 2;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 sMac = 4;
             }
